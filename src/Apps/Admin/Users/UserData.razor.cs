@@ -1,0 +1,320 @@
+using BrabeTia.Common;
+using BrabeTia.Context;
+using BrabeTia.Models.Core;
+using BrabeTia.Service.Commons;
+using BrabeTia.Service.Core;
+using BrabeTia.Shares.Shared;
+using Line.Messaging;
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Forms;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Identity;
+using Microsoft.EntityFrameworkCore;
+using MudBlazor;
+using Serilog;
+using System.Collections.Generic;
+using Z.EntityFramework.Plus;
+using Program = BrabeTia.Models.Core.Program;
+using UserDataModel = BrabeTia.Models.Core.UserData;
+
+namespace BrabeTia.Admin.Apps.Admin.Users;
+
+[Route("/users/data/{Id:guid}")]
+[Authorize(Roles = "Admin")]
+[Layout(typeof(MainLayout))]
+public partial class UserData : ComponentBase
+{
+    #region Interfaces
+    [Inject] SettingService _settingService { get; set; } = default!;
+    [Inject] UserService _userService { get; set; } = default!;
+    [Inject] CommonService _commonService { get; set; } = default!;
+    
+    [Inject] IWebHostEnvironment _webHostEnvironment { get; set; } = default!;
+
+    [Inject] UserManager<UserInfo> _userManager { get; set; } = default!;
+
+    [Inject] IDialogService dialogService { get; set; } = default!;
+
+    [Inject] IDbContextFactory<BrabeTiaContext> _factory { get; set; } = default!;
+
+    [Inject] BrabeTiaContext _context { get; set; } = default!;
+
+    [Inject] NavigationManager _navigation { get; set; } = default!;
+    #endregion
+
+    [Parameter] public Guid Id { get; set; } = Guid.Empty;
+
+    private UserLinkLine? userLinkLine { get; set; } 
+
+    public Position Position { get; set; } = Position.Left;
+    #region 類別宣告
+
+    private bool success;
+    private bool success2;
+
+    private MudForm form = new();
+    private string[] errors = Array.Empty<string>();
+
+    private MudForm form2 = new();
+    private string[] errors2 = Array.Empty<string>();
+
+
+    private UserInfo data { get; set; } = new UserInfo();
+    private UserDataModel userdata { get; set; } = new UserDataModel();
+
+    private string Password { get; set; } = "";
+
+    private List<Program> programs { get; set; } = new();
+    private List<UserRight> pdata { get; set; } = new();
+    private List<UserRight> subdata { get; set; } = new();
+
+    private IList<IBrowserFile> files = new List<IBrowserFile>();
+
+    protected string Message { get; set; } = "";
+
+    private List<BreadcrumbItem> items = new();
+    #endregion
+    /// <summary>
+    /// Saves the login tab. When no UserInfo row has this Id, a new Identity user is created with
+    /// that same Id; otherwise only the password is replaced, and only when one was typed. Both
+    /// paths then write name, staff number, email and active flag to the row.
+    /// </summary>
+    protected async Task Save()
+    {
+        try
+        {
+            var user = _userService.getCurrentUser();
+
+            // Whether this is a create or an edit is decided by looking up the route Id in the
+            // database, not by a flag, so an Id that has never been saved counts as a new account.
+            if (_context.UserInfo.Where(e => e.UserInfoId == Id).Count() == 0)
+            {
+                if (string.IsNullOrEmpty(data.UserName))
+                {
+                    await dialogService.ShowMessageBox("錯誤", "新建立人員請輸入帳號", "OK",
+                                null, null, new DialogOptions { NoHeader = true });
+                    return;
+                }
+
+                if (string.IsNullOrEmpty(data.Email))
+                {
+                    await dialogService.ShowMessageBox("錯誤", "新建立人員請輸入Email", "OK",
+                                null, null, new DialogOptions { NoHeader = true });
+                    return;
+                }
+
+                if (data.Email.IndexOf("@") < 0)
+                {
+                    await dialogService.ShowMessageBox("錯誤", "Email格式錯誤", "OK",
+                                null, null, new DialogOptions { NoHeader = true });
+                    return;
+                }
+
+                if(string.IsNullOrEmpty(this.Password))
+                {
+                    await dialogService.ShowMessageBox("錯誤", "新建立人員請輸入密碼!", "OK",
+                                null, null, new DialogOptions { NoHeader = true });
+                    return;
+                }
+
+                // Username and email uniqueness is checked here only for new accounts, before
+                // CreateAsync, so that the message shown is a specific one rather than an Identity
+                // error.
+                if (_context.UserInfo.Where(e => e.UserName == data.UserName).Count() > 0)
+                {
+                    await dialogService.ShowMessageBox("錯誤", "帳號不能重複!", "OK",
+                                null, null, new DialogOptions { NoHeader = true });
+                    return;
+                }
+
+                if (_context.UserInfo.Where(e => e.Email == data.Email).Count() > 0)
+                {
+                    await dialogService.ShowMessageBox("錯誤", "Email不能重複!", "OK",
+                                null, null, new DialogOptions { NoHeader = true });
+                    return;
+                }
+
+                UserInfo user1 = new UserInfo();
+                user1.Email = data.Email;
+                user1.EmailConfirmed = true;
+                user1.UserName = data.UserName;
+                user1.LockoutEnabled = false;
+
+                user1.EmpName = this.data.EmpName;
+                // The new account takes the route Id as its key, so later updates on this page and
+                // the contact data stored under UserId = Id point at the same account.
+                user1.UserInfoId = this.Id;
+                user1.CanLogin = true;
+                user1.UserType = 0;
+                user1.CreatedBy = user.UserInfoId;
+                user1.CreatedTime = DateTime.Now;
+                user1.LastUpdateTime = DateTime.Now;
+                user1.LastUpdateBy = user.UserInfoId;
+
+                // The IdentityResult is not inspected. If creation is rejected, for example by
+                // password rules, the lookup below finds no row, no role is added, and the update
+                // after this branch matches no rows.
+                await this._userManager.CreateAsync(user1, this.Password);
+
+           
+                // The role is given to the row reloaded by username, because Identity needs a
+                // tracked user that it has saved.
+                var db = _context.UserInfo.Where(e => e.UserName == data.UserName).FirstOrDefault();
+                if (db != null)
+                     await _userManager.AddToRoleAsync(db, "Admin");
+            }
+            else
+            {
+                if (!string.IsNullOrEmpty(this.Password))
+                {
+                    // The hash is computed through Identity's hasher and then written with a bulk
+                    // update, so the password changes without loading the tracked entity and
+                    // without the other checks UserManager would apply.
+                    var pwd = this._userManager.PasswordHasher.HashPassword(this.data, this.Password);
+                    using (var context = _factory.CreateDbContext())
+                    {
+                        context.UserInfo.Where(e => e.UserInfoId == Id)
+                            .Update(e => new UserInfo()
+                            {
+                                PasswordHash = pwd,
+                                LastUpdateTime = DateTime.Now,
+                                LastUpdateBy = user.UserInfoId
+                            });
+
+                        context.SaveChanges();
+                    }
+                }
+            }
+
+            // This update runs for both new and existing accounts. It writes straight to the
+            // database through a separate context, so _context and data can still hold earlier
+            // values.
+            using (var context = _factory.CreateDbContext())
+            {
+                context.UserInfo.Where(e => e.UserInfoId == Id)
+                    .Update(e => new UserInfo()
+                    {
+                        EmpName = this.data.EmpName,
+                        UserNo = data.UserNo,
+                        Email = data.Email,
+                        CanLogin = this.data.CanLogin,
+                        LastUpdateTime = DateTime.Now,
+                        LastUpdateBy = user.UserInfoId
+                    });
+
+                context.SaveChanges();
+            }
+
+            await dialogService.ShowMessageBox("完成", "已儲存!", "OK",
+                            null, null, new DialogOptions { NoHeader = true });
+            this.StateHasChanged();
+        }
+        catch (Exception ex)
+        {
+            Log.Error(ex, "");
+
+            await dialogService.ShowMessageBox("失敗", "異動失敗", "OK",
+                            null, null, new DialogOptions { NoHeader = true });
+            this.StateHasChanged();
+        }
+    }
+
+    /// <summary>
+    /// Saves the contact tab. The UserData row is created on first use; after that only Phone and
+    /// Address are overwritten, which leaves the icon file name as it was.
+    /// </summary>
+    private async Task Save2()
+    {
+        try
+        {
+            using (var context = _factory.CreateDbContext())
+            {
+                // The row is inserted and saved before the bulk update, because Update changes
+                // only rows that already exist.
+                if (context.UserData.Where(e => e.UserId == Id).FirstOrDefault() == null)
+                {
+                    context.UserData.Add(new UserDataModel { UserId = this.Id });
+                    context.SaveChanges();
+                }
+
+                context.UserData.Where(e => e.UserId == Id)
+                .Update(e => new UserDataModel()
+                {
+                    Address = this.userdata.Address,                    
+                    Phone = this.userdata.Phone
+                });
+
+                context.SaveChanges();
+            }
+
+            await dialogService.ShowMessageBox("完成", "已儲存!", "OK",
+                            null, null, new DialogOptions { NoHeader = true });
+            this.StateHasChanged();
+        }
+        catch (Exception ex)
+        {
+            Log.Error(ex, "");
+
+            await dialogService.ShowMessageBox("失敗", "異動失敗", "OK",
+                            null, null, new DialogOptions { NoHeader = true });
+            this.StateHasChanged();
+        }
+    }
+
+    /// <summary>
+    /// Stores each chosen file as "{Id}{extension}" in wwwroot/uploads/users. A new upload replaces
+    /// an older file with the same extension; with several files, the last one's name is the one
+    /// kept on UserData.
+    /// </summary>
+    private async Task UploadFiles(InputFileChangeEventArgs e)
+    {
+        // GetMultipleFiles throws if more than 10 files are picked.
+        foreach (var item in e.GetMultipleFiles(10))
+        {
+            var fileInfo = new FileInfo(item.Name);
+            var trustedFileNameForFileStorage = Id.ToString() + fileInfo.Extension;
+            var path = Path.Combine(_webHostEnvironment.WebRootPath, "uploads/users", trustedFileNameForFileStorage);
+
+            using Stream fileStream = new FileStream(path, FileMode.Create);
+            // OpenReadStream throws once the file goes past MaxUploadSize, which can leave a
+            // partly written file behind.
+            await item.OpenReadStream(Common.Constants.MaxUploadSize).CopyToAsync(fileStream);
+
+            using (var context = _factory.CreateDbContext())
+            {
+                if (context.UserData.Where(e => e.UserId == Id).FirstOrDefault() == null)
+                {
+                    context.UserData.Add(new UserDataModel { UserId = this.Id });
+                    context.SaveChanges();
+                }
+
+                context.UserData.Where(e => e.UserId == Id)
+                .Update(e => new UserDataModel()
+                {
+                    UserIconFileName = trustedFileNameForFileStorage
+                });
+
+                context.SaveChanges();
+            }
+        }
+    }
+
+    /// <summary>
+    /// Pushes the typed message to the linked chat account with the configured channel token. The
+    /// tab that calls this is only shown when userLinkLine is not null, and any error is written to
+    /// the console only, so the user sees nothing.
+    /// </summary>
+    protected async Task SendMessage()
+    {
+        try
+        {
+            var messagingClient = new LineMessagingClient(_settingService.GetLineSetting().Token);
+            await messagingClient.PushMessageAsync(userLinkLine.LineUserId, Message);
+        }
+        catch (Exception ex)
+        {
+            Console.Write(ex);
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using BrabeTia.DataAccess;
+using BrabeTia.DataAccess.Products;
+using BrabeTia.Models.Products;
+using BrabeTia.Models.Shares;
+using BrabeTia.Shares;
+using Microsoft.Extensions.Http;
+using MudBlazor;
+
+namespace BrabeTia.Admin.Apps.Prodocts
+{
+    public partial class ProductSpec : ProductSpecBase
+    {
+    }
+}
