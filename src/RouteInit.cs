@@ -11,14 +11,13 @@ namespace BrabeTia.Admin
     /// </summary>
     public static class RouteInit
     {
-        private static List<Program> pData = new List<Program>();
-
         /// <summary>
         /// Top-level entries leave PProgramId unset; every child must use a PProgramId that matches
         /// a ProgramId added here, e.g. 508 under 501, or it has no parent to hang from.
         /// </summary>
         public static List<Program> GetPrograms()
         {
+            var pData = new List<Program>();
             // Display order follows SortBy, not insertion order: activities/courses (SortBy 5) are
             // added last but rank before products (7), settings (13) and accounts (14).
             pData.Add(new Program() { ProgramName = "首頁", ProgramUrl = "", Icon = Icons.Material.Outlined.Dashboard, ProgramId = 1, SortBy = 1, IsActive = true, IsMenu = true, IsExpanded = false, ProgramHeaderText = "" });
@@ -30,7 +29,7 @@ namespace BrabeTia.Admin
             {
                 pData.Add(new Program() { ProgramName = "電子報模組", ProgramHeaderText = "", Icon = Icons.Material.Outlined.Mail, ProgramId = 801, SortBy = 11, IsActive = true, IsMenu = true, IsExpanded = false });
             }
-            pData.Add(new Program() { ProgramName = "全站設定與管理", ProgramHeaderText = "", Icon = Icons.Outlined.Settings, ProgramId = 201, SortBy = 13, IsActive = true, IsMenu = true, IsExpanded = false, ProgramUrl = "" });
+            pData.Add(new Program() { ProgramName = "全站設定與管理", ProgramHeaderText = "", Icon = Icons.Material.Outlined.Settings, ProgramId = 201, SortBy = 13, IsActive = true, IsMenu = true, IsExpanded = false, ProgramUrl = "" });
             // Has its own URL and no entries list it as parent, so it links straight to the users
             // page instead of expanding.
             pData.Add(new Program() { ProgramName = "帳號設定", ProgramHeaderText = "", Icon = Icons.Material.Outlined.AccountCircle, ProgramId = 1801, ProgramUrl = "/users", SortBy = 14, IsActive = true, IsMenu = true, IsExpanded = false });
@@ -83,9 +82,10 @@ namespace BrabeTia.Admin
         /// </summary>
         public static List<Program> GetProgramsOrigin()
         {
+            var pData = new List<Program>();
 
             pData.Add(new Program() { ProgramName = "首頁", ProgramUrl = "/Admin/Index", Icon = Icons.Material.Outlined.Dashboard, ProgramId = 1, SortBy = 99, IsActive = true, IsMenu = true, IsExpanded = false, ProgramHeaderText = "" });
-            pData.Add(new Program() { ProgramName = "管理", ProgramHeaderText = "", Icon = Icons.Outlined.Settings, ProgramId = 201, SortBy = 0, IsActive = true, IsMenu = true, IsExpanded = false, ProgramUrl = "" });
+            pData.Add(new Program() { ProgramName = "管理", ProgramHeaderText = "", Icon = Icons.Material.Outlined.Settings, ProgramId = 201, SortBy = 0, IsActive = true, IsMenu = true, IsExpanded = false, ProgramUrl = "" });
             pData.Add(new Program() { ProgramName = "客戶管理", ProgramHeaderText = "", Icon = Icons.Material.Outlined.ManageAccounts, ProgramId = 701, ProgramUrl = "/customer", SortBy = 10, IsActive = true, IsMenu = true, IsExpanded = false });
             pData.Add(new Program() { ProgramName = "產品管理", ProgramHeaderText = "", Icon = Icons.Material.Outlined.ProductionQuantityLimits, ProgramId = 501, ProgramUrl = "/products", SortBy = 50, IsActive = true, IsMenu = true, IsExpanded = false });
             // Same flag as in GetPrograms decides whether the newsletter parent and its children

@@ -1,5 +1,3 @@
-using BrabeTia.Shares.DataTools;
-
 namespace BrabeTia.Admin.Services.Users
 {
     /// <summary>

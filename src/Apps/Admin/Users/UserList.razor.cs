@@ -4,9 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using BrabeTia.Context;
 using BrabeTia.Exts;
-using BrabeTia.Models.AppModels;
 using BrabeTia.Models.Core;
-using BrabeTia.Models.DataModels;
 using BrabeTia.Shares;
 using BrabeTia.Shares.Shared;
 using Microsoft.AspNetCore.Authorization;
@@ -35,7 +33,7 @@ public partial class UserList : BaseComponent
         base.OnInitialized();
     }
 
-    async Task<TableData<UserInfo>> ServerReload(TableState state)
+    async Task<TableData<UserInfo>> ServerReload(TableState state, CancellationToken token)
     {
         // Only rows with UserType 0 are listed, newest first; AsNoTracking keeps these read-only
         // rows out of the page's context.

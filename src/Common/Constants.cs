@@ -1,0 +1,13 @@
+namespace BrabeTia.Common;
+
+/// <summary>
+/// Values shared by the whole back office.
+/// </summary>
+public static class Constants
+{
+    /// <summary>Set by AddAdminService; RouteInit adds the newsletter entries while it is true.</summary>
+    public static bool EpaperEnable { get; set; }
+
+    /// <summary>The largest upload read through OpenReadStream, in bytes.</summary>
+    public const long MaxUploadSize = 10 * 1024 * 1024;
+}

@@ -1,0 +1,10 @@
+namespace BrabeTia.Models.Core;
+
+/// <summary>
+/// The site's settings that the setting pages edit; SettingService stores it as one row.
+/// </summary>
+public class AppSetting
+{
+    /// <summary>The site's address, ending in "/".</summary>
+    public string domain { get; set; }
+}

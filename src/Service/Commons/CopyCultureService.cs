@@ -1,0 +1,8 @@
+namespace BrabeTia.Service.Commons;
+
+/// <summary>
+/// Copies rows of one language to another.
+/// </summary>
+public class CopyCultureService
+{
+}

@@ -1,0 +1,8 @@
+namespace BrabeTia.Service.Orders.InterFaces;
+
+/// <summary>
+/// Order queries; registered by AddAdminService.
+/// </summary>
+public interface IOrderInfoService
+{
+}
