@@ -18,6 +18,7 @@ public partial class BrabeTiaContext : IdentityDbContext<UserInfo, IdentityRole<
     public DbSet<UserInfo> UserInfo { get; set; }
     public DbSet<Program> Program { get; set; }
     public DbSet<SettingRecord> SettingRecord { get; set; }
+    public DbSet<UserLinkLine> UserLinkLine { get; set; }
 
     protected override void OnModelCreating(ModelBuilder builder)
     {
