@@ -72,6 +72,7 @@ public class AdminHost
 
     public static void Configure(WebApplication app)
     {
+        Directory.CreateDirectory(Path.Combine(app.Environment.WebRootPath, Common.Constants.OtherPath));
         app.UseRequestLocalization(new RequestLocalizationOptions().SetDefaultCulture("zh-TW"));
         app.UseStaticFiles();
         app.UseRouting();

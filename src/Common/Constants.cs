@@ -10,4 +10,7 @@ public static class Constants
 
     /// <summary>The largest upload read through OpenReadStream, in bytes.</summary>
     public const long MaxUploadSize = 10 * 1024 * 1024;
+
+    /// <summary>The folder under wwwroot that uploads go to, e.g. OtherPath + "images/products/".</summary>
+    public const string OtherPath = "uploads/";
 }
