@@ -32,7 +32,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
         [Parameter] public string searchString { get; set; }
         protected bool IsActive { get; set; }
         protected UserInfo user;
-        protected async Task<TableData<ProductGroup>> ServerReload(TableState state)
+        protected async Task<TableData<ProductGroup>> ServerReload(TableState state, CancellationToken cancellationToken)
         {
 
             IQueryable<ProductGroup> query = _context.ProductGroup;
@@ -45,15 +45,15 @@ namespace BrabeTia.Admin.Apps.Prodocts
 
             if (!string.IsNullOrEmpty(ClassId) && ClassId != "")
             {
-                // A bundle matches when at least one of its class links has this ClassId.
-                query = query.Where(e => e.ProductGroupToClass.Where(e => e.ClassId == ClassId).Count() > 0);
+                // A bundle matches when at least one of its class links has this ProductClassId.
+                query = query.Where(e => _context.ProductGroupToClass.Where(c => c.ProductGroupId == e.ProductGroupId && c.ProductClassId.ToString() == ClassId).Count() > 0);
             }
 
             if (!string.IsNullOrEmpty(searchString) && searchString != "")
             {
-                // Search matches part of the bundle name, or a description name equal to the whole
+                // Search matches part of the bundle name, or a description equal to the whole
                 // search text.
-                query = query.Where(e => e.ProductGroupName.Contains(searchString) || e.ProductGroupDesc.Where(e => e.ProductGroupDescName == searchString).Count() > 0);
+                query = query.Where(e => e.ProductGroupName.Contains(searchString) || e.ProductGroupDesc == searchString);
             }
 
             // Only bundles of the current UI culture's language are listed, in SortBy order.
@@ -272,7 +272,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
             var dialog = _dialogService.Show<DeleteConfirmDialog>(); ;
             var confirm = await dialog.Result;
             // Cancelling the dialog leaves every row untouched.
-            if (confirm.Cancelled)
+            if (confirm.Canceled)
             {
                 return;
             }

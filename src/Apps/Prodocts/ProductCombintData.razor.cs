@@ -1,5 +1,4 @@
 using BrabeTia.Models.Products;
-using BrabeTia.Services;
 using BootstrapBlazor.Components;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
@@ -9,8 +8,6 @@ using static MudBlazor.Icons;
 using static MudBlazor.Icons.Material;
 using static MudBlazor.Icons.Material.Filled;
 using System.ComponentModel.DataAnnotations;
-using BrabeTia.Models.Enums;
-using BootstrapBlazor.Extensions;
 
 namespace BrabeTia.Admin.Apps.Prodocts;
 [Authorize(Roles = "Admin")]

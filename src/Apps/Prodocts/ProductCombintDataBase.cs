@@ -1,9 +1,6 @@
 using BrabeTia.Models.Products;
 using MudBlazor;
-using static Program;
-using BrabeTia.Models.Settings;
 using System.Globalization;
-using BrabeTia.Common.Service.CultureJs;
 using BrabeTia.Models.WebSites;
 using BrabeTia.Models.Core;
 using MimeMapping;
@@ -30,8 +27,9 @@ namespace BrabeTia.Admin.Apps.Prodocts
         [Parameter]
         public Guid Id { get; set; } = Guid.Empty;
 
+        // "@" stands for an empty segment of the list's route, so 返回 builds a URL it matches.
         [Parameter]
-        public string SortLabel { get; set; } = "";
+        public string SortLabel { get; set; } = "@";
 
         [Parameter]
         public int CurrentPage { get; set; }
@@ -40,10 +38,10 @@ namespace BrabeTia.Admin.Apps.Prodocts
         public int SoryType { get; set; }
 
         [Parameter]
-        public string ClassId { get; set; }
+        public string ClassId { get; set; } = "@";
 
         [Parameter]
-        public string searchString { get; set; }
+        public string searchString { get; set; } = "@";
 
         protected List<BreadcrumbItem> items = new List<BreadcrumbItem>();
         protected bool success;
@@ -172,6 +170,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
                             LastUpdateBy = user.UserInfoId,
                             ProductGroupDesc = this.data.ProductGroupDesc,
                             ProductGroupName = this.data.ProductGroupName,
+                            BarCode = this.data.BarCode,
                             LastUpdateTime = DateTime.Now,
                             IsOnSale = this.data.IsOnSale,
                             IsNew = this.data.IsNew,
@@ -323,7 +322,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
 
         protected int ImageType { get; set; }
         protected MudTable<ProductGroupImage> tableImg;
-        protected async Task<TableData<ProductGroupImage>> ServerReloadImg(TableState state)
+        protected async Task<TableData<ProductGroupImage>> ServerReloadImg(TableState state, CancellationToken cancellationToken)
         {
             var query = _context.ProductGroupImage.Where(e => e.ImageType == ImageType)
             .Join(_context.ResourceImagesFiles,
@@ -573,7 +572,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
             };
 
             var dialog = await _dialogService.Show<FileDialog>("選擇圖片", parameters, options).Result;
-            if (!dialog.Cancelled)
+            if (!dialog.Canceled)
             {
                 var item = dialog.Data as Folders;
                 using var context = new BrabeTiaContext(_dbOptions);
@@ -618,6 +617,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
                     {
                         IsActive = true
                     });
+                    data.IsActive = true;
                 }
                 context.ProductGroup.Where(e => e.ProductGroupId == Id)
                     .Update(e => new ProductGroup
@@ -638,7 +638,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
                     fd.ProductNo = data.ProductGroupNo;
                     fd.CostQty = data.CostQty;
                     fd.CreatedTime = DateTime.Now;
-                    fd.CreatedBy = user.MemberId;
+                    fd.CreatedBy = user.UserInfoId;
                     context.ProductStock.Add(fd);
                 }
                 else
@@ -663,12 +663,16 @@ namespace BrabeTia.Admin.Apps.Prodocts
             }
         }
         /// <summary>
-        /// Throws if the bundle is not saved, because the key is read from the bundle row.
+        /// An unsaved bundle has no related products yet: the key is read from the bundle row.
         /// </summary>
-        protected async Task<TableData<ProductsRelated>> ServerReloadRelated(TableState state)
+        protected async Task<TableData<ProductsRelated>> ServerReloadRelated(TableState state, CancellationToken cancellationToken)
         {
             var data = _context.ProductGroup.Where(e => e.ProductGroupId == this.Id)
                     .FirstOrDefault();
+            if (data == null)
+            {
+                return new TableData<ProductsRelated>();
+            }
             return await _productService.GetProductsRelatedList
                 (data.ProductGroupKey, true).ToMudTableDataAsync(state);
         }

@@ -11,6 +11,7 @@ public class ResourceImagesFiles
     [Key]
     public Guid ResourceImagesFilesId { get; set; }
     public Guid ProductId { get; set; }
+    public Guid ProductGroupId { get; set; }
     public byte[] FileContent { get; set; }
     public string FileName { get; set; }
     public string Extenstion { get; set; }
