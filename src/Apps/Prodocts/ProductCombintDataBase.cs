@@ -27,9 +27,8 @@ namespace BrabeTia.Admin.Apps.Prodocts
         [Parameter]
         public Guid Id { get; set; } = Guid.Empty;
 
-        // "@" stands for an empty segment of the list's route, so 返回 builds a URL it matches.
         [Parameter]
-        public string SortLabel { get; set; } = "@";
+        public string SortLabel { get; set; } = "";
 
         [Parameter]
         public int CurrentPage { get; set; }
@@ -38,10 +37,10 @@ namespace BrabeTia.Admin.Apps.Prodocts
         public int SoryType { get; set; }
 
         [Parameter]
-        public string ClassId { get; set; } = "@";
+        public string ClassId { get; set; }
 
         [Parameter]
-        public string searchString { get; set; } = "@";
+        public string searchString { get; set; }
 
         protected List<BreadcrumbItem> items = new List<BreadcrumbItem>();
         protected bool success;
@@ -57,6 +56,10 @@ namespace BrabeTia.Admin.Apps.Prodocts
         protected ProductGroup data { get; set; } = new ProductGroup();
         protected override void OnInitialized()
         {
+            // "@" stands for an empty segment of the list's route, so 返回 builds a URL it matches.
+            SortLabel = string.IsNullOrEmpty(SortLabel) ? "@" : SortLabel;
+            searchString = string.IsNullOrEmpty(searchString) ? "@" : searchString;
+            ClassId = string.IsNullOrEmpty(ClassId) ? "@" : ClassId;
             Items = _optionsService.GetProductClassOptions(false, false,
          CultureInfo.CurrentCulture.LCID);
             // Only the first class link is read. A bundle is expected to have at most one.

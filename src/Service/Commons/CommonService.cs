@@ -18,6 +18,7 @@ public class CommonService
         [56] = ("產品項目", "/products"),
         [57] = ("產品組合", "/productcombint"),
         [58] = ("規格設定", "/productclass"),
+        [59] = ("產品管理橫幅設定", "/productbannermanagement"),
         [80] = ("全站設定", "/commonsetting"),
         [83] = ("活動/課程", "/activitysetting"),
         [85] = ("活動分類", "/options/ecatalog"),
