@@ -25,6 +25,8 @@ public class AdminHost
         var builder = WebApplication.CreateBuilder(args);
         Log.Logger = new LoggerConfiguration().ReadFrom.Configuration(builder.Configuration).WriteTo.Console().CreateLogger();
         builder.Host.UseSerilog();
+        // Serves the packages' _content files when run from the build output in any environment.
+        builder.WebHost.UseStaticWebAssets();
         ConfigureServices(builder.Services, builder.Configuration);
 
         var app = builder.Build();
