@@ -110,6 +110,13 @@ public class AdminFixture : IAsyncLifetime
         return host.FindComponent<T>();
     }
 
+    /// <summary>
+    /// Waits until no table of the page is loading, so that no query still runs on the page's
+    /// context when the test ends.
+    /// </summary>
+    public static void WaitForTables<T>(IRenderedComponent<T> page) where T : IComponent
+        => page.WaitForAssertion(() => Assert.Empty(page.FindAll("thead [role=progressbar]")));
+
     public BrabeTiaContext NewDb()
     {
         var options = new DbContextOptionsBuilder<BrabeTiaContext>().UseNpgsql(Configuration.GetConnectionString("BrabeTia")).Options;

@@ -112,5 +112,6 @@ public class CoreTests
             using var db = _fixture.NewDb();
             Assert.True(db.Users.AsNoTracking().Single(e => e.Id == staff.Id).CanLogin);
         });
+        AdminFixture.WaitForTables(page);
     }
 }
