@@ -24,6 +24,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
 using System.Web;
+using Z.EntityFramework.Plus;
 
 namespace BrabeTia.Admin.Controllers;
 
@@ -67,6 +68,10 @@ public class LineALController : Controller
                     {
                         context.UserLinkLine.Add(new UserLinkLine() { Nonce = nonce, UserId = user.UserInfoId });
                         await context.SaveChangesAsync();
+                    }
+                    else
+                    {
+                        context.UserLinkLine.Where(e => e.UserId == user.UserInfoId).Update(e => new UserLinkLine() { Nonce = nonce });
                     }
                     ViewData["linkToken"] = linkToken;
                     ViewData["nonce"] = HttpUtility.UrlEncode(nonce);
@@ -113,9 +118,13 @@ public class LineALController : Controller
                     context.UserLinkLine.Add(new UserLinkLine() { Nonce = nonce, UserId = check.UserInfoId });
                     await context.SaveChangesAsync();
                 }
+                else
+                {
+                    context.UserLinkLine.Where(e => e.UserId == check.UserInfoId).Update(e => new UserLinkLine() { Nonce = nonce });
+                }
             }
                 ViewData["linkToken"] = linkToken;
-            ViewData["nonce"] = nonce;
+            ViewData["nonce"] = HttpUtility.UrlEncode(nonce);
 
             return View();
         }

@@ -6,10 +6,8 @@ using Microsoft.AspNetCore.Authorization;
 using System.Threading.Tasks;
 using System.IdentityModel.Tokens.Jwt;
 using BrabeTia.Context;
-using BrabeTia.Migrations;
 using BrabeTia.Models.Others;
 using System.Security.Claims;
-using BrabeTia.Models.Core.Settings;
 using Microsoft.AspNetCore.Identity;
 using BrabeTia.Tools;
 using Microsoft.Extensions.Configuration;
@@ -23,7 +21,6 @@ namespace BrabeTia.Admin.Controllers.Api;
 [Produces("application/json")]
 [Route("api/[controller]")]
 [ApiController]
-[AllowAnonymous]
 public class ApiLoginController : ControllerBase
 {
     private readonly IConfiguration configuration;
@@ -103,7 +100,7 @@ public class ApiLoginController : ControllerBase
         }
     }
 
-    [Authorize]
+    [Authorize(AuthenticationSchemes = "Bearer")]
     [Route("/api/login/refreshtoken")]
     [HttpGet]
     public async Task<IActionResult> RefreshToken()
