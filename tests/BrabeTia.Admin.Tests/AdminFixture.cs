@@ -80,6 +80,9 @@ public class AdminFixture : IAsyncLifetime
         // server ones the program registers.
         var own = ctx.Services.ToList();
         AddServices(ctx.Services);
+        // BootstrapBlazor keeps the last CacheManager built in a static; sharing the web host's
+        // keeps a disposed test context from leaving the running host with a disposed cache.
+        ctx.Services.AddSingleton(Web.Services.GetRequiredService<BootstrapBlazor.Components.ICacheManager>());
         foreach (var descriptor in own)
         {
             ctx.Services.Add(descriptor);
