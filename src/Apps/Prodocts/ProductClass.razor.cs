@@ -1,8 +1,5 @@
 using BrabeTia.Common;
-using BrabeTia.DBContext;
 using BrabeTia.Models.Products;
-using BrabeTia.ModelsExtension.Sys;
-using BrabeTia.Shares.Services;
 using BrabeTia.Shares.Shared;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
@@ -14,7 +11,6 @@ using MudBlazor;
 using MudBlazor.Extensions;
 using Z.EntityFramework.Plus;
 using Color = MudBlazor.Color;
-using Float = MudBlazor.Float;
 
 namespace BrabeTia.Admin.Apps.Prodocts
 {
@@ -66,7 +62,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
                 tableBuilder.AddAttribute(13, "FixedHeader", false);
                 // Paging, sorting and filtering are all done on the server in ServerReload. The
                 // table only displays the page it receives.
-                tableBuilder.AddAttribute(14, "ServerData", new Func<TableState, Task<TableData<BrabeTia.Models.Products.ProductClass>>>(ServerReload));
+                tableBuilder.AddAttribute(14, "ServerData", new Func<TableState, CancellationToken, Task<TableData<BrabeTia.Models.Products.ProductClass>>>(ServerReload));
                 tableBuilder.AddAttribute(15, "RowsPerPage", _settingService.GetSetting().RowsPerPage);
                 tableBuilder.AddAttribute(16, "SelectedItems", selectedItems1);
                 // The callback replaces the whole set with the table's selection, so any change
@@ -193,8 +189,8 @@ namespace BrabeTia.Admin.Apps.Prodocts
                 // The switch is read-only and only shows IsActive. Activation is changed from the
                 // detail page.
                 content.AddAttribute(21, "ReadOnly", true);
-                content.AddAttribute(22, "Checked", context.IsActive);
-                content.AddAttribute(23, "CheckedChanged", EventCallback.Factory.Create<bool>(this, value => context.IsActive = value));
+                content.AddAttribute(22, "Value", context.IsActive);
+                content.AddAttribute(23, "ValueChanged", EventCallback.Factory.Create<bool>(this, value => context.IsActive = value));
                 content.CloseComponent();
             }));
             builder.CloseComponent();
@@ -241,6 +237,8 @@ namespace BrabeTia.Admin.Apps.Prodocts
 
         protected override void OnInitialized()
         {
+            // The router leaves ParaentId null on /productclass; that is the top level.
+            ParaentId ??= Guid.Empty.ToString();
             // Guid.Parse throws on a route value that is not a GUID. ServerReload uses TryParse
             // for the same value.
             if (!string.IsNullOrEmpty(ParaentId) && ParaentId != Guid.Empty.ToString())
@@ -270,7 +268,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
 
         //------------------
 
-        private async Task<TableData<BrabeTia.Models.Products.ProductClass>> ServerReload(TableState state)
+        private async Task<TableData<BrabeTia.Models.Products.ProductClass>> ServerReload(TableState state, CancellationToken cancellationToken)
         {
             // Rows start ordered by SortBy. A header sort is applied after this ordering, and with
             // no sort label the SortBy order is kept.
@@ -341,7 +339,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
                 // asked to confirm a delete that would be refused.
                 var dialog = _dialogService.Show<BrabeTia.Shares.Shared.DeleteConfirmDialog>(); //開啟提示是否刪除
                 var result = await dialog.Result;
-                if (result.Cancelled)
+                if (result.Canceled)
                     return;
 
                 // Both deletes are set-based (Z.EntityFramework.Plus) and run against the database
@@ -367,7 +365,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
         {
             var dialog = _dialogService.Show<BrabeTia.Shares.Shared.CopyCultureDialog>();
             var result = await dialog.Result;
-            if (!result.Cancelled)
+            if (!result.Canceled)
             {
                 // The cast gives null if the dialog returns something other than a CultureInfo,
                 // and the service then receives null.

@@ -1,8 +1,5 @@
 using BrabeTia.Context;
-using BrabeTia.Core.Services;
-using BrabeTia.Core.Services.Interface;
 using BrabeTia.Models.Products;
-using BrabeTia.Shares.Component;
 using BootstrapBlazor.Components;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
@@ -123,8 +120,8 @@ namespace BrabeTia.Admin.Apps.Prodocts
             fields.AddMarkupContent(32, "\n                ");
             fields.OpenComponent<MudSwitch<bool>>(33);
             fields.AddAttribute(34, "Color", MudBlazor.Color.Primary);
-            fields.AddAttribute(35, "Checked", data.IsActive);
-            fields.AddAttribute(36, "CheckedChanged", EventCallback.Factory.Create<bool>(this, value => data.IsActive = value));
+            fields.AddAttribute(35, "Value", data.IsActive);
+            fields.AddAttribute(36, "ValueChanged", EventCallback.Factory.Create<bool>(this, value => data.IsActive = value));
             fields.AddAttribute(37, "ChildContent", (RenderFragment)(switchText => switchText.AddMarkupContent(38, "是否啟用")));
             fields.CloseComponent();
             fields.AddMarkupContent(39, "\n                <br>\n                ");

@@ -34,11 +34,10 @@ namespace BrabeTia.Admin.Apps.Prodocts
         private void OnSearch(string text)
         {
             searchString = text;
-            // An empty search reloads the full list, because earlier filters replaced data and
+            // Every search starts from the full list, because earlier filters replaced data and
             // cannot be undone in memory.
-            if (string.IsNullOrEmpty(text)) { getInitData(); return; }
-            // Filtering narrows the list already shown, so typing "ab" then "abc" narrows twice
-            // rather than querying again.
+            getInitData();
+            if (string.IsNullOrEmpty(text)) { return; }
             data = data.Where(e => e.ProductTagName.Contains(searchString) && e.LCID == System.Globalization.CultureInfo.CurrentCulture.LCID).ToList();
         }
         //新增
@@ -128,7 +127,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
         private async Task Delete(BrabeTia.Models.Products.ProductTag data)
         {
             var result = await _dialogService.Show<DeleteConfirmDialog>().Result;
-            if (result.Cancelled)
+            if (result.Canceled)
             {
                 return;
             }

@@ -1,12 +1,8 @@
-using BrabeTia.Admin.Shares.Shared;
 using BrabeTia.Context;
 using BrabeTia.Models;
 using BrabeTia.Models.Core;
 using BrabeTia.Models.Products;
-using BrabeTia.Models.Products.ViewModel;
-using BrabeTia.Shares.Components.FileUpload;
 using BrabeTia.Shares.Shared;
-using BrabeTia.Shares.ViewModel;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.Components.Rendering;
@@ -19,7 +15,6 @@ using System.Threading.Tasks;
 
 using MudBlazor;
 using Microsoft.AspNetCore.Authorization;
-using BrabeTia.Admin.Shares.Dialog;
 using Z.EntityFramework.Plus;
 
 namespace BrabeTia.Admin.Apps.Prodocts
@@ -178,13 +173,12 @@ namespace BrabeTia.Admin.Apps.Prodocts
         private void OnSearch(string text)
         {
             searchString = text;
-            if (string.IsNullOrEmpty(text))
             {
-                // An empty search reloads the current category from the database, which drops any
+                // Every search reloads the current category from the database, which drops any
                 // filter from an earlier search and any unsaved rows.
                 data = _context.Spec.AsNoTracking().Where(e => e.ProductClassKey == productclasskey).ToList();
             }
-            else
+            if (!string.IsNullOrEmpty(text))
                 data = data.Where(e =>
                                                  e.SpecName != null && e.SpecName.Contains(searchString)).ToList();
         }

@@ -7,4 +7,7 @@ public class AppSetting
 {
     /// <summary>The site's address, ending in "/".</summary>
     public string domain { get; set; }
+
+    /// <summary>Rows per page of the back-office tables.</summary>
+    public int RowsPerPage { get; set; } = 10;
 }

@@ -36,4 +36,20 @@ public class CommonService
         }
         return items;
     }
+
+    /// <summary>
+    /// The breadcrumb trail of a menu entry of RouteInit: home, then the entry's parents and the
+    /// entry itself.
+    /// </summary>
+    public List<BreadcrumbItem> GetBreadcrumbItemRe(int programId)
+    {
+        var programs = Admin.RouteInit.GetPrograms();
+        var trail = new List<BreadcrumbItem>();
+        for (var program = programs.Find(e => e.ProgramId == programId); program != null; program = programs.Find(e => e.ProgramId == program.PProgramId))
+        {
+            trail.Insert(0, new BreadcrumbItem(program.ProgramName, program.ProgramUrl, string.IsNullOrEmpty(program.ProgramUrl)));
+        }
+        trail.Insert(0, new BreadcrumbItem("首頁", "/"));
+        return trail;
+    }
 }
