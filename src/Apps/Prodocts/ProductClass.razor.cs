@@ -272,7 +272,9 @@ namespace BrabeTia.Admin.Apps.Prodocts
         {
             // Rows start ordered by SortBy. A header sort is applied after this ordering, and with
             // no sort label the SortBy order is kept.
-            IQueryable<BrabeTia.Models.Products.ProductClass> query = _context.ProductClass.OrderBy(e => e.SortBy);
+            // Its own context: the rows query the shared one while they render during this load.
+            using var context = _dbContextFactory.CreateDbContext();
+            IQueryable<BrabeTia.Models.Products.ProductClass> query = context.ProductClass.OrderBy(e => e.SortBy);
 
             // An unparseable ParaentId skips the parent filter, and categories from every level
             // are then listed. Guid.Empty passes parsing and filters to categories whose ParaentId
