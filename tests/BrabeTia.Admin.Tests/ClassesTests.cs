@@ -60,6 +60,11 @@ public class ClassesTests
 
     static void Search(IRenderedComponent<IComponent> page, string text)
     {
+        // A server-side table first waits for its first load, which would land after the search's.
+        if (page.Instance is Apps.Prodocts.ProductClass)
+        {
+            page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll("tbody tr")));
+        }
         var input = page.Find(".mud-table-toolbar input");
         input.Input(text);
         input.Change(text);
@@ -212,5 +217,109 @@ public class ClassesTests
         using var check = _fixture.NewDb();
         var copy = check.ProductClass.AsNoTracking().Single(e => e.ProductClassName == token && e.ProductClassId != data.ProductClassId);
         Assert.Equal((1033, Guid.Empty), (copy.LCID, copy.ParaentId.Value));
+    }
+
+    SpecEntity AddSpec(ProductClassEntity data, string name)
+    {
+        using var db = _fixture.NewDb();
+        var spec = new SpecEntity { SpecId = Guid.NewGuid(), SpecName = name, ProductClassKey = data.ProductClassKey, ProductClassId = data.ProductClassId, CreatedTime = DateTime.Now.AddDays(-1) };
+        db.Spec.Add(spec);
+        db.SaveChanges();
+        return spec;
+    }
+
+    TagEntity AddTag(string name, int? lcid = null)
+    {
+        using var db = _fixture.NewDb();
+        var tag = new TagEntity { ProductTagName = name, LCID = lcid ?? CultureInfo.CurrentCulture.LCID };
+        db.ProductTag.Add(tag);
+        db.SaveChanges();
+        return tag;
+    }
+
+    /// <summary>Clicks the row to edit it, types the name and commits the edit.</summary>
+    static void EditRow(IRenderedComponent<IComponent> page, string oldName, string newName)
+    {
+        page.WaitForAssertion(() => page.FindAll("tbody tr").Single(e => e.TextContent.Trim() == oldName).Click());
+        page.Find("tbody tr input").Change(newName);
+        page.Find("tbody tr td:last-child button").Click();
+    }
+
+    static void DeleteRow(IRenderedComponent<IComponent> page, IRenderedComponent<IComponent> host, string name, string yes)
+    {
+        page.FindAll("tbody tr").Single(e => e.TextContent.Trim() == name).QuerySelector("button").Click();
+        host.WaitForAssertion(() => host.FindAll(".mud-dialog button").Single(e => e.TextContent.Trim() == yes).Click());
+    }
+
+    [Fact]
+    public async Task Spec_lists_adds_renames_and_deletes_the_spec_names_of_a_category()
+    {
+        var data = AddClass(NewName("規"));
+        var old = AddSpec(data, NewName("顏色"));
+        var other = AddSpec(AddClass(NewName("別")), NewName("尺寸"));
+        var added = NewName("材質");
+        var renamed = NewName("色");
+        await using var ctx = _fixture.CreateContext();
+        var (page, _) = Render<Apps.Prodocts.Spec>(ctx, ("productclasskey", data.ProductClassKey));
+        Assert.Equal(old.SpecName, page.Find("tbody tr").TextContent.Trim());
+
+        page.Find(".mud-table-toolbar button").Click();
+        EditRow(page, "", added);
+        page.WaitForAssertion(() => Assert.Equal(data.ProductClassId, _fixture.NewDb().Spec.Single(e => e.SpecName == added && e.ProductClassKey == data.ProductClassKey).ProductClassId));
+
+        var (again, host) = Render<Apps.Prodocts.Spec>(ctx, ("productclasskey", data.ProductClassKey));
+        EditRow(again, old.SpecName, renamed);
+        again.WaitForAssertion(() => Assert.Equal(renamed, _fixture.NewDb().Spec.Single(e => e.SpecKey == old.SpecKey).SpecName));
+        DeleteRow(again, host, renamed, "是");
+        again.WaitForAssertion(() => Assert.Equal(added, again.Find("tbody tr").TextContent.Trim()));
+        using var check = _fixture.NewDb();
+        Assert.False(check.Spec.Any(e => e.SpecKey == old.SpecKey));
+        Assert.True(check.Spec.Any(e => e.SpecKey == other.SpecKey));
+    }
+
+    [Fact]
+    public async Task ProductTag_lists_adds_renames_and_deletes_the_tags_of_the_language()
+    {
+        var tag = AddTag(NewName("標籤"));
+        var foreign = AddTag(NewName("tag"), 1041);
+        var added = NewName("新標籤");
+        var renamed = NewName("改名");
+        await using var ctx = _fixture.CreateContext();
+        var (page, _) = Render<Apps.Prodocts.ProductTag>(ctx);
+        Assert.Contains(page.FindAll("tbody tr"), e => e.TextContent.Trim() == tag.ProductTagName);
+        Assert.DoesNotContain(page.FindAll("tbody tr"), e => e.TextContent.Trim() == foreign.ProductTagName);
+
+        page.Find(".mud-table-toolbar button").Click();
+        EditRow(page, "", added);
+        page.WaitForAssertion(() => Assert.Equal(CultureInfo.CurrentCulture.LCID, _fixture.NewDb().ProductTag.Single(e => e.ProductTagName == added).LCID));
+
+        var (again, host) = Render<Apps.Prodocts.ProductTag>(ctx);
+        EditRow(again, tag.ProductTagName, renamed);
+        again.WaitForAssertion(() => Assert.Equal(renamed, _fixture.NewDb().ProductTag.Single(e => e.ProductTagKey == tag.ProductTagKey).ProductTagName));
+        DeleteRow(again, host, renamed, "確定");
+        again.WaitForAssertion(() => Assert.DoesNotContain(again.FindAll("tbody tr"), e => e.TextContent.Trim() == renamed));
+        Assert.False(_fixture.NewDb().ProductTag.Any(e => e.ProductTagKey == tag.ProductTagKey));
+    }
+
+    [Fact]
+    public async Task Spec_and_ProductTag_search_each_term_in_the_whole_list()
+    {
+        var data = AddClass(NewName("搜"));
+        var red = AddSpec(data, NewName("紅"));
+        var blue = AddSpec(data, NewName("藍"));
+        var first = AddTag(NewName("甲"));
+        var second = AddTag(NewName("乙"));
+        await using var ctx = _fixture.CreateContext();
+        var (spec, _) = Render<Apps.Prodocts.Spec>(ctx, ("productclasskey", data.ProductClassKey));
+        var (tags, _) = Render<Apps.Prodocts.ProductTag>(ctx);
+
+        foreach (var (page, names) in new (IRenderedComponent<IComponent>, string[])[] { (spec, new[] { red.SpecName, blue.SpecName }), (tags, new[] { first.ProductTagName, second.ProductTagName }) })
+        {
+            foreach (var name in names)
+            {
+                Search(page, name);
+                page.WaitForAssertion(() => Assert.Equal(name, Assert.Single(page.FindAll("tbody tr")).TextContent.Trim()));
+            }
+        }
     }
 }

@@ -163,9 +163,9 @@ namespace BrabeTia.Admin.Apps.Prodocts
         protected override void OnInitialized()
         {
             
-            // The first load shows only this category's specs, newest first, and these entities
-            // are tracked by the shared context.
-            data = _context.Spec.Where(e => e.ProductClassKey == productclasskey).OrderByDescending(e => e.CreatedTime).ToList();
+            // The first load shows only this category's specs, newest first. They are not
+            // tracked: Delete's SaveChangesAsync would write their abandoned inline edits.
+            data = _context.Spec.AsNoTracking().Where(e => e.ProductClassKey == productclasskey).OrderByDescending(e => e.CreatedTime).ToList();
             items = _commonService.GetBreadcrumbItem(58);
 
         }
