@@ -6,15 +6,11 @@ namespace MimeMapping;
 
 public static class MimeUtility
 {
-    /// <summary>Returned when the extension is unknown.</summary>
-    public const string UnknownMimeType = "application/octet-stream";
-
     private static readonly FileExtensionContentTypeProvider Provider = new();
 
     /// <summary>Content type for the file name's extension, or application/octet-stream.</summary>
     public static string GetMimeMapping(string fileName)
     {
-        ArgumentNullException.ThrowIfNull(fileName);
-        return Provider.TryGetContentType(fileName, out var contentType) ? contentType : UnknownMimeType;
+        return Provider.TryGetContentType(fileName, out var contentType) ? contentType : "application/octet-stream";
     }
 }

@@ -18,22 +18,12 @@ public static class BatchExtensions
             m.IsGenericMethodDefinition &&
             m.GetParameters() is { Length: 2 } p && p[1].ParameterType.IsGenericParameter);
 
-    // UpdateSettersBuilder<T>.SetProperty<TProperty>(Expression<Func<T, TProperty>>, Expression<Func<T, TProperty>>)
-    private static MethodInfo ExpressionSetter<T>() =>
-        typeof(UpdateSettersBuilder<T>).GetMethods().Single(m =>
-            m.Name == nameof(UpdateSettersBuilder<T>.SetProperty) &&
-            m.IsGenericMethodDefinition &&
-            m.GetParameters() is { Length: 2 } p && !p[1].ParameterType.IsGenericParameter);
-
     /// <summary>
     /// Updates every row matched by <paramref name="query"/> with the members assigned in
     /// <paramref name="updateFactory"/> (<c>e => new T { A = x, B = y }</c>). Returns the row count.
     /// </summary>
     public static int Update<T>(this IQueryable<T> query, Expression<Func<T, T>> updateFactory) where T : class
     {
-        ArgumentNullException.ThrowIfNull(query);
-        ArgumentNullException.ThrowIfNull(updateFactory);
-
         IReadOnlyList<MemberBinding> bindings = updateFactory.Body switch
         {
             MemberInitExpression init => init.Bindings,
@@ -43,7 +33,6 @@ public static class BatchExtensions
         if (bindings.Count == 0)
             return 0;
 
-        var row = updateFactory.Parameters[0];
         var setters = new List<(MethodInfo Method, object[] Args)>();
         foreach (var binding in bindings)
         {
@@ -55,18 +44,10 @@ public static class BatchExtensions
             var memberType = member.Type;
             var property = Expression.Lambda(typeof(Func<,>).MakeGenericType(typeof(T), memberType), member, target);
 
-            if (UsesParameter(assign.Expression, row))
-            {
-                // Value depends on the row itself (e.g. e.Count + 1): let EF translate it to SQL.
-                var value = Expression.Lambda(typeof(Func<,>).MakeGenericType(typeof(T), memberType), assign.Expression, row);
-                setters.Add((ExpressionSetter<T>().MakeGenericMethod(memberType), new object[] { property, value }));
-            }
-            else
-            {
-                // Value is a captured local or constant: evaluate it here and send it as a parameter.
-                var value = Expression.Lambda<Func<object>>(Expression.Convert(assign.Expression, typeof(object))).Compile()();
-                setters.Add((ValueSetter<T>().MakeGenericMethod(memberType), new[] { property, value }));
-            }
+            // The callers assign captured locals and constants only: evaluate each value here and
+            // send it as a parameter.
+            var value = Expression.Lambda<Func<object>>(Expression.Convert(assign.Expression, typeof(object))).Compile()();
+            setters.Add((ValueSetter<T>().MakeGenericMethod(memberType), new[] { property, value }));
         }
 
         return query.ExecuteUpdate(builder =>
@@ -79,26 +60,6 @@ public static class BatchExtensions
     /// <summary>Deletes every row matched by <paramref name="query"/>. Returns the row count.</summary>
     public static int Delete<T>(this IQueryable<T> query) where T : class
     {
-        ArgumentNullException.ThrowIfNull(query);
         return query.ExecuteDelete();
-    }
-
-    private static bool UsesParameter(Expression expression, ParameterExpression parameter)
-    {
-        var finder = new ParameterFinder(parameter);
-        finder.Visit(expression);
-        return finder.Found;
-    }
-
-    private sealed class ParameterFinder(ParameterExpression parameter) : ExpressionVisitor
-    {
-        public bool Found { get; private set; }
-
-        protected override Expression VisitParameter(ParameterExpression node)
-        {
-            if (node == parameter)
-                Found = true;
-            return node;
-        }
     }
 }
