@@ -60,7 +60,7 @@ public class ClassesTests
 
     static void Search(IRenderedComponent<IComponent> page, string text)
     {
-        // A server-side table first waits for its first load, which would land after the search's.
+        // The category table's first load would otherwise land after the search's load.
         if (page.Instance is Apps.Prodocts.ProductClass)
         {
             page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll("tbody tr")));
@@ -207,7 +207,8 @@ public class ClassesTests
 
         page.Find("tbody tr input.mud-checkbox-input").Change(true);
         page.WaitForAssertion(() => page.FindAll("button").Single(e => e.TextContent.Trim() == "複製").Click());
-        var culture = host.WaitForElement(".mud-dialog") is { } ? host.FindComponent<MudSelect<string>>() : null;
+        host.WaitForElement(".mud-dialog");
+        var culture = host.FindComponent<MudSelect<string>>();
         await host.InvokeAsync(() => culture.Instance.ValueChanged.InvokeAsync("en-US"));
         host.FindAll(".mud-dialog button").Single(e => e.TextContent.Trim() == "確定").Click();
         host.WaitForAssertion(() => Assert.Contains("已複製 1 筆分類", host.Markup));
