@@ -87,7 +87,7 @@ public static class Utility
     private static readonly JsonSerializerOptions JsonOptions = new() { PropertyNameCaseInsensitive = true };
 
     /// <summary>Parses a LINE webhook JSON body (empty events for an empty body).</summary>
-    public static ReceivedMessage Parsing(string json)
+    internal static ReceivedMessage Parsing(string json)
     {
         if (string.IsNullOrWhiteSpace(json))
             return new ReceivedMessage();
