@@ -9,6 +9,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
+using ProductClass = BrabeTia.Models.Products.ProductClass;
 
 namespace BrabeTia.Admin.Tests;
 

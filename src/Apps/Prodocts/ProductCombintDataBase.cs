@@ -93,7 +93,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
             items = _commonService.GetBreadcrumbItem(57);
             base.OnInitialized();
         }
-        protected ProductClass classdata { get; set; }
+        protected BrabeTia.Models.Products.ProductClass classdata { get; set; }
 
         protected async Task TabChange(int i)
         {
