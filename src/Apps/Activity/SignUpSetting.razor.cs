@@ -1,5 +1,4 @@
 using BrabeTia.Models.Core;
-using BrabeTia.Services;
 using BrabeTia.Shares.Shared;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;

@@ -5,16 +5,10 @@ using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using MudBlazor;
-using BrabeTia.Admin.Apps.Admin.Models;
 using BrabeTia.Shares.Shared;
-using BrabeTia.Models.Core.Enums;
-using BrabeTia.Services.Interface;
 using System.Collections.Generic;
-using BrabeTia.Models.Core.Static;
-using BrabeTia.Models.Core.Connections;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.Components.Authorization;
-using BrabeTia.Admin.Apps.Setting.Model;
 
 namespace BrabeTia.Admin.Apps.Admin
 {

@@ -23,6 +23,16 @@ public class SettingService
 
     public AppSetting GetSetting() => Load(() => new AppSetting { domain = _configuration["Site:Domain"] });
 
+    public Task<bool> SaveSetting(AppSetting data) => Task.FromResult(Save(data));
+
+    public LineNotifySetting GetLineNotifySettings() => Load(() => new LineNotifySetting());
+
+    public Task<bool> SaveLineNotifySetting(LineNotifySetting data) => Task.FromResult(Save(data));
+
+    public SignUpSetting GetSignUpSetting() => Load(() => new SignUpSetting());
+
+    public Task<bool> SaveSignUpSetting(SignUpSetting data) => Task.FromResult(Save(data));
+
     public LineSetting GetLineSetting() => new LineSetting
     {
         Token = _configuration["Line:ChannelAccessToken"],
@@ -55,6 +65,8 @@ public class SettingService
         {
             row.SettingValue = json;
         }
-        return context.SaveChanges() > 0;
+        // A save of unchanged values writes nothing and still succeeds.
+        context.SaveChanges();
+        return true;
     }
 }

@@ -10,12 +10,13 @@ namespace BrabeTia.Admin.Apps.Admin.ContentSetting
 {
     [Layout(typeof(MainLayout))]
     [Route("/bk/contentsetting")]
+    [Route("/contentsetting")]
     [Authorize(Roles = "Admin")]
     public partial class ReportContent
     {
         private MudTable<BrabeTia.Models.Core.ReportContent> table { get; set; }
 
-        private async Task<TableData<BrabeTia.Models.Core.ReportContent>> ServerReload(TableState state)
+        private async Task<TableData<BrabeTia.Models.Core.ReportContent>> ServerReload(TableState state, CancellationToken token)
         {
             var data = _context.ReportContent.Select(a => a).AsQueryable();
             if (!string.IsNullOrEmpty(searchString))

@@ -1,8 +1,3 @@
-using BrabeTia.Admin.Context;
-using BrabeTia.Admin.Models;
-using BrabeTia.Admin.Shared;
-using BrabeTia.Admin.Shared.Shared;
-using BrabeTia.Admin.Shares.Common.services;
 using BrabeTia.Context;
 using BrabeTia.Models;
 using BrabeTia.Models.Core;
@@ -24,6 +19,7 @@ namespace BrabeTia.Admin.Apps.Admin.ContentSetting
     /// The guid constraint means a non-guid id does not match this route at all.
     /// </summary>
     [Route("/bk/contentsetting/data/{id:guid}")]
+    [Route("/contentsetting/data/{id:guid}")]
     [Authorize(Roles = "Admin")]
     [Layout(typeof(MainLayout))]
     public class ReportContentData : BaseComponent
@@ -35,7 +31,7 @@ namespace BrabeTia.Admin.Apps.Admin.ContentSetting
         private MudForm form = new MudForm();
         private bool success;
         private string[] errors = Array.Empty<string>();
-        protected ReportContent data { get; set; } = new();
+        protected BrabeTia.Models.Core.ReportContent data { get; set; } = new();
 
         /// <summary>
         /// The render tree is built by hand. Sequence numbers must stay fixed literals per position
@@ -182,7 +178,7 @@ namespace BrabeTia.Admin.Apps.Admin.ContentSetting
             data = _context.ReportContent.Where(e => e.ReportContentId == Id).FirstOrDefault();
             if (data is null)
             {
-                data = new ReportContent { ReportContentId= Id };
+                data = new BrabeTia.Models.Core.ReportContent { ReportContentId= Id };
             }
             items = _commonService.GetBreadcrumbItem(52);
             base.OnInitialized();
@@ -209,7 +205,7 @@ namespace BrabeTia.Admin.Apps.Admin.ContentSetting
                 // come from the update that follows.
                 if (_db.ReportContent.AsNoTracking().Where(e => e.ReportContentId == Id).FirstOrDefault() is null)
                 {
-                    var s = new ReportContent
+                    var s = new BrabeTia.Models.Core.ReportContent
                     {
                         ReportContentId = Id,
                         ReportContentName = data.ReportContentName,
@@ -224,7 +220,7 @@ namespace BrabeTia.Admin.Apps.Admin.ContentSetting
                 // statement and does not go through the change tracker. It rewrites name, sort
                 // order, description and the last-update fields on every save, including the first
                 // one.
-                _db.ReportContent.Where(e => e.ReportContentId == Id).Update(e => new ReportContent
+                _db.ReportContent.Where(e => e.ReportContentId == Id).Update(e => new BrabeTia.Models.Core.ReportContent
                 {
                     ReportContentId = Id,
                     ReportContentName = data.ReportContentName,
