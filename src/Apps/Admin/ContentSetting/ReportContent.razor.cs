@@ -2,6 +2,7 @@ using BrabeTia.Shares.Shared;
 using MudBlazor;
 using Microsoft.AspNetCore.Components;
 using BrabeTia.Exts;
+using Microsoft.EntityFrameworkCore;
 using Serilog;
 using Microsoft.AspNetCore.Authorization;
 using Z.EntityFramework.Plus;
@@ -18,7 +19,7 @@ namespace BrabeTia.Admin.Apps.Admin.ContentSetting
 
         private async Task<TableData<BrabeTia.Models.Core.ReportContent>> ServerReload(TableState state, CancellationToken token)
         {
-            var data = _context.ReportContent.Select(a => a).AsQueryable();
+            var data = _context.ReportContent.AsNoTracking().Select(a => a).AsQueryable();
             if (!string.IsNullOrEmpty(searchString))
             {
                 data = data.Where(e => e.ReportContentName.Contains(searchString));

@@ -175,7 +175,7 @@ namespace BrabeTia.Admin.Apps.Admin.ContentSetting
         {
             // When no row matches, the new entity keeps the route Id. Save then creates the row
             // under that same key.
-            data = _context.ReportContent.Where(e => e.ReportContentId == Id).FirstOrDefault();
+            data = _context.ReportContent.AsNoTracking().Where(e => e.ReportContentId == Id).FirstOrDefault();
             if (data is null)
             {
                 data = new BrabeTia.Models.Core.ReportContent { ReportContentId= Id };
