@@ -81,7 +81,7 @@ namespace BrabeTia.Admin.Apps.Activity
 
                 container.OpenComponent<MudTable<Models.SignUp.Activity>>(15);
                 container.AddAttribute(16, "CurrentPage", CurrentPage);
-                container.AddAttribute(17, "ServerData", new Func<TableState, Task<TableData<Models.SignUp.Activity>>>(ServerReload));
+                container.AddAttribute(17, "ServerData", new Func<TableState, CancellationToken, Task<TableData<Models.SignUp.Activity>>>(ServerReload));
                 container.AddAttribute(18, "Dense", false);
                 container.AddAttribute(19, "Hover", true);
                 // Rows per page comes from the shared settings service each time the page renders.
@@ -130,7 +130,7 @@ namespace BrabeTia.Admin.Apps.Activity
                     header.AddAttribute(47, "ChildContent", (RenderFragment)(th =>
                     {
                         th.OpenComponent<MudTableSortLabel<Models.SignUp.Activity>>(48);
-                        th.AddAttribute(49, "SortLabel", "LastUpdatedTime");
+                        th.AddAttribute(49, "SortLabel", "LastUpdateTime");
                         th.AddAttribute(50, "ChildContent", (RenderFragment)(label => label.AddMarkupContent(51, "最後更新")));
                         th.CloseComponent();
                     }));
@@ -211,7 +211,7 @@ namespace BrabeTia.Admin.Apps.Activity
             builder.CloseComponent();
         }
 
-        private async Task<TableData<Models.SignUp.Activity>> ServerReload(TableState state)
+        private async Task<TableData<Models.SignUp.Activity>> ServerReload(TableState state, CancellationToken token)
         {
             // Only activities for the current culture's LCID are listed; AsNoTracking keeps the
             // read-only list out of the context's tracker.
@@ -295,7 +295,7 @@ namespace BrabeTia.Admin.Apps.Activity
 
             var result = await DialogResult.Result;
             // Cancelling the confirmation dialog leaves the data untouched and skips the reload.
-            if (result!.Cancelled)
+            if (result!.Canceled)
             {
                 return;
             }

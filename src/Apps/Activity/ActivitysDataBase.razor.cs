@@ -200,9 +200,10 @@ namespace BrabeTia.Admin.Apps.Activity
         protected MudTable<ActivityCharge> table;
         protected ActivityCharge selectedData;
 
-        protected async Task<TableData<ActivityCharge>> ServerReload(TableState state)
+        protected async Task<TableData<ActivityCharge>> ServerReload(TableState state, CancellationToken token)
         {
-            return await _context.ActivityCharge.AsQueryable().ToMudTableDataAsync(state);
+            var key = _context.Activity.Where(e => e.ActivityId == Id).Select(e => e.ActivityKey).FirstOrDefault();
+            return await _context.ActivityCharge.Where(e => e.ActivityKey == key).AsQueryable().ToMudTableDataAsync(state);
         }
 
         protected void Delete(ActivityCharge data)
@@ -275,7 +276,7 @@ namespace BrabeTia.Admin.Apps.Activity
         protected MudTable<ActivityImage> imgtable;
         protected ActivityImage selectedImgData;
 
-        protected async Task<TableData<ActivityImage>> ImageServerReload(TableState state)
+        protected async Task<TableData<ActivityImage>> ImageServerReload(TableState state, CancellationToken token)
         {
 
             // This is an inner join, so only image links with a matching file row are listed. Alt,
@@ -325,7 +326,7 @@ namespace BrabeTia.Admin.Apps.Activity
             parameters["IsMultiSelect"] = false;
             var dialog = await _dialogService.Show<BrabeTia.Shares.Shared.FileDialog>($"選擇圖片", parameters
                 , new DialogOptions() { CloseButton = true }).Result;
-            if (!dialog.Cancelled)
+            if (!dialog.Canceled)
             {
                 Folders? FoldersList = dialog.Data as Folders;
 

@@ -67,7 +67,7 @@ namespace BrabeTia.Admin.Apps.Activity
                 container.OpenComponent<MudTable<ActivitySetting>>(14);
                 // The page number from the route sets the table's starting page.
                 container.AddAttribute(15, "CurrentPage", CurrentPage);
-                container.AddAttribute(16, "ServerData", new Func<TableState, Task<TableData<ActivitySetting>>>(ServerReload));
+                container.AddAttribute(16, "ServerData", new Func<TableState, CancellationToken, Task<TableData<ActivitySetting>>>(ServerReload));
                 container.AddAttribute(17, "Dense", false);
                 container.AddAttribute(18, "Hover", true);
                 container.AddAttribute(19, "ToolBarContent", (RenderFragment)(toolBar => { }));
@@ -78,10 +78,10 @@ namespace BrabeTia.Admin.Apps.Activity
                 container.AddAttribute(22, "HeaderContent", (RenderFragment)(header =>
                 {
                     AddSortHeader(header, 23, "ActivitySettingName", "名稱");
-                    // The period column sorts by the label "Phone", not by the activity dates.
-                    AddSortHeader(header, 28, "Phone", "活動起訖");
+                    // The period column sorts by the start date.
+                    AddSortHeader(header, 28, "ActivitySDate", "活動起訖");
                     AddSortHeader(header, 33, "CreatedTime", "建立時間");
-                    AddSortHeader(header, 38, "LastUpdatedTime", "最後更新");
+                    AddSortHeader(header, 38, "LastUpdateTime", "最後更新");
                     header.OpenComponent<MudTh>(43);
                     header.AddAttribute(44, "ChildContent", (RenderFragment)(th =>
                     {
@@ -194,7 +194,7 @@ namespace BrabeTia.Admin.Apps.Activity
             builder.CloseComponent();
         }
 
-        private async Task<TableData<BrabeTia.Models.SignUp.ActivitySetting>> ServerReload(TableState state)
+        private async Task<TableData<BrabeTia.Models.SignUp.ActivitySetting>> ServerReload(TableState state, CancellationToken token)
         {
             var data = _context.ActivitySetting
                     .Select(a => a)

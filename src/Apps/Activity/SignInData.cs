@@ -1,9 +1,8 @@
 using BrabeTia.Context;
-using BrabeTia.Models.File;
+using BrabeTia.Exts;
 using BrabeTia.Models.Core;
 using BrabeTia.Models.SignUp;
 using BrabeTia.Models.WebSites;
-using BrabeTia.Services.BaseService;
 using BrabeTia.Shares.Shared;
 using Z.EntityFramework.Plus;
 using Microsoft.AspNetCore.Authorization;
@@ -98,7 +97,7 @@ namespace BrabeTia.Admin.Apps.Activity
                                 contentBuilder.AddAttribute(26, "class", "col-12");
 
                                 contentBuilder.OpenComponent<MudTable<SignUpDetail>>(27);
-                                contentBuilder.AddAttribute(28, "ServerData", new Func<TableState, Task<TableData<SignUpDetail>>>(ServerReload));
+                                contentBuilder.AddAttribute(28, "ServerData", new Func<TableState, CancellationToken, Task<TableData<SignUpDetail>>>(ServerReload));
                                 contentBuilder.AddAttribute(29, "Dense", false);
                                 contentBuilder.AddAttribute(30, "FixedHeader", true);
                                 contentBuilder.AddAttribute(31, "Height", "400px");
@@ -244,6 +243,20 @@ namespace BrabeTia.Admin.Apps.Activity
 
         }
 
+        /// <summary>The participants of this session, with their check-in times.</summary>
+        protected async Task<TableData<SignUpDetail>> ServerReload(TableState state, CancellationToken token)
+        {
+            return await _context.SignUpDetail.AsNoTracking().Where(e => e.ActivitySettingKey == data.ActivitySettingKey).OrderBy(e => e.SignUpDetailKey).ToMudTableDataAsync(state);
+        }
+
+        /// <summary>Stores on the session how many participants are signed up for it.</summary>
+        protected void ReCount()
+        {
+            using var context = _dbContextFactory.CreateDbContext();
+            int count = context.SignUpDetail.Where(e => e.ActivitySettingKey == data.ActivitySettingKey).Count();
+            context.ActivitySetting.Where(e => e.ActivitySettingKey == data.ActivitySettingKey).Update(e => new ActivitySetting { SignUpCount = count });
+        }
+
         protected void Delete(SignUpDetail data)
         {
             // Here the context is built straight from _dbOptions, not from the factory. It is
@@ -286,7 +299,6 @@ namespace BrabeTia.Admin.Apps.Activity
         {
             using (var context = _dbContextFactory.CreateDbContext()) {
 
-                var sortNo =  context.InvestorsExtend.Where(e => e.InvestorsId == Id).OrderByDescending(e=>e.SortBy).Select(e => e.SortBy).FirstOrDefault();
                 var user = _userService.getCurrentUser();
                 // The SignUp is looked up with the same route Id that selects the ActivitySetting.
                 // The new entry's SignUpKey comes from it.

@@ -1,7 +1,12 @@
+using BrabeTia.Context;
+using BrabeTia.Models.SignUp;
 using BrabeTia.Shares.Shared;
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using MudBlazor;
+using Z.EntityFramework.Plus;
 
 namespace BrabeTia.Admin.Apps.Activity;
 

@@ -46,7 +46,7 @@ namespace BrabeTia.Admin.Apps.Activity
 
         private MudTable<BrabeTia.Models.SignUp.SignUp> table;
 
-        private async Task<TableData<BrabeTia.Models.SignUp.SignUp>> ServerReload(TableState state)
+        private async Task<TableData<BrabeTia.Models.SignUp.SignUp>> ServerReload(TableState state, CancellationToken token)
         {
             IQueryable<BrabeTia.Models.SignUp.SignUp> Signup = null;
 
@@ -56,9 +56,16 @@ namespace BrabeTia.Admin.Apps.Activity
             // matching sign-up.
             SignUpList = await Signup.ToListAsync();
 
+            // A sort chosen in the table wins over the one from the route (0 ascending, 1 descending).
+            if (!string.IsNullOrEmpty(state.SortLabel))
+            {
+                SortLabel = state.SortLabel;
+                SoryType = state.SortDirection == SortDirection.Descending ? 1 : 0;
+            }
+
             // Total, sort and page all run on the same filtered query, so the count and the shown
-            // rows follow one keyword and date range. SortLabel comes from the route and the sort
-            // headers; SoryType 0 sorts ascending and any other value sorts descending.
+            // rows follow one keyword and date range. SortLabel comes from the sort headers, else
+            // from the route; SoryType 0 sorts ascending and any other value sorts descending.
             return new TableData<BrabeTia.Models.SignUp.SignUp>() { TotalItems = Signup.CountAsync().Result, Items = Signup.OrderBy(SortLabel + ((SoryType == 0) ? "" : " descending")).StaticSkip((state.Page) * state.PageSize).StaticTake(state.PageSize).Select(e => { return e; }) };
         }
 
@@ -100,7 +107,7 @@ namespace BrabeTia.Admin.Apps.Activity
 
             var confirmed = await dialog.Result;
 
-            if (confirmed.Cancelled) { return; }
+            if (confirmed.Canceled) { return; }
 
             using (var dbContext = new BrabeTiaContext(_dbOptions))
             {

@@ -1,7 +1,7 @@
 using BrabeTia.Context;
 using BrabeTia.Models.Core;
 using BrabeTia.Models.SignUp;
-using BrabeTia.Shares.Extension;
+using BrabeTia.Exts;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
@@ -10,7 +10,6 @@ using Microsoft.Extensions.Options;
 using MudBlazor;
 using Serilog;
 using Z.EntityFramework.Plus;
-using static BrabeTia.Models.WebSites.CompanyClass;
 
 namespace BrabeTia.Admin.Apps.Activity
 {
@@ -95,7 +94,7 @@ namespace BrabeTia.Admin.Apps.Activity
                 // not go through the change tracker. It needs the row inserted above to exist
                 // already, which is why the insert is saved first. SignUpId stays equal to Id, so
                 // rewriting it changes nothing.
-                context.SignUp.Where(e => e.SignUpId == Id).Update(e => new SignUp
+                context.SignUp.Where(e => e.SignUpId == Id).Update(e => new BrabeTia.Models.SignUp.SignUp
                 {
                     LastUpdateBy = user.UserInfoId,
                     LastUpdateTime = DateTime.Now,
@@ -150,6 +149,7 @@ namespace BrabeTia.Admin.Apps.Activity
             // Refreshes the rows through the table's ServerData callback so the removed entry
             // drops out.
             table.ReloadServerData();
+            ReCount();
         }
 
         private async Task SaveOne(MouseEventArgs mouseEventArgs)
@@ -173,6 +173,7 @@ namespace BrabeTia.Admin.Apps.Activity
                 ActivityChargeKey = selectedData.ActivityChargeKey,
 
                 SignUpPid = selectedData.SignUpPid,
+                BirthDay = selectedData.BirthDay,
             });
 
             await context.SaveChangesAsync();
@@ -182,8 +183,6 @@ namespace BrabeTia.Admin.Apps.Activity
         public async Task AddItem()
         {
             using var context = _dbContextFactory.CreateDbContext();
-
-            var Now = context.InvestorsExtend.Where(e => e.InvestorsId == Id).OrderByDescending(e => e.SortBy).Select(e => e.SortBy).FirstOrDefault();
 
             UserInfo user = _userService.getCurrentUser();
             // This is null until the basic data has been saved once through OnSend. In that case
@@ -222,6 +221,26 @@ namespace BrabeTia.Admin.Apps.Activity
         public SignUpData()
         {
 
+        }
+
+        /// <summary>The participants of this sign-up, each with its charge type's name.</summary>
+        protected async Task<TableData<BrabeTia.Models.SignUp.SignUpDetail>> ServerReload(TableState state, CancellationToken token)
+        {
+            var result = await _context.SignUpDetail.AsNoTracking().Where(e => e.SignUpId == Id).OrderBy(e => e.SignUpDetailKey).ToMudTableDataAsync(state);
+            var charges = _optionsService.GetCharges(data.ActivityKey).ToList();
+            foreach (var item in result.Items)
+            {
+                item.ChargeTypeName = charges.FirstOrDefault(e => e.ActivityChargeKey == item.ActivityChargeKey)?.ActivityChargeName;
+            }
+            return result;
+        }
+
+        /// <summary>Stores on the session how many participants are signed up for it.</summary>
+        protected void ReCount()
+        {
+            using var context = _dbContextFactory.CreateDbContext();
+            int count = context.SignUpDetail.Where(e => e.ActivitySettingKey == data.ActivitySettingKey).Count();
+            context.ActivitySetting.Where(e => e.ActivitySettingKey == data.ActivitySettingKey).Update(e => new ActivitySetting { SignUpCount = count });
         }
 
 

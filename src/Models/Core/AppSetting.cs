@@ -7,4 +7,7 @@ public class AppSetting
 {
     /// <summary>The site's address, ending in "/".</summary>
     public string domain { get; set; }
+
+    /// <summary>How many rows a list page shows at first.</summary>
+    public int RowsPerPage { get; set; } = 10;
 }

@@ -5,4 +5,7 @@ namespace BrabeTia.Models.ViewModel;
 /// </summary>
 public class ViewSearchBar
 {
+    public string KeyWord { get; set; }
+    public DateTime? sDate { get; set; }
+    public DateTime? eDate { get; set; }
 }

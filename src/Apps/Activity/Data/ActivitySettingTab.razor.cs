@@ -1,10 +1,8 @@
-using BrabeTia.Admin.Component;
+using BrabeTia.Exts;
 using BrabeTia.Context;
 using BrabeTia.Models.Core;
 using BrabeTia.Models.SignUp;
 using BrabeTia.Shares;
-using BrabeTia.SignUp;
-using BrabeTia.Utility;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
@@ -50,7 +48,7 @@ namespace BrabeTia.Admin.Apps.Activity.Data
             builder.AddMarkupContent(10, "<br>");
 
             builder.OpenComponent<MudTable<ActivitySetting>>(11);
-            builder.AddAttribute(12, "ServerData", new Func<MudBlazor.TableState, Task<TableData<ActivitySetting>>>(ServerReload2));
+            builder.AddAttribute(12, "ServerData", new Func<MudBlazor.TableState, CancellationToken, Task<TableData<ActivitySetting>>>(ServerReload2));
             builder.AddAttribute(13, "ReadOnly", false);
             builder.AddAttribute(14, "FixedHeader", true);
             builder.AddAttribute(15, "Height", "400px");
@@ -215,9 +213,10 @@ namespace BrabeTia.Admin.Apps.Activity.Data
         }
 
         protected async Task<TableData<ActivitySetting>> ServerReload2(
-            MudBlazor.TableState state)
+            MudBlazor.TableState state, CancellationToken token)
         {
-            return await Task.FromResult(new TableData<ActivitySetting>());
+            int key = _context.Activity.Where(e => e.ActivityId == Id).Select(e => e.ActivityKey).FirstOrDefault();
+            return await _context.ActivitySetting.AsNoTracking().Where(e => e.ActivityKey == key).OrderBy(e => e.ActivitySettingKey).ToMudTableDataAsync(state);
         }
 
 
@@ -290,7 +289,7 @@ namespace BrabeTia.Admin.Apps.Activity.Data
                         {
                             SortBy = sortby,
                             ActivitySettingKey = selectedData2.ActivitySettingKey,
-                            ActivityKey = selectedData2.ActivitySettingKey,
+                            ActivityKey = selectedData2.ActivityKey,
                             LinkType = 0,
                             ToKey = selectedData2.ProductionAreaKey
                         });
