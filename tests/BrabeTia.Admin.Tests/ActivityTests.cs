@@ -1,0 +1,181 @@
+using System.Globalization;
+using System.Net;
+using BrabeTia.Admin.Apps.Activity;
+using BrabeTia.Models.SignUp;
+using Bunit;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using MudBlazor;
+using OfficeOpenXml;
+using ActivityRow = BrabeTia.Models.SignUp.Activity;
+using SignUpRow = BrabeTia.Models.SignUp.SignUp;
+
+namespace BrabeTia.Admin.Tests;
+
+[Collection("db")]
+public class ActivityTests
+{
+    readonly AdminFixture _fixture;
+
+    public ActivityTests(AdminFixture fixture)
+    {
+        _fixture = fixture;
+    }
+
+    static string Tag() => Guid.NewGuid().ToString("N")[..8];
+
+    T Add<T>(T row) where T : class
+    {
+        using var db = _fixture.NewDb();
+        db.Add(row);
+        db.SaveChanges();
+        return row;
+    }
+
+    ActivityRow AddActivity(string name, int lcid = 0) => Add(new ActivityRow
+    {
+        ActivityId = Guid.NewGuid(), ActivityName = name, ActivityNo = "N" + name,
+        LCID = lcid == 0 ? CultureInfo.CurrentCulture.LCID : lcid, CreatedTime = DateTime.Now, LastUpdateTime = DateTime.Now,
+    });
+
+    ActivitySetting AddSession(int activityKey, string name, int signTimes = 0, int areaKey = 0) => Add(new ActivitySetting
+    {
+        ActivitySettingId = Guid.NewGuid(), ActivityKey = activityKey, ActivitySettingName = name, SignTimes = signTimes,
+        StatusCode = 1, ProductionAreaKey = areaKey, ActivitySDate = new DateTime(2026, 3, 1), CreatedTime = DateTime.Now,
+    });
+
+    SignUpDetail AddDetail(ActivitySetting session, string name, string pid, DateTime? time1 = null) => Add(new SignUpDetail
+    {
+        SignUpDetailId = Guid.NewGuid(), SignUpId = Guid.NewGuid(), ActivitySettingKey = session.ActivitySettingKey,
+        SignUpName = name, SignUpPid = pid, SignUpTime1 = time1,
+    });
+
+    /// <summary>A dialog provider of the test's own, to answer the dialogs a page opens.</summary>
+    static IRenderedComponent<MudDialogProvider> Dialogs(BunitContext ctx) => ctx.Render<MudDialogProvider>();
+
+    /// <summary>Runs on the renderer's dispatcher, so no re-render falls between a find and its event.</summary>
+    static void Do(IRenderedComponent<IComponent> cut, Action action) => cut.InvokeAsync(action).GetAwaiter().GetResult();
+
+    static void ClickButton(IRenderedComponent<IComponent> cut, string text) =>
+        Do(cut, () => cut.FindAll("button").First(e => e.TextContent.Trim() == text).Click());
+
+    static void ClickTab(IRenderedComponent<IComponent> page, string text) =>
+        Do(page, () => page.FindAll(".mud-tab").First(e => e.TextContent.Trim() == text).Click());
+
+    static async Task Search(IRenderedComponent<IComponent> page, string keyword, DateTime? sDate = null)
+    {
+        var bar = page.FindComponent<BrabeTia.Shares.Shared.SearchBar>();
+        bar.Find("input").Change(keyword);
+        var picker = bar.FindComponent<MudDatePicker>();
+        await picker.InvokeAsync(() => sDate.HasValue ? picker.Instance.GoToDate(sDate.Value, true) : picker.Instance.ClearAsync());
+        ClickButton(bar, "搜尋");
+    }
+
+    [Fact]
+    public async Task Activity_list_searches_adds_opens_and_deletes()
+    {
+        var tag = Tag();
+        var first = AddActivity("甲" + tag);
+        AddActivity("乙" + tag);
+        AddActivity("丙" + tag, 1033);
+        await using var ctx = _fixture.CreateContext();
+        var page = AdminFixture.RenderPage<Activitys>(ctx);
+        var dialogs = Dialogs(ctx);
+
+        await Search(page, tag);
+        page.WaitForAssertion(() => Assert.Equal(2, page.FindAll("tbody tr").Count));
+        Assert.DoesNotContain("丙" + tag, page.Markup);
+        await Search(page, tag, DateTime.Today.AddDays(-1));
+        page.WaitForAssertion(() => Assert.DoesNotContain("甲" + tag, page.Markup));
+        await Search(page, "甲" + tag, DateTime.Today);
+        page.WaitForAssertion(() => Assert.Single(page.FindAll("tbody tr")));
+
+        ClickButton(page, "檢視");
+        var nav = ctx.Services.GetRequiredService<NavigationManager>();
+        Assert.EndsWith($"/activitysetting/data/{first.ActivityId}/0/0/", nav.Uri);
+        page.Find(".mud-table-toolbar button").Click();
+        page.WaitForAssertion(() => Assert.Matches("/activitysetting/data/[0-9a-f-]{36}$", nav.Uri));
+
+        page.Find("tbody tr td:last-child button.mud-icon-button").Click();
+        dialogs.WaitForAssertion(() => ClickButton(dialogs, "確定"));
+        page.WaitForAssertion(() => Assert.Empty(page.FindAll("tbody tr")));
+        using var db = _fixture.NewDb();
+        Assert.False(db.Activity.Any(e => e.ActivityKey == first.ActivityKey));
+    
+    }
+
+    [Fact]
+    public async Task Activity_data_saves_basic_data_description_image_and_charges()
+    {
+        var tag = Tag();
+        var id = Guid.NewGuid();
+        var other = AddActivity("他" + tag);
+        Add(new ActivityCharge { ActivityChargeId = Guid.NewGuid(), ActivityKey = other.ActivityKey, ActivityChargeName = "他收費" + tag });
+        var image = Add(new BrabeTia.Models.WebSites.ResourceImagesFiles
+        {
+            ResourceImagesFilesId = Guid.NewGuid(), Title = "圖" + tag, PureLoadPath = "/upload/", PureFileName = tag,
+            Extenstion = "png", LoadPath = $"/upload/{tag}.png", CreatedTime = DateTime.Now.AddYears(1),
+        });
+        await using var ctx = _fixture.CreateContext();
+        ctx.JSInterop.Setup<string>("TinyMceGetValue", "ActivityDescription").SetResult("<p>介紹</p>");
+        var page = AdminFixture.RenderPage<ActivitysData>(ctx, ("Id", id));
+        var dialogs = Dialogs(ctx);
+
+        // Before the first save the other tabs send the user back.
+        ClickTab(page, "收費設定");
+        dialogs.WaitForAssertion(() => Assert.Contains("請先儲存基本資料", dialogs.Markup));
+        ClickButton(dialogs, "OK");
+
+        Do(page, () => page.FindAll("input")[0].Change("活動" + tag));
+        Do(page, () => page.FindAll("input")[1].Change("NO" + tag));
+        ClickButton(page, "儲存");
+        dialogs.WaitForAssertion(() => ClickButton(dialogs, "OK"));
+        using (var db = _fixture.NewDb())
+        {
+            var saved = db.Activity.Single(e => e.ActivityId == id);
+            Assert.Equal(("活動" + tag, "NO" + tag, CultureInfo.CurrentCulture.LCID), (saved.ActivityName, saved.ActivityNo, saved.LCID));
+        }
+
+        ClickTab(page, "活動介紹");
+        page.WaitForAssertion(() => Assert.Contains(ctx.JSInterop.Invocations, e => e.Identifier == "TinyMceSetContent"));
+        ClickButton(page, "儲存");
+        dialogs.WaitForAssertion(() => ClickButton(dialogs, "OK"));
+        using (var db = _fixture.NewDb())
+        {
+            Assert.Equal("<p>介紹</p>", db.Activity.Single(e => e.ActivityId == id).ActivityDescription);
+        }
+
+        ClickTab(page, "活動圖片");
+        ClickButton(page, "加入圖片");
+        dialogs.WaitForAssertion(() => dialogs.FindAll(".mud-checkbox").First(e => e.TextContent.Contains("圖" + tag)).QuerySelector("input").Change(true));
+        ClickButton(dialogs, "確定");
+        page.WaitForAssertion(() => Assert.Contains($"/upload/{tag}_1.png", page.Markup));
+        using (var db = _fixture.NewDb())
+        {
+            Assert.Equal(image.ResourceImagesFilesId, db.ActivityImage.Single(e => e.ActivityId == id).ResourceImagesFilesId);
+        }
+
+        // The charges grid lists this activity's charges only.
+        var key = _fixture.NewDb().Activity.Single(e => e.ActivityId == id).ActivityKey;
+        Add(new ActivityCharge { ActivityChargeId = Guid.NewGuid(), ActivityKey = key, ActivityChargeName = "既有", SortBy = 10 });
+        ClickTab(page, "收費設定");
+        page.WaitForAssertion(() => Assert.Contains("既有", page.Find("tbody").TextContent));
+        ClickButton(page, "加入項目");
+        page.WaitForAssertion(() => Assert.Equal(2, page.FindAll("tbody tr").Count));
+        Assert.DoesNotContain("他收費" + tag, page.Markup);
+        Do(page, () => page.FindAll("tbody tr").Last().Click());
+        Do(page, () => page.FindAll("tbody tr input")[0].Change("成人"));
+        Do(page, () => page.FindAll("tbody tr input")[1].Change("500"));
+        Do(page, () => page.FindAll("tbody tr").Last().QuerySelector("button").Click());
+        page.WaitForAssertion(() => Assert.Contains("成人", page.Find("tbody").TextContent));
+        using (var db = _fixture.NewDb())
+        {
+            var charge = db.ActivityCharge.Single(e => e.ActivityKey == key && e.SortBy == 20);
+            Assert.Equal(("成人", 500m), (charge.ActivityChargeName, charge.ActivityChargeAmount));
+        }
+        Do(page, () => page.Find("tbody tr td[data-label='操作'] button").Click());
+        page.WaitForAssertion(() => Assert.Single(page.FindAll("tbody tr")));
+    }
+}
