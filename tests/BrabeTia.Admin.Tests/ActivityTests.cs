@@ -64,10 +64,13 @@ public class ActivityTests
     static void ClickTab(IRenderedComponent<IComponent> page, string text) =>
         Do(page, () => page.FindAll(".mud-tab").First(e => e.TextContent.Trim() == text).Click());
 
+    static void RowButton(IRenderedComponent<IComponent> page, string rowText, string button) => Do(page, () =>
+        page.FindAll("tbody tr").First(e => e.TextContent.Contains(rowText)).QuerySelectorAll("button").First(e => e.TextContent.Trim() == button).Click());
+
     static async Task Search(IRenderedComponent<IComponent> page, string keyword, DateTime? sDate = null)
     {
         var bar = page.FindComponent<BrabeTia.Shares.Shared.SearchBar>();
-        bar.Find("input").Change(keyword);
+        Do(bar, () => bar.Find("input").Change(keyword));
         var picker = bar.FindComponent<MudDatePicker>();
         await picker.InvokeAsync(() => sDate.HasValue ? picker.Instance.GoToDate(sDate.Value, true) : picker.Instance.ClearAsync());
         ClickButton(bar, "搜尋");
@@ -177,5 +180,46 @@ public class ActivityTests
         }
         Do(page, () => page.Find("tbody tr td[data-label='操作'] button").Click());
         page.WaitForAssertion(() => Assert.Single(page.FindAll("tbody tr")));
+    }
+
+    [Fact]
+    public async Task Sessions_tab_adds_edits_changes_status_copies_and_deletes()
+    {
+        var tag = Tag();
+        var activity = AddActivity("課" + tag);
+        var session = AddSession(activity.ActivityKey, "場" + tag, areaKey: 7);
+        await using var ctx = _fixture.CreateContext();
+        var page = AdminFixture.RenderPage<ActivitysData>(ctx, ("Id", activity.ActivityId));
+        ClickTab(page, "建立/開課");
+        page.WaitForAssertion(() => Assert.Contains("場" + tag, page.Find("tbody").TextContent));
+        ClickButton(page, "加入項目");
+        page.WaitForAssertion(() => Assert.Equal(2, page.FindAll("tbody tr").Count));
+
+        // Inline edit; the area link row takes the activity's key.
+        Do(page, () => page.FindAll("tbody tr").First(e => e.TextContent.Contains("場" + tag)).Click());
+        Do(page, () => page.FindAll("tbody tr input")[0].Change("NO" + tag));
+        Do(page, () => page.FindAll("tbody tr input")[1].Change("改" + tag));
+        Do(page, () => page.FindAll("tbody tr").First(e => e.QuerySelector("input") != null).QuerySelector("td:last-child button").Click());
+        page.WaitForAssertion(() => Assert.Contains("改" + tag, page.Find("tbody").TextContent));
+        using (var db = _fixture.NewDb())
+        {
+            Assert.Equal("改" + tag, db.ActivitySetting.Single(e => e.ActivitySettingKey == session.ActivitySettingKey).ActivitySettingName);
+            var link = db.ActivityLinkTo.Single(e => e.ActivitySettingKey == session.ActivitySettingKey);
+            Assert.Equal((activity.ActivityKey, 7, 0), (link.ActivityKey, link.ToKey, link.LinkType));
+        }
+
+        RowButton(page, "改" + tag, "結束報名");
+        page.WaitForAssertion(() => Assert.Contains("結束報名", page.FindAll("tbody tr").First(e => e.TextContent.Contains("改" + tag)).QuerySelector("td").TextContent));
+        RowButton(page, "改" + tag, "課程關閉");
+        page.WaitForAssertion(() => Assert.Equal(4, _fixture.NewDb().ActivitySetting.Single(e => e.ActivitySettingKey == session.ActivitySettingKey).StatusCode));
+
+        RowButton(page, "改" + tag, "課程複製");
+        page.WaitForAssertion(() => Assert.Equal(3, page.FindAll("tbody tr").Count));
+        var copy = _fixture.NewDb().ActivitySetting.Single(e => e.ActivitySettingNo == "複製-NO" + tag);
+        Assert.Equal(("改" + tag, 0, activity.ActivityKey), (copy.ActivitySettingName, copy.StatusCode, copy.ActivityKey));
+
+        Do(page, () => page.FindAll("tbody tr").First(e => e.TextContent.Contains("複製-")).QuerySelector("td[data-label='操作'] button.mud-icon-button").Click());
+        page.WaitForAssertion(() => Assert.Equal(2, page.FindAll("tbody tr").Count));
+        Assert.False(_fixture.NewDb().ActivitySetting.Any(e => e.ActivitySettingKey == copy.ActivitySettingKey));
     }
 }
