@@ -222,4 +222,62 @@ public class ActivityTests
         page.WaitForAssertion(() => Assert.Equal(2, page.FindAll("tbody tr").Count));
         Assert.False(_fixture.NewDb().ActivitySetting.Any(e => e.ActivitySettingKey == copy.ActivitySettingKey));
     }
+
+    [Fact]
+    public async Task Sign_up_list_searches_sorts_exports_opens_and_deletes()
+    {
+        var tag = Tag();
+        var activity = AddActivity("活" + tag);
+        var session = AddSession(activity.ActivityKey, "場" + tag);
+        SignUpRow Person(string name, bool withSession = true) => Add(new SignUpRow
+        {
+            SignUpId = Guid.NewGuid(), ContactName = name + tag, Phone = "09" + name, CreatedTime = DateTime.Now,
+            ActivityKey = withSession ? activity.ActivityKey : 0, ActivitySettingKey = withSession ? session.ActivitySettingKey : 0,
+        });
+        var b = Person("b");
+        Person("a");
+        Person("c", false);
+        var detail = Add(new SignUpDetail { SignUpDetailId = Guid.NewGuid(), SignUpKey = b.SignUpKey, SignUpName = "員" + tag });
+        await using var ctx = _fixture.CreateContext();
+        var page = AdminFixture.RenderPage<BrabeTia.Admin.Apps.Activity.SignUp>(ctx);
+        var dialogs = Dialogs(ctx);
+        page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll("tbody tr")));
+
+        await Search(page, tag, DateTime.Today.AddDays(1));
+        page.WaitForAssertion(() => Assert.Empty(page.FindAll("tbody tr")));
+        await Search(page, tag, DateTime.Today);
+        page.WaitForAssertion(() => Assert.Equal(3, page.FindAll("tbody tr").Count));
+        var row = page.FindAll("tbody tr").First(e => e.TextContent.Contains("b" + tag)).TextContent;
+        Assert.Contains("活" + tag, row);
+        Assert.Contains("場" + tag, row);
+        Assert.Contains("2026/03/01", row);
+
+        string Names() => string.Join(",", page.FindAll("tbody td[data-label='報名人員']").Select(e => e.TextContent[..1]));
+        Do(page, () => page.FindAll(".mud-table-sort-label")[0].Click());
+        page.WaitForAssertion(() => Assert.Equal("a,b,c", Names()));
+        Do(page, () => page.FindAll(".mud-table-sort-label")[0].Click());
+        page.WaitForAssertion(() => Assert.Equal("c,b,a", Names()));
+
+        ClickButton(page, "匯出");
+        var export = ctx.JSInterop.Invocations["saveAsFile"].Single();
+        using (var package = new ExcelPackage(new MemoryStream((byte[])export.Arguments[1])))
+        {
+            var sheet = package.Workbook.Worksheets.First();
+            Assert.Equal("報名人員", sheet.Cells[1, 4].Value);
+            var names = Enumerable.Range(2, 3).Select(r => sheet.Cells[r, 4].Value).OrderBy(e => e).ToList();
+            Assert.Equal(new object[] { "a" + tag, "b" + tag, "c" + tag }, names);
+        }
+
+        var nav = ctx.Services.GetRequiredService<NavigationManager>();
+        RowButton(page, "b" + tag, "檢視");
+        Assert.EndsWith($"/signup/data/{b.SignUpId}/0/1/ContactName", nav.Uri);
+        Do(page, () => page.Find(".mud-table-toolbar button").Click());
+        page.WaitForAssertion(() => Assert.Matches("/signup/data/[0-9a-f-]{36}$", nav.Uri));
+
+        Do(page, () => page.FindAll("tbody tr").First(e => e.TextContent.Contains("b" + tag)).QuerySelector("button.mud-icon-button").Click());
+        dialogs.WaitForAssertion(() => ClickButton(dialogs, "確定"));
+        page.WaitForAssertion(() => Assert.Equal(2, page.FindAll("tbody tr").Count));
+        using var db = _fixture.NewDb();
+        Assert.False(db.SignUp.Any(e => e.SignUpKey == b.SignUpKey) || db.SignUpDetail.Any(e => e.SignUpDetailKey == detail.SignUpDetailKey));
+    }
 }
