@@ -280,4 +280,64 @@ public class ActivityTests
         using var db = _fixture.NewDb();
         Assert.False(db.SignUp.Any(e => e.SignUpKey == b.SignUpKey) || db.SignUpDetail.Any(e => e.SignUpDetailKey == detail.SignUpDetailKey));
     }
+
+    [Fact]
+    public async Task Sign_up_data_saves_contact_and_participants_with_charges()
+    {
+        var tag = Tag();
+        var activity = AddActivity("活" + tag);
+        var session = AddSession(activity.ActivityKey, "場" + tag);
+        var adult = Add(new ActivityCharge { ActivityChargeId = Guid.NewGuid(), ActivityKey = activity.ActivityKey, ActivityChargeName = "成人", SortBy = 10 });
+        var child = Add(new ActivityCharge { ActivityChargeId = Guid.NewGuid(), ActivityKey = activity.ActivityKey, ActivityChargeName = "兒童", SortBy = 20 });
+        var id = Guid.NewGuid();
+        await using var ctx = _fixture.CreateContext();
+        var page = AdminFixture.RenderPage<SignUpData>(ctx, ("Id", id));
+        var dialogs = Dialogs(ctx);
+
+        var select = page.FindComponent<MudSelect<int>>();
+        await select.InvokeAsync(() => select.Instance.ValueChanged.InvokeAsync(session.ActivitySettingKey));
+        var fields = page.FindComponents<MudTextField<string>>();
+        string[] values = { "聯絡" + tag, "0911", "台北", tag + "@x.tw" };
+        for (int i = 0; i < 4; i++)
+        {
+            Do(page, () => fields[i].Find("input").Change(values[i]));
+        }
+        ClickButton(page, "儲存");
+        dialogs.WaitForAssertion(() => ClickButton(dialogs, "OK"));
+        var saved = _fixture.NewDb().SignUp.Single(e => e.SignUpId == id);
+        Assert.Equal((values[0], values[1], values[2], values[3], activity.ActivityKey, session.ActivitySettingKey),
+            (saved.ContactName, saved.Phone, saved.Address, saved.EMail, saved.ActivityKey, saved.ActivitySettingKey));
+
+        Add(new SignUpDetail { SignUpDetailId = Guid.NewGuid(), SignUpId = id, SignUpKey = saved.SignUpKey, ActivitySettingKey = session.ActivitySettingKey, SignUpName = "既有" });
+        ClickTab(page, "報名人員");
+        page.WaitForAssertion(() => Assert.Contains("既有", page.Find("tbody").TextContent));
+        ClickButton(page, "加入項目");
+        page.WaitForAssertion(() => Assert.Equal(2, page.FindAll("tbody tr").Count));
+        Assert.Contains("成人", page.FindAll("tbody tr").Last().TextContent);
+        Assert.Equal(2, _fixture.NewDb().ActivitySetting.Single(e => e.ActivitySettingKey == session.ActivitySettingKey).SignUpCount);
+
+        Do(page, () => page.FindAll("tbody tr").Last().Click());
+        Do(page, () => page.FindAll("tbody tr input")[0].Change("員" + tag));
+        Do(page, () => page.FindAll("tbody tr input")[2].Change("A123"));
+        var picker = page.FindComponent<MudDatePicker>();
+        await picker.InvokeAsync(() => picker.Instance.GoToDate(new DateTime(2000, 5, 6), true));
+        var charge = page.FindComponents<MudTd>().First(e => e.HasComponent<MudSelect<int>>()).FindComponent<MudSelect<int>>();
+        await charge.InvokeAsync(() => charge.Instance.ValueChanged.InvokeAsync(child.ActivityChargeKey));
+        Do(page, () => page.FindAll("tbody tr").First(e => e.QuerySelector("input") != null).QuerySelector("td:last-child button").Click());
+        page.WaitForAssertion(() => Assert.Contains("兒童", page.Find("tbody").TextContent));
+        Assert.Contains("2000/05/06", page.Find("tbody").TextContent);
+        using (var db = _fixture.NewDb())
+        {
+            var person = db.SignUpDetail.Single(e => e.SignUpName == "員" + tag);
+            Assert.Equal(("A123", new DateTime(2000, 5, 6), child.ActivityChargeKey), (person.SignUpPid, person.BirthDay, person.ActivityChargeKey));
+        }
+
+        Do(page, () => page.FindAll("tbody tr").First(e => e.TextContent.Contains("員" + tag)).QuerySelector("td[data-label='操作'] button").Click());
+        page.WaitForAssertion(() => Assert.Single(page.FindAll("tbody tr")));
+        using (var db = _fixture.NewDb())
+        {
+            Assert.False(db.SignUpDetail.Any(e => e.SignUpName == "員" + tag));
+            Assert.Equal(1, db.ActivitySetting.Single(e => e.ActivitySettingKey == session.ActivitySettingKey).SignUpCount);
+        }
+    }
 }
