@@ -314,7 +314,7 @@ public class ActivityTests
         ClickButton(page, "加入項目");
         page.WaitForAssertion(() => Assert.Equal(2, page.FindAll("tbody tr").Count));
         Assert.Contains("成人", page.FindAll("tbody tr").Last().TextContent);
-        Assert.Equal(2, _fixture.NewDb().ActivitySetting.Single(e => e.ActivitySettingKey == session.ActivitySettingKey).SignUpCount);
+        page.WaitForAssertion(() => Assert.Equal(2, _fixture.NewDb().ActivitySetting.Single(e => e.ActivitySettingKey == session.ActivitySettingKey).SignUpCount));
 
         Do(page, () => page.FindAll("tbody tr").Last().Click());
         Do(page, () => page.FindAll("tbody tr input")[0].Change("員" + tag));
@@ -334,10 +334,84 @@ public class ActivityTests
 
         Do(page, () => page.FindAll("tbody tr").First(e => e.TextContent.Contains("員" + tag)).QuerySelector("td[data-label='操作'] button").Click());
         page.WaitForAssertion(() => Assert.Single(page.FindAll("tbody tr")));
-        using (var db = _fixture.NewDb())
+        page.WaitForAssertion(() => Assert.Equal(1, _fixture.NewDb().ActivitySetting.Single(e => e.ActivitySettingKey == session.ActivitySettingKey).SignUpCount));
+        Assert.False(_fixture.NewDb().SignUpDetail.Any(e => e.SignUpName == "員" + tag));
+    }
+
+    [Fact]
+    public async Task Sign_in_list_searches_and_opens_check_in_and_record()
+    {
+        var tag = Tag();
+        var activity = AddActivity("活" + tag);
+        var first = AddSession(activity.ActivityKey, "甲簽" + tag);
+        AddSession(activity.ActivityKey, "乙簽" + tag);
+        await using var ctx = _fixture.CreateContext();
+        var page = AdminFixture.RenderPage<SignIn>(ctx);
+        page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll("tbody tr")));
+
+        await Search(page, "簽" + tag);
+        page.WaitForAssertion(() => Assert.Equal(2, page.FindAll("tbody tr").Count));
+        await Search(page, "甲簽" + tag);
+        page.WaitForAssertion(() => Assert.Single(page.FindAll("tbody tr")));
+        Assert.Contains("2026/03/01", page.Find("tbody tr").TextContent);
+
+        var nav = ctx.Services.GetRequiredService<NavigationManager>();
+        RowButton(page, "甲簽" + tag, "開始簽到");
+        Assert.EndsWith($"/signin/sign/{first.ActivitySettingId}/0/0/", nav.Uri);
+        RowButton(page, "甲簽" + tag, "簽到紀錄");
+        Assert.EndsWith($"/signin/data/{first.ActivitySettingId}/0/0/", nav.Uri);
+    }
+
+    [Fact]
+    public async Task Check_in_records_the_round_time_on_the_participant()
+    {
+        var tag = Tag();
+        var session = AddSession(AddActivity("活" + tag).ActivityKey, "場" + tag, signTimes: 2);
+        var one = AddDetail(session, "一", "P1" + tag);
+        var two = AddDetail(session, "二", "P2" + tag);
+        await using var ctx = _fixture.CreateContext();
+        var page = AdminFixture.RenderPage<SignInSign>(ctx, ("Id", session.ActivitySettingId));
+        var dialogs = Dialogs(ctx);
+
+        ClickTab(page, $"場{tag} 第2次簽到");
+        Do(page, () => page.Find("input").Change("P1" + tag));
+        ClickButton(page, "簽到");
+        dialogs.WaitForAssertion(() => Assert.Contains("簽到完成", dialogs.Markup));
+        Assert.Equal("", page.Find("input").GetAttribute("value") ?? "");
+        using var db = _fixture.NewDb();
+        var signed = db.SignUpDetail.Single(e => e.SignUpDetailKey == one.SignUpDetailKey);
+        Assert.Null(signed.SignUpTime1);
+        Assert.True(signed.SignUpTime2 > DateTime.Now.AddMinutes(-1));
+        Assert.Null(db.SignUpDetail.Single(e => e.SignUpDetailKey == two.SignUpDetailKey).SignUpTime2);
+    }
+
+    [Fact]
+    public async Task Check_in_record_shows_each_round_and_downloads_the_xlsx()
+    {
+        var tag = Tag();
+        var session = AddSession(AddActivity("活" + tag).ActivityKey, "場" + tag, signTimes: 2);
+        AddDetail(session, "王" + tag, "A1" + tag, new DateTime(2026, 3, 1, 9, 30, 0));
+        await using var ctx = _fixture.CreateContext();
+        var page = AdminFixture.RenderPage<SignInData>(ctx, ("Id", session.ActivitySettingId));
+        page.WaitForAssertion(() => Assert.Contains("王" + tag, page.Find("tbody").TextContent));
+        Assert.Equal(new[] { "姓名", "電話", "身分證字號", "第 1 次簽到", "第 2 次簽到" }, page.FindAll("thead th").Select(e => e.TextContent.Trim()));
+        Assert.Contains("2026/03/01 09:30:00", page.Find("tbody tr").TextContent);
+        var href = page.Find("a[target='_blank']").GetAttribute("href");
+        Assert.Equal($"/AdminExport/SignInDataExport?ActivitySettingId={session.ActivitySettingId}", href);
+
+        var client = _fixture.Web.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
+        Assert.Equal(HttpStatusCode.Redirect, (await client.GetAsync(href)).StatusCode);
+        var login = await client.PostAsync("/public/login", new FormUrlEncodedContent(new Dictionary<string, string>
         {
-            Assert.False(db.SignUpDetail.Any(e => e.SignUpName == "員" + tag));
-            Assert.Equal(1, db.ActivitySetting.Single(e => e.ActivitySettingKey == session.ActivitySettingKey).SignUpCount);
-        }
+            ["account"] = "admin", ["password"] = _fixture.Configuration["Admin:Password"], ["returnUrl"] = "/",
+        }));
+        var request = new HttpRequestMessage(HttpMethod.Get, href);
+        request.Headers.Add("Cookie", login.Headers.GetValues("Set-Cookie").First().Split(';')[0]);
+        var response = await client.SendAsync(request);
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        using var package = new ExcelPackage(await response.Content.ReadAsStreamAsync());
+        var sheet = package.Workbook.Worksheets["簽到記錄"];
+        Assert.Equal(new object[] { "身分證字號", "姓名", "第1次簽到", "第2次簽到" }, Enumerable.Range(1, 4).Select(c => sheet.Cells[1, c].Value));
+        Assert.Equal(new object[] { "A1" + tag, "王" + tag, "2026/03/01 09:30:00", "" }, Enumerable.Range(1, 4).Select(c => sheet.Cells[2, c].Value ?? ""));
     }
 }
