@@ -8,6 +8,6 @@ public class AppSetting
     /// <summary>The site's address, ending in "/".</summary>
     public string domain { get; set; }
 
-    /// <summary>How many rows a list page shows at first.</summary>
+    /// <summary>Rows per page of the back-office tables.</summary>
     public int RowsPerPage { get; set; } = 10;
 }
