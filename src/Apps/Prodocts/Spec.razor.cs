@@ -1,12 +1,8 @@
-using BrabeTia.Admin.Shares.Shared;
 using BrabeTia.Context;
 using BrabeTia.Models;
 using BrabeTia.Models.Core;
 using BrabeTia.Models.Products;
-using BrabeTia.Models.Products.ViewModel;
-using BrabeTia.Shares.Components.FileUpload;
 using BrabeTia.Shares.Shared;
-using BrabeTia.Shares.ViewModel;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.Components.Rendering;
@@ -19,7 +15,6 @@ using System.Threading.Tasks;
 
 using MudBlazor;
 using Microsoft.AspNetCore.Authorization;
-using BrabeTia.Admin.Shares.Dialog;
 using Z.EntityFramework.Plus;
 
 namespace BrabeTia.Admin.Apps.Prodocts
@@ -168,9 +163,9 @@ namespace BrabeTia.Admin.Apps.Prodocts
         protected override void OnInitialized()
         {
             
-            // The first load shows only this category's specs, newest first, and these entities
-            // are tracked by the shared context.
-            data = _context.Spec.Where(e => e.ProductClassKey == productclasskey).OrderByDescending(e => e.CreatedTime).ToList();
+            // The first load shows only this category's specs, newest first. They are not
+            // tracked: Delete's SaveChangesAsync would write their abandoned inline edits.
+            data = _context.Spec.AsNoTracking().Where(e => e.ProductClassKey == productclasskey).OrderByDescending(e => e.CreatedTime).ToList();
             items = _commonService.GetBreadcrumbItem(58);
 
         }
@@ -178,13 +173,12 @@ namespace BrabeTia.Admin.Apps.Prodocts
         private void OnSearch(string text)
         {
             searchString = text;
-            if (string.IsNullOrEmpty(text))
             {
-                // An empty search reloads the current category from the database, which drops any
+                // Every search reloads the current category from the database, which drops any
                 // filter from an earlier search and any unsaved rows.
                 data = _context.Spec.AsNoTracking().Where(e => e.ProductClassKey == productclasskey).ToList();
             }
-            else
+            if (!string.IsNullOrEmpty(text))
                 data = data.Where(e =>
                                                  e.SpecName != null && e.SpecName.Contains(searchString)).ToList();
         }
