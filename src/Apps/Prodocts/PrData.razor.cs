@@ -1,16 +1,7 @@
 using BrabeTia.Admin.Apps.Prodocts.Data;
 using BrabeTia.Admin.Services;
-using BrabeTia.Admin.Services.Providers;
-using BrabeTia.Extensions;
-using BrabeTia.File;
 using BrabeTia.Models;
-using BrabeTia.Models.Product;
 using BrabeTia.Models.Products;
-using BrabeTia.Pagging;
-using BrabeTia.Services;
-using BrabeTia.Services.Checker;
-using BrabeTia.Services.Core.Provider;
-using BrabeTia.Shares.Dialogs;
 using BootstrapBlazor.Components;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;

@@ -3,7 +3,6 @@ using BrabeTia.Context;
 using BrabeTia.Exts;
 using BrabeTia.Models.Core;
 using BrabeTia.Models.Products;
-using BrabeTia.Models.Sys;
 using BrabeTia.Models.WebSites;
 using BrabeTia.Shares.Shared;
 using Blazored.Toast.Services;
@@ -16,7 +15,6 @@ using Microsoft.Extensions.Logging;
 using Microsoft.JSInterop;
 using MimeMapping;
 using MudBlazor;
-using Newtonsoft.Json;
 using Serilog;
 using SkiaSharp;
 using System;
@@ -56,7 +54,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
 
         protected Product data { get; set; } = new Product();
 
-        protected List<Spec> specdata { get; set; } = new List<Spec>();
+        protected List<BrabeTia.Models.Products.Spec> specdata { get; set; } = new List<Spec>();
         protected List<ProductDetail> productDetails { get; set; } = new List<ProductDetail>();
         protected string innersearchString = "";
 
@@ -69,7 +67,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
         protected MudTabPanel DescPanel;
         protected MudTabPanel BasicPanel;
 
-        protected ProductClass classdata { get; set; }
+        protected BrabeTia.Models.Products.ProductClass classdata { get; set; }
         #endregion variable
 
         #region base editor variables
@@ -129,7 +127,32 @@ namespace BrabeTia.Admin.Apps.Prodocts
             SetImages();
 
             items = _commonService.GetBreadcrumbItem(56);
+            // Opened with only the Id, the router leaves the list's values 0 and null; 返回 then
+            // needs page 1 and "@" (an empty segment to the list) to match a list route.
+            CurrentPage = Math.Max(CurrentPage, 1);
+            SortLabel = string.IsNullOrEmpty(SortLabel) ? "@" : SortLabel;
+            searchString = string.IsNullOrEmpty(searchString) ? "@" : searchString;
+            ClassId = string.IsNullOrEmpty(ClassId) ? "@" : ClassId;
             base.OnInitialized();
+        }
+
+        /// <summary>
+        /// Loads the product of Id into data with its category, stock and tags. A product not
+        /// stored yet leaves data null, or keeps the form already made for this Id.
+        /// </summary>
+        protected void SetData()
+        {
+            using var context = _dbContextFactory.CreateDbContext();
+            var product = context.Product.AsNoTracking().Where(e => e.ProductId == Id).FirstOrDefault();
+            if (product == null)
+            {
+                data = data?.ProductId == Id ? data : null;
+                return;
+            }
+            product.ProductClassId = context.ProductToClass.Where(e => e.ProductId == Id).Select(e => e.ProductClassId.ToString()).FirstOrDefault();
+            product.StockQty = context.ProductStock.Where(e => e.ProductNo == product.ProductNo).Select(e => e.CostQty).FirstOrDefault();
+            product.Tags = context.ProductToTag.Where(e => e.ProductId == Id).Select(e => e.ProductTag).ToList();
+            data = product;
         }
 
         protected void SetImages()
@@ -218,6 +241,9 @@ namespace BrabeTia.Admin.Apps.Prodocts
                 // renumbered one.
                 var hasProductNo = context.ProductStock.AsNoTracking().Where(e => e.ProductNo == data.ProductNo).Any();
                 var hasProduct = context.Product.AsNoTracking().Where(e => e.ProductId == Id).FirstOrDefault();
+                // The list shows, sorts and links the category by the name and key kept on the
+                // product.
+                var productClass = context.ProductClass.AsNoTracking().Where(e => e.ProductClassId == Guid.Parse(data.ProductClassId)).FirstOrDefault() ?? new BrabeTia.Models.Products.ProductClass();
 
                 if (hasProduct == null)
                 {
@@ -249,6 +275,8 @@ namespace BrabeTia.Admin.Apps.Prodocts
                         LastUpdateBy = user.UserInfoId,
                         ProductDesc = data.ProductDesc,
                         ProductName = data.ProductName,
+                        ProductClassName = productClass.ProductClassName,
+                        ProductClassKey = productClass.ProductClassKey,
                         LastUpdateTime = DateTime.Now,
                         IsOnSale = data.IsOnSale,
                         IsNew = data.IsNew,
@@ -359,6 +387,8 @@ namespace BrabeTia.Admin.Apps.Prodocts
                         LastUpdateBy = user.UserInfoId,
                         ProductDesc = data.ProductDesc,
                         ProductName = data.ProductName,
+                        ProductClassName = productClass.ProductClassName,
+                        ProductClassKey = productClass.ProductClassKey,
                         LastUpdateTime = DateTime.Now,
                         IsOnSale = data.IsOnSale,
                         IsNew = data.IsNew,
@@ -460,7 +490,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
             table2.ReloadServerData();
         }
 
-        protected async Task<TableData<ProductImage>> ServerReload(TableState state)
+        protected async Task<TableData<ProductImage>> ServerReload(TableState state, CancellationToken token)
         {
             IQueryable<ProductImage> query = _context.ProductImage.Where(e => e.ImageType == ImageType);
 
@@ -690,7 +720,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
             var result = await dialog.Result;
 
             // A cancelled dialog adds nothing, but the table still reloads.
-            if (!result.Cancelled)
+            if (!result.Canceled)
             {
                 var FoldersList = result.Data as List<Folders>;
 
@@ -718,6 +748,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
                 await context.SaveChangesAsync();
             }
 
+            SetImages();
             await table2.ReloadServerData();
         }
 
@@ -757,7 +788,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
             table3.ReloadServerData();
         }
 
-        protected async Task<TableData<ProductsRelated>> ServerReload2(TableState state)
+        protected async Task<TableData<ProductsRelated>> ServerReload2(TableState state, CancellationToken token)
         {
             var data = _context.Product.Where(e => e.ProductId == Id).FirstOrDefault();
             if (data == null)

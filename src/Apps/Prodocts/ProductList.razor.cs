@@ -43,9 +43,9 @@ namespace BrabeTia.Admin.Apps.Prodocts
 
         protected Guid selectedClassId = Guid.Empty;
         protected System.Globalization.CultureInfo selectedCultureInfo = System.Globalization.CultureInfo.CurrentCulture;
-        protected List<ProductClass> productClassList = new List<ProductClass>();
+        protected List<BrabeTia.Models.Products.ProductClass> productClassList = new List<BrabeTia.Models.Products.ProductClass>();
 
-        protected async Task<TableData<Product>> ServerReload(TableState state)
+        protected async Task<TableData<Product>> ServerReload(TableState state, CancellationToken token)
         {
             IQueryable<Product> IQProducts;
             using (var _context = _dbContextFactory.CreateDbContext())
@@ -59,10 +59,10 @@ namespace BrabeTia.Admin.Apps.Prodocts
                     // collation is.
                     IQProducts = IQProducts.Where(e => e.ProductName.ToLower().Contains(searchString.ToLower()));
                 }
-                // ClassId starts as the empty Guid's string, which is not empty, so this filter
-                // runs from the start and matches only links to Guid.Empty. It is skipped only
-                // when ClassId is "", which happens after "@" in the route or a cascader item with
-                // a null Value.
+                // On the routes without {ClassId} the router leaves ClassId null, so this filter
+                // runs only once a category is chosen in the cascader or given in the route. It
+                // is skipped when ClassId is "", which happens after "@" in the route or a
+                // cascader item with a null Value.
                 if (!string.IsNullOrEmpty(ClassId))
                 {
                     // With IsAddNextLevel false only rows whose IsExtClass is false match, and
@@ -77,6 +77,12 @@ namespace BrabeTia.Admin.Apps.Prodocts
                 // inactive products are listed.
                 IQProducts = IQProducts.Where(e => e.IsActive == IsActive);
                 IQueryable<Product> IQFilter;
+                // A sort chosen on the column headers takes over from the route's sort.
+                if (!string.IsNullOrEmpty(state.SortLabel))
+                {
+                    SortLabel = state.SortDirection == SortDirection.None ? "" : state.SortLabel;
+                    SoryType = state.SortDirection == SortDirection.Descending ? 1 : 0;
+                }
                 if (string.IsNullOrEmpty(SortLabel))
                 {
                     // SoryType 1 sorts descending, and any other value sorts ascending.
@@ -129,9 +135,9 @@ namespace BrabeTia.Admin.Apps.Prodocts
                 // The count runs on the filtered query before Skip/Take, so TotalItems is the
                 // whole match count across all pages.
                 int NumRow = IQFilter.Count();
-                // Paging uses the CurrentPage route value, not state.Page, so the pager control
-                // alone does not move the window. Page 3 with PageSize 10 skips 20 rows and takes
-                // 10.
+                // The pager's page (from 0) becomes CurrentPage (from 1). Page 3 with PageSize 10
+                // skips 20 rows and takes 10.
+                CurrentPage = state.Page + 1;
                 Products = IQFilter.Skip((CurrentPage - 1) * state.PageSize).Take(state.PageSize).ToList();
                 return await Task.FromResult(new TableData<Product>() { TotalItems = NumRow, Items = Products });
             }
@@ -344,7 +350,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
             // and the selection as they were.
             var result = await _dialogService.Show<DeleteConfirmDialog>().Result;
 
-            if (result.Cancelled)
+            if (result.Canceled)
             {
                 return;
             }

@@ -11,9 +11,7 @@ using Serilog;
 using System.Linq.Expressions;
 using Z.EntityFramework.Plus;
 using Microsoft.AspNetCore.Identity;
-using LineBotSDK;
 using Microsoft.AspNetCore.WebUtilities;
-using BrabeTia.Admin.Shared;
 using BrabeTia.Context;
 using Blazored.Toast.Services;
 
@@ -32,9 +30,9 @@ namespace BrabeTia.Admin.Apps.Prodocts
         public List<ProductImage> productImages { get; set; } = new List<ProductImage>();
 
         protected List<ProductDetail> productDetails { get; set; } = new List<ProductDetail>();
-        protected List<Spec> specdata { get; set; } = new List<Spec>();
+        protected List<BrabeTia.Models.Products.Spec> specdata { get; set; } = new List<Spec>();
 
-        protected ProductClass classdata { get; set; }
+        protected BrabeTia.Models.Products.ProductClass classdata { get; set; }
         protected MudTable<ProductDetail> table;
         protected ProductDetail selectedData;
 
@@ -43,6 +41,30 @@ namespace BrabeTia.Admin.Apps.Prodocts
             product = _context.Product.Where(e => e.ProductId == Id).FirstOrDefault();
 
             ReFreshDetail();
+        }
+
+        /// <summary>
+        /// Loads the product's category and its specs, and the variants with their spec values
+        /// (an empty one for each spec a variant has none for), stock and chosen image.
+        /// </summary>
+        protected void ReFreshDetail()
+        {
+            using var context = _dbContextFactory.CreateDbContext();
+            var classId = context.ProductToClass.Where(e => e.ProductId == Id).Select(e => e.ProductClassId).FirstOrDefault();
+            classdata = context.ProductClass.AsNoTracking().Where(e => e.ProductClassId == classId).FirstOrDefault();
+            specdata = context.Spec.AsNoTracking().Where(e => e.ProductClassId == classId).OrderBy(e => e.SpecKey).ToList();
+            productDetails = context.ProductDetail.AsNoTracking().Where(e => e.ProductId == Id).OrderBy(e => e.SortBy).ToList();
+            foreach (var item in productDetails)
+            {
+                item.subData = context.ProducePriceSpecExt.AsNoTracking().Where(e => e.ProductDetailId == item.ProductDetailId).ToList();
+                item.subData.AddRange(specdata.Where(s => !item.subData.Any(e => e.SpecId == s.SpecId)).Select(s => new ProducePriceSpecExt
+                { SpecId = s.SpecId, ProductId = Id, ProductClassId = classId, ProductDetailId = item.ProductDetailId, ProducePriceSpecExtValue = "" }));
+                item.StockQty = context.ProductStock.Where(e => e.ProductNo == item.ProductSerNo).Select(e => e.CostQty).FirstOrDefault();
+                item.PureFileName = (from a in context.ProductImage
+                                     join b in context.ResourceImagesFiles on a.ResourceImagesFilesId equals b.ResourceImagesFilesId
+                                     where a.ProductImageKey == item.ProductImageKey
+                                     select b.LoadPath).FirstOrDefault();
+            }
         }
 
 

@@ -7,4 +7,10 @@ public class AppSetting
 {
     /// <summary>The site's address, ending in "/".</summary>
     public string domain { get; set; }
+
+    /// <summary>The rows a list page shows at first.</summary>
+    public int RowsPerPage { get; set; } = 10;
+
+    /// <summary>Whether the product editor offers its file tab.</summary>
+    public bool CanUploadProductFile { get; set; }
 }

@@ -29,4 +29,14 @@ public class ProductDetail
     public DateTime CreatedTime { get; set; }
     public Guid LastUpdateBy { get; set; }
     public DateTime LastUpdateTime { get; set; }
+
+    /// <summary>The variant's spec values, one per spec of the category.</summary>
+    [NotMapped]
+    public List<ProducePriceSpecExt> subData { get; set; } = new List<ProducePriceSpecExt>();
+    /// <summary>The stock of ProductSerNo.</summary>
+    [NotMapped]
+    public float StockQty { get; set; }
+    /// <summary>The address of the image chosen by ProductImageKey.</summary>
+    [NotMapped]
+    public string PureFileName { get; set; }
 }

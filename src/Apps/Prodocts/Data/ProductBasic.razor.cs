@@ -1,10 +1,3 @@
-using BrabeTia.Admin.Apps.Prodocts.Services;
-using BrabeTia.Admin.Apps.Prodocts.Subs;
-using BrabeTia.Admin.UniqueService;
-using BrabeTia.Helpers;
-using BrabeTia.Main.Apps.Prodocts.Services;
-using BrabeTia.Main.Apps.Prodocts.Subs;
-using BrabeTia.Main.UniqueService;
 using BrabeTia.Models.Products;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;

@@ -1,6 +1,5 @@
 using BrabeTia.Context;
 using BrabeTia.Exts;
-using BrabeTia.Models.Helper;
 using BrabeTia.Models.Products;
 using BrabeTia.Models.WebSites;
 using BrabeTia.Service.Commons.Interface;
@@ -42,15 +41,15 @@ public partial class ProductFileUpload
         {
             CloseButton = true,
         }).Result;
-        if (!dialog.Cancelled)
+        if (!dialog.Canceled)
         {
             var Folder = dialog.Data as Folders;
             using BrabeTiaContext context = new BrabeTiaContext(_dbOptions);
             var ProKey = await _context.Product.Where(e => e.ProductId == Id).Select(e => e.ProductKey).FirstOrDefaultAsync();
             // Adds 10 to the current highest SortBy so a new row sorts after the existing ones,
             // leaving gaps for inserts between them; with no rows yet the query returns 0, giving
-            // 10. The lookup filters on FileType 0 whatever type is selected.
-            var SortBy = await _context.ProductFile.Where(e => e.ProductId == Id && e.FileType == 0).OrderByDescending(e => e.SortBy).Select(e => e.SortBy).FirstOrDefaultAsync() + 10;
+            // 10. The lookup looks at the files of the selected type.
+            var SortBy = await _context.ProductFile.Where(e => e.ProductId == Id && e.FileType == FileType).OrderByDescending(e => e.SortBy).Select(e => e.SortBy).FirstOrDefaultAsync() + 10;
             context.ProductFile.Add(new ProductFile()
             {
                 ResourceFilesId = Folder!.FolderId,
@@ -64,7 +63,7 @@ public partial class ProductFileUpload
         }
         await table4.ReloadServerData();
     }
-    protected async Task<TableData<ProductFile>> ServerReload4(TableState state)
+    protected async Task<TableData<ProductFile>> ServerReload4(TableState state, CancellationToken token)
     {
         // Title and Alt are read from the joined ResourceFiles row, not from ProductFile, so the
         // grid shows and edits the shared media-library text.

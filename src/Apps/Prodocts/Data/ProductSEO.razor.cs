@@ -3,7 +3,6 @@ using Microsoft.AspNetCore.Components;
 
 using System.Threading.Tasks;
 using MudBlazor;
-using BrabeTia.Interface;
 
 namespace BrabeTia.Admin.Apps.Prodocts.Data;
 
