@@ -9,6 +9,7 @@ using Bunit;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace BrabeTia.Admin.Tests;
 
@@ -72,6 +73,36 @@ public class ProductsTests
 
     static void ClickButton<T>(IRenderedComponent<T> page, string text) where T : IComponent =>
         page.FindAll("button").First(e => e.TextContent.Trim() == text).Click();
+
+    static AngleSharp.Dom.IElement Field<T>(IRenderedComponent<T> page, string label) where T : IComponent =>
+        page.FindAll(".mud-input-control").First(e => e.QuerySelector("label")?.TextContent.Trim().StartsWith(label) == true).QuerySelector("input, textarea");
+
+    static (string, object)[] DataRoute(Guid id) => new (string, object)[] { ("Id", id), ("SortLabel", null) };
+
+    // Fills the basic tab of the editor of a new product.
+    static async Task<IRenderedComponent<ProductData>> NewProduct(IRenderedComponent<IComponent> host, Guid? classId, string number, string name)
+    {
+        var page = host.FindComponent<ProductData>();
+        if (classId != null)
+        {
+            var cascader = page.FindComponent<Cascader<string>>();
+            await page.InvokeAsync(() => cascader.Instance.ValueChanged.InvokeAsync(classId.ToString()));
+        }
+        Field(page, "產品編號").Change(number);
+        Field(page, "產品名稱").Change(name);
+        return page;
+    }
+
+    static void Tab<T>(IRenderedComponent<T> page, string text) where T : IComponent =>
+        page.FindAll(".mud-tab").First(e => e.TextContent.Contains(text)).Click();
+
+    // Clicks a table row into edit, runs edit on the row's element, then commits it.
+    static void EditRow<T>(IRenderedComponent<T> page, int row, Action<AngleSharp.Dom.IElement> edit) where T : IComponent
+    {
+        page.FindAll("tbody tr")[row].Click();
+        edit(page.FindAll("tbody tr")[row]);
+        page.FindAll("tbody tr")[row].QuerySelectorAll("button").First().Click();
+    }
 
     // As AdminFixture.RenderPage, keeping the host, whose dialog provider shows the dialogs.
     static IRenderedComponent<T> Render<T>(BunitContext ctx, out IRenderedComponent<IComponent> host, params (string Name, object Value)[] parameters) where T : IComponent
@@ -226,5 +257,141 @@ public class ProductsTests
         host.WaitForAssertion(() => ClickButton(host, "是"));
         page.WaitForAssertion(() => Assert.Empty(Names(page)));
         Assert.False(_fixture.NewDb().Product.Any(e => e.ProductKey == a.ProductKey || e.ProductKey == b.ProductKey));
+    }
+
+    [Fact]
+    public async Task Editor_creates_a_product_reopens_it_and_goes_back_to_the_list()
+    {
+        var cls = AddClass(Lcid);
+        var tag = NewName("標籤");
+        using (var db = _fixture.NewDb())
+        {
+            db.ProductTag.Add(new ProductTag { ProductTagName = tag, LCID = Lcid });
+            db.SaveChanges();
+        }
+        var id = Guid.NewGuid();
+        var number = NewName("新");
+        await using var ctx = _fixture.CreateContext();
+        Render<ProductData>(ctx, out var host, DataRoute(id));
+        var page = await NewProduct(host, cls.ProductClassId, number, "新產品");
+        Field(page, "建議售價").Change("99");
+        var tags = page.FindComponent<MudBlazor.MudSelect<string>>();
+        await page.InvokeAsync(() => tags.Instance.SelectedValuesChanged.InvokeAsync(new HashSet<string> { tag }));
+        ClickButton(page, "儲存");
+        host.WaitForAssertion(() => ClickButton(host, "OK"));
+        using (var db = _fixture.NewDb())
+        {
+            var product = db.Product.Single(e => e.ProductId == id);
+            Assert.Equal(("新產品", 99m, cls.ProductClassName), (product.ProductName, product.SugesstPrice, product.ProductClassName));
+            Assert.Equal(cls.ProductClassId, db.ProductToClass.Single(e => e.ProductId == id).ProductClassId);
+            Assert.Equal("0000", db.ProductStock.Single(e => e.ProductNo == number).WareHourseNo);
+            Assert.Equal(tag, db.ProductToTag.Single(e => e.ProductId == id).ProductTag);
+            Assert.Equal("新產品", db.ProductSeo.Single(e => e.ProductId == id).ProductMetaTitle);
+            db.ProductStock.Single(e => e.ProductNo == number).CostQty = 7;
+            db.SaveChanges();
+        }
+
+        await using var ctx2 = _fixture.CreateContext();
+        var reopened = AdminFixture.RenderPage<ProductData>(ctx2, DataRoute(id));
+        Assert.Equal(number, Field(reopened, "產品編號").GetAttribute("value"));
+        Assert.Equal("新產品", Field(reopened, "產品名稱").GetAttribute("value"));
+        Assert.Equal(cls.ProductClassId.ToString(), reopened.FindComponent<Cascader<string>>().Instance.Value);
+        Assert.Equal(new[] { tag }, reopened.FindComponent<MudBlazor.MudSelect<string>>().Instance.SelectedValues);
+        Tab(reopened, "其他設定");
+        reopened.WaitForAssertion(() => Assert.Equal("7", Field(reopened, "目前庫存").GetAttribute("value")));
+
+        ClickButton(reopened, "返回");
+        Assert.EndsWith("/products/1/0/@/@/@", ctx2.Services.GetRequiredService<NavigationManager>().Uri);
+    }
+
+    [Fact]
+    public async Task Editor_refuses_missing_fields_and_a_number_already_in_stock()
+    {
+        var cls = AddClass(Lcid);
+        var taken = AddProduct(NewName("已有"));
+        using (var db = _fixture.NewDb())
+        {
+            db.ProductStock.Add(new ProductStock { ProductNo = taken.ProductNo, WareHourseNo = "0000" });
+            db.SaveChanges();
+        }
+        var id = Guid.NewGuid();
+        await using var ctx = _fixture.CreateContext();
+        Render<ProductData>(ctx, out var host, DataRoute(id));
+        foreach (var (classId, number, name, message) in new[]
+        {
+            ((Guid?)null, "X1", "名", "未選擇產品類別"),
+            (cls.ProductClassId, "", "名", "未填寫產品編號"),
+            (cls.ProductClassId, "X1", "", "未填寫產品名稱"),
+            (cls.ProductClassId, taken.ProductNo, "名", "已有此筆產品編號"),
+        })
+        {
+            var page = await NewProduct(host, classId, number, name);
+            ClickButton(page, "儲存");
+            host.WaitForAssertion(() => Assert.Contains(message, host.Find(".mud-dialog").TextContent));
+            ClickButton(host, "OK");
+            host.WaitForAssertion(() => Assert.Empty(host.FindAll(".mud-dialog")));
+        }
+        Assert.False(_fixture.NewDb().Product.Any(e => e.ProductId == id));
+    }
+
+    [Fact]
+    public async Task Editor_images_are_added_from_the_library_uploaded_edited_and_deleted()
+    {
+        var product = AddProduct(NewName("圖"));
+        var library = new ResourceImagesFiles
+        {
+            ResourceImagesFilesId = Guid.NewGuid(), Title = NewName("庫"), PureFileName = "x", Extenstion = "png",
+            PureLoadPath = "/uploads/images/", LoadPath = "/uploads/images/x.png", CreatedTime = DateTime.Now,
+        };
+        using (var db = _fixture.NewDb())
+        {
+            db.ResourceImagesFiles.Add(library);
+            db.SaveChanges();
+        }
+        await using var ctx = _fixture.CreateContext();
+        var page = Render<ProductData>(ctx, out var host, DataRoute(product.ProductId));
+        Tab(page, "產品圖片");
+
+        ClickButton(page, "加入圖片");
+        host.WaitForAssertion(() => host.FindAll(".mud-dialog .mud-checkbox").First(e => e.TextContent.Contains(library.Title)).QuerySelector("input").Change(true));
+        ClickButton(host, "確定");
+        page.WaitForAssertion(() => Assert.Single(page.FindAll("tbody tr")));
+
+        var name = NewName("up") + ".png";
+        using (var bitmap = new SkiaSharp.SKBitmap(8, 6))
+        {
+            var png = SkiaSharp.SKImage.FromBitmap(bitmap).Encode(SkiaSharp.SKEncodedImageFormat.Png, 100).ToArray();
+            page.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromBinary(png, name));
+        }
+        page.WaitForAssertion(() => Assert.Equal(2, page.FindAll("tbody tr").Count));
+        using (var db = _fixture.NewDb())
+        {
+            var uploaded = db.ResourceImagesFiles.Single(e => e.FileName == name);
+            Assert.Equal((8, 6), (uploaded.Width, uploaded.Height));
+            Assert.True(File.Exists(Path.Combine(AdminFixture.SrcDir, "wwwroot/uploads/images/products", uploaded.PureFileName + "_1.png")));
+            Assert.Equal(new[] { (library.ResourceImagesFilesId, 10), (uploaded.ResourceImagesFilesId, 20) },
+                db.ProductImage.Where(e => e.ProductId == product.ProductId).OrderBy(e => e.SortBy).AsEnumerable().Select(e => (e.ResourceImagesFilesId, e.SortBy)));
+        }
+
+        EditRow(page, 0, row =>
+        {
+            row.QuerySelectorAll("input")[0].Change("30");
+            row.QuerySelector(".mud-switch input").Change(true);
+            row.QuerySelectorAll("input")[2].Change("標題");
+            row.QuerySelectorAll("input")[3].Change("替代");
+        });
+        page.WaitForAssertion(() =>
+        {
+            using var db = _fixture.NewDb();
+            var image = db.ProductImage.Single(e => e.ResourceImagesFilesId == library.ResourceImagesFilesId);
+            Assert.Equal((30, true), (image.SortBy, image.IsMain));
+            var file = db.ResourceImagesFiles.Single(e => e.ResourceImagesFilesId == library.ResourceImagesFilesId);
+            Assert.Equal(("標題", "替代"), (file.Title, file.Alt));
+        });
+
+        page.WaitForAssertion(() => Assert.Contains("標題", page.FindAll("tbody tr")[1].TextContent));
+        page.FindAll("tbody tr")[1].QuerySelector("button.mud-icon-button").Click();
+        page.WaitForAssertion(() => Assert.Single(page.FindAll("tbody tr")));
+        Assert.False(_fixture.NewDb().ProductImage.Any(e => e.ResourceImagesFilesId == library.ResourceImagesFilesId));
     }
 }
