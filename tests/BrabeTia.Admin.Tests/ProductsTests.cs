@@ -394,4 +394,133 @@ public class ProductsTests
         page.WaitForAssertion(() => Assert.Single(page.FindAll("tbody tr")));
         Assert.False(_fixture.NewDb().ProductImage.Any(e => e.ResourceImagesFilesId == library.ResourceImagesFilesId));
     }
+
+    [Fact]
+    public async Task Editor_files_of_a_type_are_added_edited_and_deleted()
+    {
+        var product = AddProduct(NewName("檔"));
+        var file = new ResourceFiles { ResourceFilesId = Guid.NewGuid(), Title = NewName("型錄"), PureFileName = "cat", Extenstion = "pdf" };
+        using (var db = _fixture.NewDb())
+        {
+            db.ResourceFiles.Add(file);
+            // A plain file (type 0) sorted 50 does not move the numbering of the catalogues.
+            db.ProductFile.Add(new ProductFile { ProductFileId = Guid.NewGuid(), ProductId = product.ProductId, ResourceFilesId = file.ResourceFilesId, FileType = 0, SortBy = 50 });
+            db.SaveChanges();
+        }
+        await using var ctx = _fixture.CreateContext();
+        var page = Render<ProductFileUpload>(ctx, out var host, ("Id", product.ProductId));
+        page.WaitForAssertion(() => Assert.Single(page.FindAll("tbody tr")));
+        var type = page.FindComponent<MudBlazor.MudSelect<int>>();
+        await page.InvokeAsync(() => type.Instance.ValueChanged.InvokeAsync(1));
+        page.WaitForAssertion(() => Assert.Empty(page.FindAll("tbody tr")));
+
+        ClickButton(page, "加入檔案");
+        host.WaitForAssertion(() => host.FindAll(".mud-dialog .mud-checkbox").First(e => e.TextContent.Contains(file.Title)).QuerySelector("input").Change(true));
+        ClickButton(host, "確定");
+        page.WaitForAssertion(() => Assert.Single(page.FindAll("tbody tr")));
+        Assert.Equal(10, _fixture.NewDb().ProductFile.Single(e => e.ProductId == product.ProductId && e.FileType == 1).SortBy);
+
+        EditRow(page, 0, row =>
+        {
+            row.QuerySelectorAll("input")[1].Change("20");
+            row.QuerySelector(".mud-switch input").Change(true);
+            row.QuerySelectorAll("input")[3].Change("目錄");
+        });
+        page.WaitForAssertion(() =>
+        {
+            using var db = _fixture.NewDb();
+            var link = db.ProductFile.Single(e => e.ProductId == product.ProductId && e.FileType == 1);
+            Assert.Equal((20, true), (link.SortBy, link.IsMain));
+            Assert.Equal("目錄", db.ResourceFiles.Single(e => e.ResourceFilesId == file.ResourceFilesId).Title);
+        });
+
+        page.Find("tbody tr button.mud-icon-button").Click();
+        page.WaitForAssertion(() => Assert.Empty(page.FindAll("tbody tr")));
+        Assert.Equal(new[] { 0 }, _fixture.NewDb().ProductFile.Where(e => e.ProductId == product.ProductId).Select(e => e.FileType));
+    }
+
+    [Fact]
+    public async Task Editor_other_settings_descriptions_and_seo_are_stored_and_shown_again()
+    {
+        var product = AddProduct(NewName("設"));
+        using (var db = _fixture.NewDb())
+        {
+            db.ProductStock.Add(new ProductStock { ProductNo = product.ProductNo, WareHourseNo = "0000" });
+            db.SaveChanges();
+        }
+        await using var ctx = _fixture.CreateContext();
+        ctx.JSInterop.Setup<string>("TinyMceGetValue", "NowDesc").SetResult("<p>購物須知</p>");
+        var page = Render<ProductData>(ctx, out var host, DataRoute(product.ProductId));
+
+        Tab(page, "其他設定");
+        Field(page, "安全庫存").Change("5");
+        Field(page, "目前庫存").Change("50");
+        page.Find(".mud-switch input").Change(true);
+        var ship = page.FindComponent<MudBlazor.MudSelect<short>>();
+        await page.InvokeAsync(() => ship.Instance.ValueChanged.InvokeAsync((short)2));
+        ClickButton(page, "更新");
+        host.WaitForAssertion(() => ClickButton(host, "OK"));
+
+        Tab(page, "產品說明");
+        var type = page.FindComponent<MudBlazor.MudSelect<int>>();
+        await page.InvokeAsync(() => type.Instance.ValueChanged.InvokeAsync(2));
+        ClickButton(page, "更新");
+        host.WaitForAssertion(() => ClickButton(host, "OK"));
+
+        Tab(page, "SEO設定");
+        Field(page, "SEO標題").Change("標題");
+        Field(page, "FB網址").Change("https://example.com/p");
+        ClickButton(page, "更新");
+        host.WaitForAssertion(() => ClickButton(host, "OK"));
+
+        using (var db = _fixture.NewDb())
+        {
+            var saved = db.Product.Single(e => e.ProductKey == product.ProductKey);
+            Assert.Equal((5f, true, (short)2, true), (saved.SafeCostQty, saved.ZeroQtyBuy, saved.ShipType, saved.IsActive));
+            Assert.Equal(50f, db.ProductStock.Single(e => e.ProductNo == product.ProductNo).CostQty);
+            Assert.Equal("<p>購物須知</p>", db.ProductDesc.Single(e => e.ProductId == product.ProductId && e.DescType == 2).DescContent);
+            var seo = db.ProductSeo.Single(e => e.ProductId == product.ProductId);
+            Assert.Equal(("標題", "https://example.com/p"), (seo.ProductMetaTitle, seo.ProductMetaOGUrl));
+        }
+
+        await using var ctx2 = _fixture.CreateContext();
+        var reopened = AdminFixture.RenderPage<ProductData>(ctx2, DataRoute(product.ProductId));
+        Tab(reopened, "其他設定");
+        Assert.Equal("50", Field(reopened, "目前庫存").GetAttribute("value"));
+        Tab(reopened, "SEO設定");
+        Assert.Equal("標題", Field(reopened, "SEO標題").GetAttribute("value"));
+        Tab(reopened, "產品說明");
+        var type2 = reopened.FindComponent<MudBlazor.MudSelect<int>>();
+        await reopened.InvokeAsync(() => type2.Instance.ValueChanged.InvokeAsync(2));
+        reopened.WaitForAssertion(() => Assert.Contains(ctx2.JSInterop.Invocations["TinyMceSetContent"], e => (string)e.Arguments[1] == "<p>購物須知</p>"));
+    }
+
+    [Fact]
+    public async Task Editor_related_products_are_imported_by_category_and_by_tag_and_deleted()
+    {
+        var cls = AddClass(Lcid);
+        var tag = NewName("關聯");
+        var product = AddProduct(NewName("主"), classId: cls.ProductClassId);
+        var sameClass = AddProduct(NewName("同類"), classId: cls.ProductClassId);
+        var sameTag = AddProduct(NewName("同標"));
+        AddProduct(NewName("無關"));
+        using (var db = _fixture.NewDb())
+        {
+            db.ProductToTag.AddRange(new ProductToTag { ProductToTagId = Guid.NewGuid(), ProductId = product.ProductId, ProductTag = tag },
+                new ProductToTag { ProductToTagId = Guid.NewGuid(), ProductId = sameTag.ProductId, ProductTag = tag });
+            db.SaveChanges();
+        }
+        await using var ctx = _fixture.CreateContext();
+        var page = AdminFixture.RenderPage<ProductData>(ctx, DataRoute(product.ProductId));
+        Tab(page, "相關產品");
+        ClickButton(page, "產品分類匯入");
+        page.WaitForAssertion(() => Assert.Equal(new[] { sameClass.ProductName }, page.FindAll("tbody tr td:nth-child(2)").Select(e => e.TextContent)));
+        ClickButton(page, "文字分類匯入");
+        ClickButton(page, "產品分類匯入");
+        page.WaitForAssertion(() => Assert.Equal(new[] { sameClass.ProductName, sameTag.ProductName }, page.FindAll("tbody tr td:nth-child(2)").Select(e => e.TextContent)));
+
+        page.Find("tbody tr button.mud-icon-button").Click();
+        page.WaitForAssertion(() => Assert.Equal(new[] { sameTag.ProductName }, page.FindAll("tbody tr td:nth-child(2)").Select(e => e.TextContent)));
+        Assert.Equal(new[] { sameTag.ProductId }, _fixture.NewDb().ProductsRelated.Where(e => e.ProductKey == product.ProductKey && !e.IsGroup).Select(e => e.RelatedProductId));
+    }
 }
