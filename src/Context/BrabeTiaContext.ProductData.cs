@@ -12,5 +12,4 @@ public partial class BrabeTiaContext
     public DbSet<ProductDesc> ProductDesc { get; set; }
     public DbSet<ProductSeo> ProductSeo { get; set; }
     public DbSet<ProductsRelated> ProductsRelated { get; set; }
-    public DbSet<Spec> Spec { get; set; }
 }

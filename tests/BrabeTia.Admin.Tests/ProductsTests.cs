@@ -11,6 +11,7 @@ using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
 using ProductClass = BrabeTia.Models.Products.ProductClass;
 using Spec = BrabeTia.Models.Products.Spec;
+using ProductTag = BrabeTia.Models.Products.ProductTag;
 using Page = Bunit.IRenderedComponent<Microsoft.AspNetCore.Components.IComponent>;
 
 namespace BrabeTia.Admin.Tests;

@@ -54,7 +54,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
 
         protected Product data { get; set; } = new Product();
 
-        protected List<BrabeTia.Models.Products.Spec> specdata { get; set; } = new List<Spec>();
+        protected List<BrabeTia.Models.Products.Spec> specdata { get; set; } = new List<BrabeTia.Models.Products.Spec>();
         protected List<ProductDetail> productDetails { get; set; } = new List<ProductDetail>();
         protected string innersearchString = "";
 

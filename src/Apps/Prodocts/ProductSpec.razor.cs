@@ -30,7 +30,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
         public List<ProductImage> productImages { get; set; } = new List<ProductImage>();
 
         protected List<ProductDetail> productDetails { get; set; } = new List<ProductDetail>();
-        protected List<BrabeTia.Models.Products.Spec> specdata { get; set; } = new List<Spec>();
+        protected List<BrabeTia.Models.Products.Spec> specdata { get; set; } = new List<BrabeTia.Models.Products.Spec>();
 
         protected BrabeTia.Models.Products.ProductClass classdata { get; set; }
         protected MudTable<ProductDetail> table;

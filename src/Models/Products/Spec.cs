@@ -3,7 +3,7 @@ using System.ComponentModel.DataAnnotations;
 namespace BrabeTia.Models.Products;
 
 /// <summary>
-/// A spec name (e.g. colour, size) of a product category; variants give it a value.
+/// A spec name (e.g. colour, size) of a category; its products' variants carry a value for it.
 /// </summary>
 public class Spec
 {

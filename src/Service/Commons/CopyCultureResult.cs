@@ -1,7 +1,7 @@
 namespace BrabeTia.Service.Commons;
 
 /// <summary>
-/// What a copy to another language reports: a header and a message for the message box.
+/// What a CopyCultureService copy reports: a title and a message for the message box.
 /// </summary>
 public class CopyCultureResult
 {

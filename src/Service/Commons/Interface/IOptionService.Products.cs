@@ -10,10 +10,4 @@ public partial interface IOptionService
 
     /// <summary>The kinds of product description.</summary>
     Dictionary<int, string> GetProductDescType();
-
-    /// <summary>
-    /// The category tree of a language for a cascader (Value = ProductClassId as text); with
-    /// onlyActive only active categories. The second flag gives the same tree.
-    /// </summary>
-    List<BootstrapBlazor.Components.CascaderItem> GetProductClassOptions(bool onlyActive, bool isAll, int lcid);
 }
