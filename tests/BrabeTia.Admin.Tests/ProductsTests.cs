@@ -174,6 +174,7 @@ public class ProductsTests
         await page.InvokeAsync(() => cascader.Instance.OnSelectedItemChanged(new[] { new CascaderItem(null, "") }));
         Check(page, "啟用", true);
         Shows("active");
+        AdminFixture.WaitForTables(page);
     }
 
     [Fact]
@@ -213,6 +214,7 @@ public class ProductsTests
         page.Find("tbody tr .mud-switch input").Click();
         Rows(page, 0);
         Assert.True(_fixture.NewDb().Product.Single(e => e.ProductKey == product.ProductKey).IsActive);
+        AdminFixture.WaitForTables(page);
     }
 
     [Fact]
@@ -246,11 +248,14 @@ public class ProductsTests
         Assert.Equal(2, copies.Count);
         Assert.Equal(2, db.ProductToClass.Count(e => copies.Contains(e.ProductId) && e.ProductClassId == english.ProductClassId));
 
-        page.WaitForAssertion(() => page.Find("thead .mud-checkbox input").Change(true));
+        page.WaitForAssertion(() => Assert.DoesNotContain(page.FindAll("button"), e => e.TextContent.Trim() == "刪除"));
+        AdminFixture.WaitForTables(page);
+        page.Find("thead .mud-checkbox input").Change(true);
         ClickButton(page, "刪除");
         Answer(host, "是");
         Rows(page, 0);
         Assert.False(db.Product.Any(e => e.ProductName.StartsWith(prefix) && e.LCID == Lcid));
+        AdminFixture.WaitForTables(page);
     }
 
     [Fact]
@@ -362,6 +367,7 @@ public class ProductsTests
         page.FindAll("tbody tr")[1].QuerySelector("button.mud-icon-button").Click();
         Rows(page, 1);
         Assert.False(db.ProductImage.Any(e => e.ResourceImagesFilesId == library.ResourceImagesFilesId));
+        AdminFixture.WaitForTables(page);
     }
 
     [Fact]
@@ -396,6 +402,7 @@ public class ProductsTests
         page.Find("tbody tr button.mud-icon-button").Click();
         Rows(page, 0);
         Assert.Equal(new[] { 0 }, db.ProductFile.Where(e => e.ProductId == product.ProductId).Select(e => e.FileType));
+        AdminFixture.WaitForTables(page);
     }
 
     [Fact]
@@ -459,12 +466,16 @@ public class ProductsTests
         ClickButton(page, "產品分類匯入");
         page.WaitForAssertion(() => Assert.Equal(new[] { sameClass.ProductName }, Names(page, 2)));
         ClickButton(page, "文字分類匯入");
-        ClickButton(page, "產品分類匯入");
         page.WaitForAssertion(() => Assert.Equal(new[] { sameClass.ProductName, sameTag.ProductName }, Names(page, 2)));
+        // Importing again adds no product twice.
+        ClickButton(page, "產品分類匯入");
+        AdminFixture.WaitForTables(page);
+        Assert.Equal(new[] { sameClass.ProductName, sameTag.ProductName }, Names(page, 2));
 
         page.Find("tbody tr button.mud-icon-button").Click();
         page.WaitForAssertion(() => Assert.Equal(new[] { sameTag.ProductName }, Names(page, 2)));
         Assert.Equal(new[] { sameTag.ProductId }, _fixture.NewDb().ProductsRelated.Where(e => e.ProductKey == product.ProductKey && !e.IsGroup).Select(e => e.RelatedProductId));
+        AdminFixture.WaitForTables(page);
     }
 
     [Fact]
