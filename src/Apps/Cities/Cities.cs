@@ -1,4 +1,3 @@
-using BrabeTia.Config.Middleware;
 using BrabeTia.Context;
 using BrabeTia.Exts;
 using BrabeTia.Models.Core;
@@ -51,7 +50,7 @@ namespace BrabeTia.Admin.Apps.Cities
             {
                 containerBuilder.OpenComponent<MudTable<City>>(7);
                 containerBuilder.AddAttribute(8, "CurrentPage", CurrentPage);
-                containerBuilder.AddAttribute(9, "ServerData", new Func<TableState, Task<TableData<City>>>(ServerReload));
+                containerBuilder.AddAttribute(9, "ServerData", new Func<TableState, CancellationToken, Task<TableData<City>>>((state, token) => ServerReload(state)));
                 containerBuilder.AddAttribute(10, "Dense", false);
                 containerBuilder.AddAttribute(11, "Hover", true);
                 containerBuilder.AddAttribute(12, "ToolBarContent", (RenderFragment)(toolBuilder =>
@@ -195,6 +194,7 @@ namespace BrabeTia.Admin.Apps.Cities
             IQueryable<City> data = _context.City
                 .OrderBy(a => a.SortBy)
                 .AsQueryable();
+            CurrentPage = state.Page;
 
             // A sort chosen in the table wins and is copied into the route parameters, so the View
             // link carries it; otherwise a sort that arrived through the route is pushed into the
@@ -264,7 +264,7 @@ namespace BrabeTia.Admin.Apps.Cities
         {
             var result = await _dialogService.Show<DeleteConfirmDialog>().Result;
 
-            if (result.Cancelled)
+            if (result.Canceled)
             {
                 return;
             }

@@ -53,12 +53,12 @@ namespace BrabeTia.Admin.Apps.CopyWrite
         private void BuildTable(RenderTreeBuilder builder)
         {
             builder.OpenComponent<MudTable<CopyWriting>>(0);
-            // The initial page comes from the route; later page changes are made inside the table
-            // and are not written back to CurrentPage.
+            // The initial page comes from the route; ServerReload writes later page changes back
+            // to CurrentPage.
             builder.AddAttribute(1, "CurrentPage", CurrentPage);
             // Data is loaded server-side on every page, sort or search change rather than held in
             // memory.
-            builder.AddAttribute(2, "ServerData", new Func<TableState, Task<TableData<CopyWriting>>>(ServerReload));
+            builder.AddAttribute(2, "ServerData", new Func<TableState, CancellationToken, Task<TableData<CopyWriting>>>((state, token) => ServerReload(state)));
             builder.AddAttribute(3, "Hover", false);
             builder.AddAttribute(4, "Striped", true);
             builder.AddAttribute(5, "ToolBarContent", (RenderFragment)BuildToolBar);
@@ -168,6 +168,7 @@ namespace BrabeTia.Admin.Apps.CopyWrite
             // the table supplies no sort label; ToMudTableDataAsync then applies the table's sort
             // and paging.
             IQueryable<CopyWriting> data = _context.CopyWriting.Where(a=>a.UserinfoId == null && a.LCID == CultureInfo.CurrentCulture.LCID).OrderBy(a=>a.SortBy);
+            CurrentPage = state.Page;
             // A sort chosen in the table wins and is copied into the route-backed fields, so the
             // view link carries it; otherwise a sort from the URL is pushed back into the table
             // state.
@@ -222,7 +223,7 @@ namespace BrabeTia.Admin.Apps.CopyWrite
             // Nothing is deleted unless the confirmation dialog returns without cancelling.
             var dialog = _dialogService.Show<DeleteConfirmDialog>();
             var result = await dialog.Result;
-            if (result.Cancelled)
+            if (result.Canceled)
                 return;
             // A short-lived context separate from the page's _context is used for the delete and
             // is disposed right after.

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using BrabeTia.Context;
 using BrabeTia.Models.Core;
-using BrabeTia.Services;
 using BrabeTia.Shares.Shared;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;

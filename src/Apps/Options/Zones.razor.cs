@@ -1,4 +1,3 @@
-using BrabeTia.Commons;
 using BrabeTia.Context;
 using BrabeTia.Models.Customers;
 using BrabeTia.Shares.Shared;
@@ -346,7 +345,7 @@ namespace BrabeTia.Admin.Apps.Options
             var result = await _dialogService.Show<DeleteConfirmDialog>().Result;
 
             //如果選取取消則回傳
-            if (result.Cancelled)
+            if (result.Canceled)
             {
                 return;
             }
