@@ -87,4 +87,94 @@ public class CitiesTests
         Assert.False(db.Zone.Any(e => e.CityKey == a.CityKey));
         Assert.True(db.City.Any(e => e.CityKey == b.CityKey));
     }
+
+    static AngleSharp.Dom.IElement Row(IRenderedComponent<IComponent> page, string text) =>
+        page.FindAll("tbody tr").First(e => e.TextContent.Contains(text));
+
+    // Clicks a row into edit mode, changes its text inputs in order and commits it.
+    static void EditRow(IRenderedComponent<IComponent> page, int row, params string[] values)
+    {
+        page.FindAll("tbody tr")[row].Click();
+        var inputs = page.FindAll("tbody tr")[row].QuerySelectorAll("input.mud-input-root").ToList();
+        for (var i = 0; i < values.Length; i++)
+        {
+            if (values[i] != null)
+            {
+                inputs[i].Change(values[i]);
+            }
+        }
+        page.FindAll("tbody tr")[row].QuerySelector("td:last-child button").Click();
+    }
+
+    [Fact]
+    public async Task City_data_creates_a_city_and_adds_edits_searches_and_deletes_its_zones()
+    {
+        var id = Guid.NewGuid();
+        var name = NewName("市");
+        await using var ctx = _fixture.CreateContext();
+        var dialogs = ctx.Render<MudDialogProvider>();
+        var page = AdminFixture.RenderPage<CitiesData>(ctx, ("Id", id));
+
+        page.FindAll("input")[0].Change(name);
+        page.Find(".mud-switch input").Change(true);
+        page.FindAll("button").First(e => e.TextContent.Trim() == "儲存").Click();
+        Answer(ctx, dialogs, "OK");
+        using (var db = _fixture.NewDb())
+        {
+            var city = db.City.Single(e => e.CityId == id);
+            Assert.Equal((name, true), (city.CityName, city.IsOutlying));
+            Assert.Equal(db.City.Where(e => e.CityId != id).Max(e => (int?)e.SortBy).GetValueOrDefault() + 10, city.SortBy);
+        }
+
+        page.FindAll(".mud-tab").First(e => e.TextContent == "區域管理").Click();
+        page.Find(".mud-table-toolbar button").Click();
+        EditRow(page, 0, "甲區", "900");
+        page.Find(".mud-table-toolbar button").Click();
+        EditRow(page, 0, "乙區", "901");
+        page.WaitForAssertion(() => Assert.Equal(2, page.FindAll("tbody tr").Count));
+        EditRow(page, page.FindAll("tbody tr").ToList().FindIndex(e => e.TextContent.Contains("甲區")), null, "909");
+
+        Search(page, "乙");
+        page.WaitForAssertion(() => Assert.Equal(new[] { "乙區" }, Column(page, 0)));
+        Search(page, "");
+        Row(page, "乙區").QuerySelector("button").Click();
+        Answer(ctx, dialogs, "是");
+        page.WaitForAssertion(() => Assert.Equal(new[] { "甲區" }, Column(page, 0)));
+        using (var db = _fixture.NewDb())
+        {
+            var zone = db.Zone.Single(e => e.CityId == id);
+            Assert.Equal(("甲區", "909", db.City.Single(e => e.CityId == id).CityKey), (zone.ZoneName, zone.Zip, zone.CityKey));
+        }
+    }
+
+    [Fact]
+    public async Task City_data_refuses_zones_of_an_unsaved_city()
+    {
+        var id = Guid.NewGuid();
+        await using var ctx = _fixture.CreateContext();
+        var dialogs = ctx.Render<MudDialogProvider>();
+        var page = AdminFixture.RenderPage<CitiesData>(ctx, ("Id", id));
+
+        page.FindAll(".mud-tab").First(e => e.TextContent == "區域管理").Click();
+        page.Find(".mud-table-toolbar button").Click();
+        EditRow(page, 0, "甲區");
+        dialogs.WaitForAssertion(() => Assert.Contains("請先儲存縣市資料", dialogs.Markup));
+        using var db = _fixture.NewDb();
+        Assert.False(db.Zone.Any(e => e.CityId == id));
+    }
+
+    [Fact]
+    public async Task City_save_shows_the_new_outlying_flag_on_its_zones()
+    {
+        var city = AddCity(NewName("市"), 10, "甲區");
+        await using var ctx = _fixture.CreateContext();
+        var dialogs = ctx.Render<MudDialogProvider>();
+        var page = AdminFixture.RenderPage<CitiesData>(ctx, ("Id", city.CityId));
+
+        page.Find(".mud-switch input").Change(true);
+        page.FindAll("button").First(e => e.TextContent.Trim() == "儲存").Click();
+        Answer(ctx, dialogs, "OK");
+        page.FindAll(".mud-tab").First(e => e.TextContent == "區域管理").Click();
+        page.WaitForAssertion(() => Assert.Equal("是", Column(page, 2).Single()));
+    }
 }
