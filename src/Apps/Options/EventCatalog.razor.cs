@@ -43,7 +43,7 @@ namespace BrabeTia.Admin.Apps.Options
         protected override void OnInitialized()
         {
             //進入常態作業
-            data = _context.EventCatalog.OrderByDescending(e => e.Sort).ToList();
+            data = _context.EventCatalog.AsNoTracking().OrderByDescending(e => e.Sort).ToList();
 
             items = _commonService.GetBreadcrumbItem(85);//麵包屑
         }

@@ -207,9 +207,9 @@ namespace BrabeTia.Admin.Apps.Options
         /// </summary>
         protected override void OnInitialized()
         {
-            // The page-wide context loads all zones newest key first; this tracked list is what
-            // the table shows until a later reload replaces it.
-            data = _context.Zones.OrderByDescending(e => e.ZoneKey).ToList();
+            // The page-wide context loads all zones newest key first; this list is what the table
+            // shows until a later reload replaces it.
+            data = _context.Zones.AsNoTracking().OrderByDescending(e => e.ZoneKey).ToList();
             //麵包屑列表
             items = _commonService.GetBreadcrumbItem(53);
         }
@@ -217,8 +217,8 @@ namespace BrabeTia.Admin.Apps.Options
         private string searchString;
 
         /// <summary>
-        /// A non-empty term filters the rows currently listed, so typing a second term narrows the
-        /// previous result further; an empty term reloads every zone from the database.
+        /// A non-empty term filters every zone of the database by name; an empty term reloads every
+        /// zone.
         /// </summary>
         private void OnSearch(string text)
         {
@@ -229,7 +229,7 @@ namespace BrabeTia.Admin.Apps.Options
             }
             else
             {
-                data = data.Where(e => e.ZoneName.Contains(searchString)).ToList();
+                data = _context.Zones.AsNoTracking().ToList().Where(e => e.ZoneName != null && e.ZoneName.Contains(searchString)).ToList();
             }
         }
 
