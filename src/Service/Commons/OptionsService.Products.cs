@@ -2,7 +2,6 @@ using System.Globalization;
 
 namespace BrabeTia.Service.Commons;
 
-// Temporary: members the products area writes; removed once they are on main.
 public partial class OptionsService
 {
     public IEnumerable<string> GetProductTag()
@@ -12,4 +11,6 @@ public partial class OptionsService
     }
 
     public Dictionary<short, string> GetShipType() => new() { [0] = "常溫", [1] = "冷藏", [2] = "冷凍" };
+
+    public Dictionary<int, string> GetProductDescType() => new() { [0] = "產品說明", [1] = "規格說明", [2] = "購物須知" };
 }
