@@ -89,6 +89,8 @@ public class CoreTests
         AddStaff("其他" + Guid.NewGuid().ToString("N")[..6]);
         await using var ctx = _fixture.CreateContext();
         var page = AdminFixture.RenderPage<UserList>(ctx);
+        page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll("tbody tr")));
+        AdminFixture.WaitForTables(page);
 
         page.Find("input").Input(name);
         page.Find("input").Change(name);
