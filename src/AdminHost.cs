@@ -4,6 +4,7 @@ using BrabeTia.Context;
 using BrabeTia.Models.Core;
 using BrabeTia.Service.Commons;
 using BrabeTia.Service.Commons.Interface;
+using Microsoft.AspNetCore.Components.Server.Circuits;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.Localization;
 using Microsoft.EntityFrameworkCore;
@@ -68,6 +69,7 @@ public class AdminHost
         services.AddAdminService();
         services.TryAddTransient<IProductService, ProductService>();
         services.TryAddTransient<CopyCultureService>();
+        services.AddScoped<CircuitHandler, OnlineCircuitHandler>();
     }
 
     public static void Configure(WebApplication app)
@@ -92,6 +94,8 @@ public class AdminHost
         using var scope = provider.CreateScope();
         var context = scope.ServiceProvider.GetRequiredService<BrabeTiaContext>();
         context.Database.EnsureCreated();
+        // The staff photos of UserData and Personal are written here.
+        Directory.CreateDirectory(Path.Combine(scope.ServiceProvider.GetRequiredService<IWebHostEnvironment>().WebRootPath, "uploads", "users"));
         var roles = scope.ServiceProvider.GetRequiredService<RoleManager<IdentityRole<int>>>();
         if (!await roles.RoleExistsAsync("Admin"))
         {

@@ -10,11 +10,9 @@ using Microsoft.AspNetCore.Authorization;
 using BrabeTia.Context;
 using BrabeTia.Exts;
 using BrabeTia.Models.Core;
-using BrabeTia._Ref.Services;
 using BrabeTia.Models.Options.System;
 using BrabeTia.Models.WebSites;
 using BrabeTia.Service.Commons;
-using BrabeTia.Shares.Base;
 using BrabeTia.Shares.Shared;
 using BrabeTia.Shares.List.Orders;
 using BrabeTia.Shares.List.Products;
@@ -33,8 +31,9 @@ namespace BrabeTia.Admin.Apps.Admin;
 [Layout(typeof(MainLayout))]
 [Route("/Admin/Index")]
 [Route("/Admin")]
+[Route("/")]
 [Authorize(Roles = "Admin")]
-public class Index : BaseComponent
+public class Index : BaseComponent, IDisposable
 {
     protected MudTable<OrderMaster> table;
     [Inject]
@@ -86,6 +85,9 @@ public class Index : BaseComponent
             StateHasChanged();
         });
     }
+
+    // The timer is stopped with the page, or it would keep ticking for a page no longer shown.
+    public void Dispose() => timer.Dispose();
 
     protected void GetQuickLinkList()
     {
@@ -247,7 +249,7 @@ public class Index : BaseComponent
             links.AddAttribute(3, "ChildContent", (RenderFragment)(cell =>
             {
                 cell.OpenComponent<MudButton>(0);
-                cell.AddAttribute(1, "Link", program.ProgramUrl);
+                cell.AddAttribute(1, "Href", program.ProgramUrl);
                 cell.AddAttribute(2, "Variant", Variant.Filled);
                 cell.AddAttribute(3, "Color", color);
                 cell.AddAttribute(4, "FullWidth", true);
@@ -302,7 +304,7 @@ public class Index : BaseComponent
         content.AddAttribute(1, "Height", "300px");
         // MudTable calls ServerReload whenever paging or sorting changes, passing page, size and
         // sort label in the TableState.
-        content.AddAttribute(2, "ServerData", new Func<TableState, Task<TableData<QAndARecord>>>(ServerReload));
+        content.AddAttribute(2, "ServerData", new Func<TableState, CancellationToken, Task<TableData<QAndARecord>>>(ServerReload));
         content.AddAttribute(3, "Dense", false);
         content.AddAttribute(4, "Hover", true);
         content.AddAttribute(5, "HeaderContent", (RenderFragment)(header =>
@@ -322,7 +324,7 @@ public class Index : BaseComponent
             {
                 cell.OpenComponent<MudButton>(0);
                 cell.AddAttribute(1, "Target", "_blank");
-                cell.AddAttribute(2, "Link", $"/contactus/data/{record.QAndARecordId}");
+                cell.AddAttribute(2, "Href", $"/contactus/data/{record.QAndARecordId}");
                 cell.AddAttribute(3, "ChildContent", Text("檢視"));
                 cell.CloseComponent();
             });
@@ -395,7 +397,7 @@ public class Index : BaseComponent
     #endregion
 
     #region Query
-    protected async Task<TableData<QAndARecord>> ServerReload(TableState state)
+    protected async Task<TableData<QAndARecord>> ServerReload(TableState state, CancellationToken token)
     {
         IQueryable<QAndARecord> query = null;
         

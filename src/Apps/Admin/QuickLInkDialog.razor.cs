@@ -1,5 +1,4 @@
 #nullable disable
-using BrabeTia.Component;
 using BrabeTia.Context;
 using BrabeTia.Models.Core;
 using BrabeTia.Service.Core;
@@ -15,9 +14,6 @@ using MudBlazor.Services;
 using Microsoft.Extensions.Primitives;
 using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json;
-using BrabeTia.Utility.Extensions;
-using BrabeTia.Models.Role;
-using BrabeTia.Service.UserRoleRight;
 using Microsoft.EntityFrameworkCore.Storage;
 using Serilog;
 using Z.EntityFramework.Plus;

@@ -34,6 +34,12 @@ public class UserService
             return null;
         }
         using var context = _dbContextFactory.CreateDbContext();
-        return context.Users.AsNoTracking().FirstOrDefault(e => e.Id == id);
+        var user = context.Users.AsNoTracking().FirstOrDefault(e => e.Id == id);
+        if (user != null)
+        {
+            // The photo is kept on UserData; the pages read it as UserIconPath.
+            user.UserIconPath = context.UserData.Where(e => e.UserId == user.UserInfoId).Select(e => e.UserIconFileName).FirstOrDefault();
+        }
+        return user;
     }
 }

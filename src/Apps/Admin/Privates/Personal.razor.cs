@@ -124,13 +124,12 @@ namespace BrabeTia.Admin.Apps.Admin.Privates {
             // rendered, so the photo has to be removed before a new one can be chosen.
             if (string.IsNullOrEmpty(nowUser.UserIconPath)) {
                 builder.OpenComponent<MudAvatar>(2);
-                builder.AddAttribute(3, "Image", "");
                 builder.AddAttribute(4, "Style", "height:100px; width:100px;");
                 builder.AddAttribute(5, "ChildContent", (RenderFragment)(avatar => {
                     avatar.OpenComponent<MudIconButton>(0);
                     avatar.AddAttribute(1, "HtmlTag", "label");
                     avatar.AddAttribute(2, "Color", Color.Info);
-                    avatar.AddAttribute(3, "Icon", Icons.Filled.PhotoCamera);
+                    avatar.AddAttribute(3, "Icon", Icons.Material.Filled.PhotoCamera);
                     avatar.AddAttribute(4, "for", "fileInput");
                     avatar.CloseComponent();
                     avatar.OpenComponent<InputFile>(5);
@@ -147,7 +146,11 @@ namespace BrabeTia.Admin.Apps.Admin.Privates {
                 // diff treats the avatars as distinct frames when the state flips.
                 builder.OpenComponent<MudAvatar>(6);
                 // This URL must match the folder that UploadFiles writes under WebRootPath.
-                builder.AddAttribute(7, "Image", "/uploads/users/" + nowUser.UserIconPath);
+                builder.AddAttribute(7, "ChildContent", (RenderFragment)(avatar => {
+                    avatar.OpenComponent<MudImage>(0);
+                    avatar.AddAttribute(1, "Src", "/uploads/users/" + nowUser.UserIconPath);
+                    avatar.CloseComponent();
+                }));
                 builder.AddAttribute(8, "Style", "height:100px; width:100px;");
                 builder.CloseComponent();
             }
@@ -320,13 +323,15 @@ namespace BrabeTia.Admin.Apps.Admin.Privates {
                 // long-lived Blazor component can run handlers concurrently, and a DbContext must
                 // not be shared across them. This local name hides the injected _context.
                 using (var _context = _factory.CreateDbContext()) {
-                    // This is a direct SQL update of exactly these four columns. Any other field
+                    // This is a direct SQL update of exactly these columns; the normalized e-mail,
+                    // which Identity looks accounts up by, goes with the e-mail. Any other field
                     // edited on nowUser is not written, and the tracked UserManager copy is not
                     // refreshed.
                     _context.Users.Where(e => e.Id == nowUser.Id)
                       .Update(e => new UserInfo {
                           EmpName = nowUser.EmpName,
                           Email = nowUser.Email,
+                          NormalizedEmail = _userManager.NormalizeEmail(nowUser.Email),
                           JobTitle = nowUser.JobTitle,
                           PhoneNumber = nowUser.PhoneNumber,
                       });

@@ -76,6 +76,79 @@ public partial class UserData : ComponentBase
     private List<BreadcrumbItem> items = new();
     #endregion
     /// <summary>
+    /// Loads the account of the route Id (a new Id opens blank), its contact data, its LINE link
+    /// and its rights on the top-level programs.
+    /// </summary>
+    protected override void OnInitialized()
+    {
+        items = _commonService.GetBreadcrumbItem(51);
+        using (var context = _factory.CreateDbContext())
+        {
+            data = context.UserInfo.AsNoTracking().FirstOrDefault(e => e.UserInfoId == Id) ?? new UserInfo();
+            userdata = context.UserData.AsNoTracking().FirstOrDefault(e => e.UserId == Id) ?? new UserDataModel();
+            userLinkLine = context.UserLinkLine.AsNoTracking().FirstOrDefault(e => e.UserId == Id && e.LineUserId != null && e.LineUserId != "");
+            programs = context.Program.AsNoTracking().OrderBy(e => e.SortBy).ToList();
+        }
+        pdata = GetRights(0);
+    }
+
+    /// <summary>
+    /// The account's rights on the programs under parentId; a program without a UserRight row
+    /// shows both switches off.
+    /// </summary>
+    private List<UserRight> GetRights(int parentId)
+    {
+        using (var context = _factory.CreateDbContext())
+        {
+            var rights = context.UserRight.AsNoTracking().Where(e => e.UserId == Id).ToList();
+            return programs.Where(e => e.PProgramId == parentId).Select(e =>
+            {
+                var right = rights.FirstOrDefault(r => r.ItemId == e.ProgramId) ?? new UserRight { UserId = Id, ItemId = e.ProgramId };
+                right.ItemName = e.ProgramName;
+                return right;
+            }).ToList();
+        }
+    }
+
+    /// <summary>Lists the sub-programs of the clicked top-level program.</summary>
+    private void ProgramClick(int itemId)
+    {
+        subdata = GetRights(itemId);
+    }
+
+    /// <summary>
+    /// Stores one switch of the permission tab (type 1 可用, 2 可編輯) in the account's UserRight row,
+    /// created on first use. The click arrives before the switch moves its bound value, so the new
+    /// value is the opposite of the one the item still holds.
+    /// </summary>
+    private async Task swChange(UserRight item, int type)
+    {
+        try
+        {
+            using (var context = _factory.CreateDbContext())
+            {
+                var right = context.UserRight.FirstOrDefault(e => e.UserId == Id && e.ItemId == item.ItemId);
+                if (right == null)
+                {
+                    right = new UserRight { UserId = Id, ItemId = item.ItemId };
+                    context.UserRight.Add(right);
+                }
+                if (type == 1)
+                    right.IsEnter = !item.IsEnter;
+                else
+                    right.IsEdit = !item.IsEdit;
+                context.SaveChanges();
+            }
+        }
+        catch (Exception ex)
+        {
+            Log.Error(ex, "");
+            await dialogService.ShowMessageBox("失敗", "異動失敗", "OK",
+                            null, null, new DialogOptions { NoHeader = true });
+        }
+    }
+
+    /// <summary>
     /// Saves the login tab. When no UserInfo row has this Id, a new Identity user is created with
     /// that same Id; otherwise only the password is replaced, and only when one was typed. Both
     /// paths then write name, staff number, email and active flag to the row.
@@ -152,10 +225,15 @@ public partial class UserData : ComponentBase
                 user1.LastUpdateTime = DateTime.Now;
                 user1.LastUpdateBy = user.UserInfoId;
 
-                // The IdentityResult is not inspected. If creation is rejected, for example by
-                // password rules, the lookup below finds no row, no role is added, and the update
-                // after this branch matches no rows.
-                await this._userManager.CreateAsync(user1, this.Password);
+                // If creation is rejected, for example by password rules, Identity's reasons are
+                // shown and nothing is saved.
+                var result = await this._userManager.CreateAsync(user1, this.Password);
+                if (!result.Succeeded)
+                {
+                    await dialogService.ShowMessageBox("錯誤", string.Join(" ", result.Errors.Select(e => e.Description)), "OK",
+                                null, null, new DialogOptions { NoHeader = true });
+                    return;
+                }
 
            
                 // The role is given to the row reloaded by username, because Identity needs a
