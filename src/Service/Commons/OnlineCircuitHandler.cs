@@ -4,7 +4,8 @@ using Microsoft.AspNetCore.Components.Server.Circuits;
 namespace BrabeTia.Service.Commons;
 
 /// <summary>
-/// Tells OnlineState when a signed-in back-office connection (Blazor circuit) opens and closes.
+/// Tells OnlineState when the connection of a signed-in back-office circuit comes up and when it
+/// goes down or the circuit closes.
 /// </summary>
 public class OnlineCircuitHandler : CircuitHandler
 {
@@ -18,17 +19,21 @@ public class OnlineCircuitHandler : CircuitHandler
         _authenticationStateProvider = authenticationStateProvider;
     }
 
-    public override async Task OnCircuitOpenedAsync(Circuit circuit, CancellationToken cancellationToken)
+    public override async Task OnConnectionUpAsync(Circuit circuit, CancellationToken cancellationToken)
     {
         var state = await _authenticationStateProvider.GetAuthenticationStateAsync();
-        if (state.User.Identity?.IsAuthenticated == true)
+        if (!_counted && state.User.Identity?.IsAuthenticated == true)
         {
             _counted = true;
             _onlineState.Change(1);
         }
     }
 
-    public override Task OnCircuitClosedAsync(Circuit circuit, CancellationToken cancellationToken)
+    public override Task OnConnectionDownAsync(Circuit circuit, CancellationToken cancellationToken) => Uncount();
+
+    public override Task OnCircuitClosedAsync(Circuit circuit, CancellationToken cancellationToken) => Uncount();
+
+    Task Uncount()
     {
         if (_counted)
         {

@@ -234,6 +234,9 @@ public partial class UserData : ComponentBase
                                 null, null, new DialogOptions { NoHeader = true });
                     return;
                 }
+                // The account and e-mail fields lock once the account exists. They read the loaded
+                // row rather than the page's context, which UserManager may be using meanwhile.
+                data.Id = user1.Id;
 
            
                 // The role is given to the row reloaded by username, because Identity needs a
