@@ -34,12 +34,14 @@ public class UserService
             return null;
         }
         using var context = _dbContextFactory.CreateDbContext();
-        var user = context.Users.AsNoTracking().FirstOrDefault(e => e.Id == id);
-        if (user != null)
+        // The photo is kept on UserData; the pages read it as UserIconPath.
+        var row = context.Users.AsNoTracking().Where(e => e.Id == id)
+            .Select(e => new { User = e, Icon = context.UserData.Where(d => d.UserId == e.UserInfoId).Select(d => d.UserIconFileName).FirstOrDefault() })
+            .FirstOrDefault();
+        if (row != null)
         {
-            // The photo is kept on UserData; the pages read it as UserIconPath.
-            user.UserIconPath = context.UserData.Where(e => e.UserId == user.UserInfoId).Select(e => e.UserIconFileName).FirstOrDefault();
+            row.User.UserIconPath = row.Icon;
         }
-        return user;
+        return row?.User;
     }
 }
