@@ -26,6 +26,8 @@ public class AdminHost
         var builder = WebApplication.CreateBuilder(args);
         Log.Logger = new LoggerConfiguration().ReadFrom.Configuration(builder.Configuration).WriteTo.Console().CreateLogger();
         builder.Host.UseSerilog();
+        // Serves the packages' _content files when run from the build output in any environment.
+        builder.WebHost.UseStaticWebAssets();
         ConfigureServices(builder.Services, builder.Configuration);
 
         var app = builder.Build();
@@ -74,6 +76,7 @@ public class AdminHost
 
     public static void Configure(WebApplication app)
     {
+        Directory.CreateDirectory(Path.Combine(app.Environment.WebRootPath, Common.Constants.OtherPath));
         app.UseRequestLocalization(new RequestLocalizationOptions().SetDefaultCulture("zh-TW"));
         app.UseStaticFiles();
         app.UseRouting();

@@ -80,6 +80,9 @@ public class AdminFixture : IAsyncLifetime
         // server ones the program registers.
         var own = ctx.Services.ToList();
         AddServices(ctx.Services);
+        // BootstrapBlazor keeps the last CacheManager built in a static; sharing the web host's
+        // keeps a disposed test context from leaving the running host with a disposed cache.
+        ctx.Services.AddSingleton(Web.Services.GetRequiredService<BootstrapBlazor.Components.ICacheManager>());
         foreach (var descriptor in own)
         {
             ctx.Services.Add(descriptor);
@@ -109,6 +112,13 @@ public class AdminFixture : IAsyncLifetime
         });
         return host.FindComponent<T>();
     }
+
+    /// <summary>
+    /// Waits until no table of the page is loading, so that no query still runs on the page's
+    /// context when the test ends.
+    /// </summary>
+    public static void WaitForTables<T>(IRenderedComponent<T> page) where T : IComponent
+        => page.WaitForAssertion(() => Assert.Empty(page.FindAll("thead [role=progressbar]")));
 
     public BrabeTiaContext NewDb()
     {
