@@ -34,6 +34,14 @@ public class UserService
             return null;
         }
         using var context = _dbContextFactory.CreateDbContext();
-        return context.Users.AsNoTracking().FirstOrDefault(e => e.Id == id);
+        // The photo is kept on UserData; the pages read it as UserIconPath.
+        var row = context.Users.AsNoTracking().Where(e => e.Id == id)
+            .Select(e => new { User = e, Icon = context.UserData.Where(d => d.UserId == e.UserInfoId).Select(d => d.UserIconFileName).FirstOrDefault() })
+            .FirstOrDefault();
+        if (row != null)
+        {
+            row.User.UserIconPath = row.Icon;
+        }
+        return row?.User;
     }
 }
