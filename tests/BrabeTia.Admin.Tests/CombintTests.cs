@@ -74,9 +74,9 @@ public class CombintTests
 
     static void Type<T>(IRenderedComponent<T> page, string label, string value) where T : IComponent
     {
-        var input = page.FindAll(".mud-input-control").First(e => e.QuerySelector("label")?.TextContent == label).QuerySelector("input, textarea");
-        input.Input(value);
-        input.Change(value);
+        AngleSharp.Dom.IElement Input() => page.FindAll(".mud-input-control").First(e => e.QuerySelector("label")?.TextContent == label).QuerySelector("input, textarea");
+        Input().Input(value);
+        Input().Change(value);
     }
 
     static void Tab<T>(IRenderedComponent<T> page, string text) where T : IComponent
