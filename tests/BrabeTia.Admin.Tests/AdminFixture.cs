@@ -96,8 +96,12 @@ public class AdminFixture : IAsyncLifetime
 
     /// <summary>Renders a page with the providers its layout would give it.</summary>
     public static IRenderedComponent<T> RenderPage<T>(BunitContext ctx, params (string Name, object Value)[] parameters) where T : IComponent
+        => RenderPage<T>(ctx, out _, parameters);
+
+    /// <summary>As RenderPage, also giving the host, whose providers show the page's dialogs and popovers.</summary>
+    public static IRenderedComponent<T> RenderPage<T>(BunitContext ctx, out IRenderedComponent<IComponent> host, params (string Name, object Value)[] parameters) where T : IComponent
     {
-        var host = ctx.Render(b =>
+        host = ctx.Render(b =>
         {
             b.OpenComponent<MudPopoverProvider>(0);
             b.CloseComponent();

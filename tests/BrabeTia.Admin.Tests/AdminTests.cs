@@ -346,16 +346,8 @@ public class AdminTests
             db.SaveChanges();
         }
         await using var ctx = _fixture.CreateContext(staff.UserName);
-        // As AdminFixture.RenderPage, keeping the host, where the dialog's select shows its choices.
-        var host = ctx.Render(b =>
-        {
-            b.OpenComponent<MudPopoverProvider>(0);
-            b.CloseComponent();
-            b.OpenComponent<MudDialogProvider>(1);
-            b.CloseComponent();
-            b.OpenComponent<Index>(2);
-            b.CloseComponent();
-        });
+        // The host shows the dialog and its select's choices.
+        AdminFixture.RenderPage<Index>(ctx, out var host);
         Button(host, "設定").Click();
         host.WaitForAssertion(() => host.Find(".mud-dialog .mud-table"));
         string Add()

@@ -39,24 +39,8 @@ public class ClassesTests
         return data;
     }
 
-    /// <summary>As AdminFixture.RenderPage, also giving the host, which shows the page's dialogs.</summary>
     static (IRenderedComponent<T> Page, IRenderedComponent<IComponent> Host) Render<T>(BunitContext ctx, params (string Name, object Value)[] parameters) where T : IComponent
-    {
-        var host = ctx.Render(b =>
-        {
-            b.OpenComponent<MudPopoverProvider>(0);
-            b.CloseComponent();
-            b.OpenComponent<MudDialogProvider>(1);
-            b.CloseComponent();
-            b.OpenComponent<T>(2);
-            foreach (var (name, value) in parameters)
-            {
-                b.AddAttribute(3, name, value);
-            }
-            b.CloseComponent();
-        });
-        return (host.FindComponent<T>(), host);
-    }
+        => (AdminFixture.RenderPage<T>(ctx, out var host, parameters), host);
 
     static void Search(IRenderedComponent<IComponent> page, string text)
     {

@@ -119,25 +119,8 @@ public class ProductsTests
         page.FindAll("tbody tr")[row].QuerySelectorAll("button").First().Click();
     }
 
-    // As AdminFixture.RenderPage, keeping the host, whose dialog provider shows the dialogs.
     static IRenderedComponent<T> Render<T>(BunitContext ctx, out Page host, params (string Name, object Value)[] parameters) where T : IComponent
-    {
-        var root = ctx.Render(b =>
-        {
-            b.OpenComponent<MudPopoverProvider>(0);
-            b.CloseComponent();
-            b.OpenComponent<MudDialogProvider>(1);
-            b.CloseComponent();
-            b.OpenComponent<T>(2);
-            foreach (var (name, value) in parameters)
-            {
-                b.AddAttribute(3, name, value);
-            }
-            b.CloseComponent();
-        });
-        host = (Page)root;
-        return root.FindComponent<T>();
-    }
+        => AdminFixture.RenderPage<T>(ctx, out host, parameters);
 
     [Fact]
     public async Task List_opens_on_the_menu_url_and_filters_sorts_and_pages()
