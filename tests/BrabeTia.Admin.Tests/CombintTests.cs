@@ -164,7 +164,7 @@ public class CombintTests
         Assert.Contains("4710001", values);
         Assert.Equal(cls.ProductClassId.ToString(), again.FindComponent<Cascader<string>>().Instance.Value);
         again.FindAll("button").First(e => e.TextContent.Trim() == "返回").Click();
-        Assert.EndsWith("/productcombint/0/0/@/@/@", ctx.Services.GetRequiredService<NavigationManager>().Uri);
+        again.WaitForAssertion(() => Assert.EndsWith("/productcombint/0/0/@/@/@", ctx.Services.GetRequiredService<NavigationManager>().Uri));
     }
 
     [Fact]

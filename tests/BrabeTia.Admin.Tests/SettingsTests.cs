@@ -217,6 +217,7 @@ public class SettingsTests : IDisposable
         page.FindAll(".mud-table-sort-label").First(e => e.TextContent.Trim() == "名稱").Click();
         page.WaitForAssertion(() => Assert.Equal(new[] { tag + "A", tag + "B", tag + "C" }, Names(page)));
 
+        AdminFixture.WaitForTables(page);
         page.Find("tbody tr .mud-icon-button").Click();
         page.WaitForAssertion(() => Assert.Equal(new[] { tag + "B", tag + "C" }, Names(page)));
         using var db = _fixture.NewDb();
