@@ -89,8 +89,8 @@ public class AdminHost
     }
 
     /// <summary>
-    /// Creates the schema, the role Admin, the account admin (password from Admin:Password) and
-    /// the Program rows of the menu.
+    /// Creates the schema, the role Admin, the account admin (password from Admin:Password), the
+    /// default product category and the Program rows of the menu.
     /// </summary>
     public static async Task SeedAsync(IServiceProvider provider, IConfiguration configuration)
     {
@@ -123,6 +123,20 @@ public class AdminHost
                 throw new InvalidOperationException(string.Join(" ", result.Errors.Select(e => e.Description)));
             }
             await users.AddToRoleAsync(admin, "Admin");
+        }
+        // The default product category, which the category list never lets go.
+        if (!context.ProductClass.Any(e => e.ProductClassId == Common.Constants.預設產品分類))
+        {
+            context.ProductClass.Add(new Models.Products.ProductClass
+            {
+                ProductClassId = Common.Constants.預設產品分類,
+                ProductClassName = "預設分類",
+                ParaentId = Guid.Empty,
+                IsActive = true,
+                LCID = CultureInfo.CurrentCulture.LCID,
+                CreatedTime = DateTime.Now,
+                LastUpdateTime = DateTime.Now,
+            });
         }
         var known = context.Program.Select(e => e.ProgramId).ToHashSet();
         context.Program.AddRange(RouteInit.GetPrograms().Where(e => !known.Contains(e.ProgramId)));

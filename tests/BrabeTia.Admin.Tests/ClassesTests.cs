@@ -145,10 +145,6 @@ public class ClassesTests
     public async Task ProductClass_refuses_to_delete_the_default_a_parent_or_a_used_category()
     {
         var token = NewName("留");
-        if (!_fixture.NewDb().ProductClass.Any(e => e.ProductClassId == Constants.預設產品分類))
-        {
-            AddClass("預設分類", id: Constants.預設產品分類);
-        }
         var parent = AddClass(token + "父");
         AddClass(NewName("子"), parent.ProductClassId);
         var used = AddClass(token + "用");

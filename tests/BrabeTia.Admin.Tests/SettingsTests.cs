@@ -218,7 +218,7 @@ public class SettingsTests : IDisposable
         page.WaitForAssertion(() => Assert.Equal(new[] { tag + "A", tag + "B", tag + "C" }, Names(page)));
 
         AdminFixture.WaitForTables(page);
-        page.Find("tbody tr .mud-icon-button").Click();
+        page.FindAll("tbody tr").First(e => e.TextContent.Contains(tag + "A")).QuerySelector(".mud-icon-button").Click();
         page.WaitForAssertion(() => Assert.Equal(new[] { tag + "B", tag + "C" }, Names(page)));
         using var db = _fixture.NewDb();
         Assert.False(db.ReportContent.Any(e => e.ReportContentId == doomed.ReportContentId));
