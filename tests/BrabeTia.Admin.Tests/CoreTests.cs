@@ -105,6 +105,7 @@ public class CoreTests
             using var db = _fixture.NewDb();
             Assert.False(db.Users.AsNoTracking().Single(e => e.Id == staff.Id).CanLogin);
         });
+        AdminFixture.WaitForTables(page);
 
         page.WaitForAssertion(() => Assert.Single(page.FindAll("tbody tr")));
         page.Find("tbody tr .mud-switch input").Click();
