@@ -381,6 +381,7 @@ public class CitiesTests
         Loaded(page);
         await Search(page, prefix);
         page.WaitForAssertion(() => Assert.Equal(10, page.FindAll("tbody tr").Count));
+        AdminFixture.WaitForTables(page);
 
         await Click(page, "button[aria-label='Next page']");
         page.WaitForAssertion(() => Assert.Equal(new[] { prefix + "10" }, Column(page, 0)));
