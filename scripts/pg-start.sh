@@ -12,19 +12,20 @@ fi
 BIN=$(ls -d /usr/lib/postgresql/*/bin | sort -V | tail -n 1)
 DATA=${PGDATA_DIR:-/var/lib/postgresql/brabetia}
 run() { if [ "$(id -u)" = 0 ]; then su postgres -c "$*"; else bash -c "$*"; fi; }
-if [ ! -s "$DATA/PG_VERSION" ]; then
+if ! "$BIN/pg_isready" -q -h localhost -p 5432 && [ ! -s "$DATA/PG_VERSION" ]; then
   mkdir -p "$DATA"; [ "$(id -u)" = 0 ] && chown postgres:postgres "$DATA"
   run "$BIN/initdb -D $DATA -A trust -U postgres" >/dev/null
 fi
-if ! run "$BIN/pg_ctl -D $DATA status" >/dev/null 2>&1; then
+# A server already answering on 5432 (e.g. the cluster Debian's package starts) is used as it is.
+if ! "$BIN/pg_isready" -q -h localhost -p 5432 && ! run "$BIN/pg_ctl -D $DATA status" >/dev/null 2>&1; then
   mkdir -p /var/run/postgresql; [ "$(id -u)" = 0 ] && chown postgres:postgres /var/run/postgresql
   run "$BIN/pg_ctl -D $DATA -l $DATA/server.log -o '-p 5432 -k /var/run/postgresql -c listen_addresses=localhost' -w start" >/dev/null
 fi
-psql() { "$BIN/psql" -h localhost -p 5432 -U postgres -tAq "$@"; }
-[ "$(psql -c "select 1 from pg_roles where rolname='$PGUSER_NAME'")" = 1 ] ||
-  psql -c "create role $PGUSER_NAME login createdb password '$PGPASS'"
+psql() { run "$BIN/psql -h /var/run/postgresql -p 5432 -U postgres -tAq -c \"$1\""; }
+[ "$(psql "select 1 from pg_roles where rolname='$PGUSER_NAME'")" = 1 ] ||
+  psql "create role $PGUSER_NAME login createdb password '$PGPASS'"
 for db in brabetia brabetia_test; do
-  [ "$(psql -c "select 1 from pg_database where datname='$db'")" = 1 ] ||
-    psql -c "create database $db owner $PGUSER_NAME"
+  [ "$(psql "select 1 from pg_database where datname='$db'")" = 1 ] ||
+    psql "create database $db owner $PGUSER_NAME"
 done
 echo "PostgreSQL is up on localhost:5432"
