@@ -369,12 +369,12 @@ public class CitiesTests
     }
 
     [Fact]
-    public async Task List_pages_open_entries_with_the_page_the_user_is_on()
+    public async Task List_pages_open_entries_with_the_page_the_user_is_on_and_open_on_the_route_page()
     {
         var prefix = NewName("頁");
         for (var i = 0; i < 11; i++)
         {
-            AddCity(prefix + i.ToString("00"), i);
+            AddCity(prefix + i.ToString("00"), -1000 + i);
         }
         await using var ctx = _fixture.CreateContext();
         var page = AdminFixture.RenderPage<Cities>(ctx);
@@ -387,5 +387,10 @@ public class CitiesTests
         page.WaitForAssertion(() => Assert.Equal(new[] { prefix + "10" }, Column(page, 0)));
         await Click(page, "tbody tr button");
         page.WaitForAssertion(() => Assert.Contains("/1/", ctx.Services.GetRequiredService<NavigationManager>().Uri));
+
+        // 返回 leads to /cities/1/0/: the whole list, sorted first, on its second page.
+        var back = AdminFixture.RenderPage<Cities>(ctx, ("CurrentPage", 1), ("SoryType", 0), ("SortLabel", ""));
+        back.WaitForAssertion(() => Assert.Equal(prefix + "10", Column(back, 0).FirstOrDefault()));
+        AdminFixture.WaitForTables(back);
     }
 }

@@ -158,6 +158,11 @@ public class ProductsTests
         Check(page, "啟用", true);
         Shows("active");
         AdminFixture.WaitForTables(page);
+
+        // /products/2/0/@/{search}/@ opens on page 2, counted from 1, of that search.
+        page = AdminFixture.RenderPage<ProductList>(ctx, ("CurrentPage", 2), ("SortLabel", "@"), ("searchString", prefix), ("ClassId", "@"));
+        Shows("a", "linked", "extra");
+        AdminFixture.WaitForTables(page);
     }
 
     [Fact]

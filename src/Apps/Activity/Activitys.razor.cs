@@ -79,7 +79,7 @@ namespace BrabeTia.Admin.Apps.Activity
                 container.CloseComponent();
                 container.AddMarkupContent(14, "\n    <br>\n    ");
 
-                container.OpenComponent<MudTable<Models.SignUp.Activity>>(15);
+                container.OpenComponent<RouteTable<Models.SignUp.Activity>>(15);
                 container.AddAttribute(16, "CurrentPage", CurrentPage);
                 container.AddAttribute(17, "ServerData", new Func<TableState, CancellationToken, Task<TableData<Models.SignUp.Activity>>>(ServerReload));
                 container.AddAttribute(18, "Dense", false);

@@ -64,7 +64,7 @@ namespace BrabeTia.Admin.Apps.Activity
                 container.CloseComponent();
                 container.AddMarkupContent(13, "\n    <br>\n    ");
 
-                container.OpenComponent<MudTable<ActivitySetting>>(14);
+                container.OpenComponent<RouteTable<ActivitySetting>>(14);
                 // The page number from the route sets the table's starting page.
                 container.AddAttribute(15, "CurrentPage", CurrentPage);
                 container.AddAttribute(16, "ServerData", new Func<TableState, CancellationToken, Task<TableData<ActivitySetting>>>(ServerReload));

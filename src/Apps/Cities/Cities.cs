@@ -48,7 +48,7 @@ namespace BrabeTia.Admin.Apps.Cities
             builder.AddAttribute(5, "Class", "mt-4");
             builder.AddAttribute(6, "ChildContent", (RenderFragment)(containerBuilder =>
             {
-                containerBuilder.OpenComponent<MudTable<City>>(7);
+                containerBuilder.OpenComponent<RouteTable<City>>(7);
                 containerBuilder.AddAttribute(8, "CurrentPage", CurrentPage);
                 containerBuilder.AddAttribute(9, "ServerData", new Func<TableState, CancellationToken, Task<TableData<City>>>((state, token) => ServerReload(state)));
                 containerBuilder.AddAttribute(10, "Dense", false);

@@ -52,7 +52,7 @@ namespace BrabeTia.Admin.Apps.CopyWrite
 
         private void BuildTable(RenderTreeBuilder builder)
         {
-            builder.OpenComponent<MudTable<CopyWriting>>(0);
+            builder.OpenComponent<RouteTable<CopyWriting>>(0);
             // The initial page comes from the route; ServerReload writes later page changes back
             // to CurrentPage.
             builder.AddAttribute(1, "CurrentPage", CurrentPage);
