@@ -270,8 +270,17 @@ public class CombintTests
         var inputs = page.FindAll("tbody tr input");
         inputs[0].Change("春節");
         inputs[1].Change("/public/products/1");
+        var manager = page.FindComponent<BrabeTia.Shares.Shared.BannerItemManagement>();
+        var renders = manager.RenderCount;
         page.FindAll("tbody tr").First(e => e.QuerySelector("input") != null).QuerySelectorAll("button").Reverse().Skip(1).First().Click();
         page.WaitForAssertion(() => Assert.Equal("春節", _fixture.NewDb().BannerItem.Single(e => e.BannerItemId == banner.BannerItemId).Title));
+        // Once the saved rows are shown again, a cancelled edit shows the stored title at once.
+        manager.WaitForState(() => manager.RenderCount >= renders + 2);
+        page.FindAll("tbody tr").First(e => e.TextContent.Contains("春節")).QuerySelector("td").Click();
+        page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll("tbody tr input")));
+        page.FindAll("tbody tr input")[0].Change("未存");
+        page.FindAll("tbody tr").First(e => e.QuerySelector("input") != null).QuerySelectorAll("button").Last().Click();
+        page.WaitForAssertion(() => Assert.Contains(Rows(page), e => e.Contains("春節") && !e.Contains("未存")));
 
         var again = AdminFixture.RenderPage<ProductBannerManagement>(ctx);
         again.FindAll("tbody tr").First(e => e.TextContent.Contains("春節") && e.TextContent.Contains("/public/products/1")).QuerySelectorAll(".mud-icon-button").Last().Click();

@@ -277,7 +277,7 @@ public class SettingsTests : IDisposable
         var row = AddHelpText("連結" + Guid.NewGuid().ToString("N")[..6], 0);
         await using var ctx = _fixture.CreateContext();
         var nav = ctx.Services.GetRequiredService<NavigationManager>();
-        var links = new List<string> { RouteInit.GetPrograms().Single(e => e.ProgramId == 203).ProgramUrl };
+        var links = RouteInit.GetPrograms().Where(e => e.ProgramId is 203 or 1905).Select(e => e.ProgramUrl).ToList();
         var list = AdminFixture.RenderPage<HelpTextList>(ctx);
         Search(list, row.ReportContentName);
         Assert.Single(list.FindAll("tbody tr"));

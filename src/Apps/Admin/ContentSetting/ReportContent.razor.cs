@@ -12,6 +12,7 @@ namespace BrabeTia.Admin.Apps.Admin.ContentSetting
     [Layout(typeof(MainLayout))]
     [Route("/bk/contentsetting")]
     [Route("/contentsetting")]
+    [Route("/contentsetting/activitys")]
     [Authorize(Roles = "Admin")]
     public partial class ReportContent
     {
