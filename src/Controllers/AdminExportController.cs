@@ -37,10 +37,11 @@ namespace BrabeTia.Admin.Controllers
             using (var dbContext = _dbContextFactory.CreateDbContext())
             {
                orgData = dbContext.ActivitySetting.Where(e => e.ActivitySettingId == ActivitySettingId).FirstOrDefault();
+               if (orgData == null) return NotFound();
                var list = dbContext.SignUpDetail.Where(e => e.ActivitySettingKey == orgData.ActivitySettingKey).ToList(); ;
 
                byte[] data = new byte[10];
-               ExcelPackage excelPackage = new ExcelPackage();
+               using ExcelPackage excelPackage = new ExcelPackage();
                excelPackage.Workbook.Worksheets.Add("簽到記錄");
                var worksheet = excelPackage.Workbook.Worksheets["簽到記錄"];
                worksheet.Cells[1, 1].Value = "身分證字號";
@@ -76,7 +77,7 @@ namespace BrabeTia.Admin.Controllers
                 }
 
                 string strX = orgData.ActivitySettingName + "簽到紀錄";
-                MemoryStream memStream = new MemoryStream();
+                using MemoryStream memStream = new MemoryStream();
                 excelPackage.SaveAs(memStream);//在memStream中存入excelPackage
                 data = memStream.ToArray();
                 //這裏就比較有趣，他會真的下載資料來
