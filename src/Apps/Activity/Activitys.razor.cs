@@ -157,9 +157,8 @@ namespace BrabeTia.Admin.Apps.Activity
 
                     row.OpenComponent<MudTd>(67);
                     row.AddAttribute(68, "DataLabel", "建立時間");
-                    // CreatedTime is read with .Value, so a row without a creation time throws
-                    // while rendering; LastUpdateTime below shows blank when missing.
-                    row.AddAttribute(69, "ChildContent", (RenderFragment)(td => td.AddContent(70, item.CreatedTime.Value.ToString("yyyy/MM/dd"))));
+                    // A row without a creation time shows a blank cell, like LastUpdateTime below.
+                    row.AddAttribute(69, "ChildContent", (RenderFragment)(td => td.AddContent(70, item.CreatedTime.HasValue ? item.CreatedTime.Value.ToString("yyyy/MM/dd") : "")));
                     row.CloseComponent();
                     row.AddMarkupContent(71, "\n            ");
 
@@ -216,6 +215,8 @@ namespace BrabeTia.Admin.Apps.Activity
             // Only activities for the current culture's LCID are listed; AsNoTracking keeps the
             // read-only list out of the context's tracker.
             var data = _context.Activity.Where(a => a.LCID == CultureInfo.CurrentCulture.LCID).AsNoTracking().AsQueryable();
+            // The page shown goes back into CurrentPage, so the view link carries it.
+            CurrentPage = state.Page;
 
             // Two-way sort sync: a sort chosen in the table wins and is copied into the
             // route-backed fields, so the view link carries it; on first load the table has no

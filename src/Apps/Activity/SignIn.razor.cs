@@ -115,9 +115,8 @@ namespace BrabeTia.Admin.Apps.Activity
                     row.AddAttribute(58, "DataLabel", "建立時間");
                     row.AddAttribute(59, "ChildContent", (RenderFragment)(td =>
                     {
-                        // CreatedTime is read without a null check, so a row with no creation time
-                        // throws while rendering.
-                        td.AddContent(60, context.CreatedTime.Value.ToString("yyyy/MM/dd"));
+                        // A row with no creation time shows a blank cell.
+                        td.AddContent(60, context.CreatedTime.HasValue ? context.CreatedTime.Value.ToString("yyyy/MM/dd") : "");
                     }));
                     row.CloseComponent();
 
@@ -199,6 +198,8 @@ namespace BrabeTia.Admin.Apps.Activity
             var data = _context.ActivitySetting
                     .Select(a => a)
                     .AsQueryable();
+            // The page shown goes back into CurrentPage, so the row buttons' links carry it.
+            CurrentPage = state.Page;
 
             // When the table has no sort of its own, as on first load, the sort label and
             // direction from the route are applied. Otherwise the table's current sort is copied

@@ -51,6 +51,8 @@ namespace BrabeTia.Admin.Apps.Activity
             IQueryable<BrabeTia.Models.SignUp.SignUp> Signup = null;
 
             Signup = _signUpService.GetSignUpQuery(searchBar);
+            // The page shown goes back into CurrentPage, so the view link carries it.
+            CurrentPage = state.Page;
 
             // The whole filtered set is kept, not just the current page, so Export covers every
             // matching sign-up.
