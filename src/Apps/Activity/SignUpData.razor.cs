@@ -186,8 +186,13 @@ namespace BrabeTia.Admin.Apps.Activity
 
             UserInfo user = _userService.getCurrentUser();
             // This is null until the basic data has been saved once through OnSend. In that case
-            // reading SignUpKey below throws.
+            // the user is told to save first.
             var signup = context.SignUp.Where(e => e.SignUpId == Id).FirstOrDefault();
+            if (signup == null)
+            {
+                await _dialogService.ShowMessageBox("", "請先儲存後再加入項目", "OK");
+                return;
+            }
 
             // The first charge by SortBy becomes the default fee type. If the activity has no
             // charges, the key falls back to 0.
