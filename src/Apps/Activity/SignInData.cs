@@ -226,7 +226,8 @@ namespace BrabeTia.Admin.Apps.Activity
             {
 
                 items = _commonService.GetBreadcrumbItem(83);
-                data = db.ActivitySetting.Where(e => e.ActivitySettingId == Id).FirstOrDefault();
+                // An id that matches no event gives an empty one, which has no rounds.
+                data = db.ActivitySetting.Where(e => e.ActivitySettingId == Id).FirstOrDefault() ?? new ActivitySetting();
 
 
                 // With SignTimes = 3, times becomes [1, 2, 3], which gives three round columns. A
@@ -246,7 +247,9 @@ namespace BrabeTia.Admin.Apps.Activity
         /// <summary>The participants of this session, with their check-in times.</summary>
         protected async Task<TableData<SignUpDetail>> ServerReload(TableState state, CancellationToken token)
         {
-            return await _context.SignUpDetail.AsNoTracking().Where(e => e.ActivitySettingKey == data.ActivitySettingKey).OrderBy(e => e.SignUpDetailKey).ToMudTableDataAsync(state);
+            // The empty event of an unknown id (key 0) lists no one, not the participants saved
+            // without an event.
+            return await _context.SignUpDetail.AsNoTracking().Where(e => data.ActivitySettingKey != 0 && e.ActivitySettingKey == data.ActivitySettingKey).OrderBy(e => e.SignUpDetailKey).ToMudTableDataAsync(state);
         }
 
         /// <summary>Stores on the session how many participants are signed up for it.</summary>

@@ -146,8 +146,9 @@ public class SignInSign : BaseComponent
     {
         using BrabeTiaContext _context = _dbContextFactory.CreateDbContext();
         items = _commonService.GetBreadcrumbItem(0);
-        // Loads the event named in the route. Its key scopes every check-in update in OnSend.
-        data = _context.ActivitySetting.Where(e => e.ActivitySettingId == Id).FirstOrDefault();
+        // Loads the event named in the route. Its key scopes every check-in update in OnSend. An
+        // id that matches no event gives an empty one, which has no rounds.
+        data = _context.ActivitySetting.Where(e => e.ActivitySettingId == Id).FirstOrDefault() ?? new ActivitySetting();
         // SignTimes sets the number of rounds. For example, SignTimes 3 gives tabs for rounds 1, 2
         // and 3.
         for (int i = 1; i <= data.SignTimes; i++)
@@ -171,43 +172,45 @@ public class SignInSign : BaseComponent
     /// <summary>
     /// Records the current time as the check-in for round times of the attendee with the typed ID
     /// number. Rounds 1 to 5 each map to their own SignUpTime column. Any other value falls to
-    /// default and writes nothing, but the completion message still shows.
+    /// default and writes nothing; when no row was updated the failure message shows instead of
+    /// the completion message.
     /// </summary>
     protected void OnSend(int times)
     {
         using BrabeTiaContext _context = _dbContextFactory.CreateDbContext();
+        int count = 0;
 
         switch (times)
         {
             case 1:
                 // Batch update that runs directly in the database without loading entities. Every
-                // row with this event key and ID number gets the time, and zero matching rows is
-                // not an error.
-                _context.SignUpDetail.Where(e => e.ActivitySettingKey == data.ActivitySettingKey && e.SignUpPid == Pid).Update(e => new SignUpDetail
+                // row with this event key and ID number gets the time; the count of rows updated
+                // decides the message below.
+                count = _context.SignUpDetail.Where(e => e.ActivitySettingKey == data.ActivitySettingKey && e.SignUpPid == Pid).Update(e => new SignUpDetail
                 {
                     SignUpTime1 = DateTime.Now
                 });
                 break;
             case 2:
-                _context.SignUpDetail.Where(e => e.ActivitySettingKey == data.ActivitySettingKey && e.SignUpPid == Pid).Update(e => new SignUpDetail
+                count = _context.SignUpDetail.Where(e => e.ActivitySettingKey == data.ActivitySettingKey && e.SignUpPid == Pid).Update(e => new SignUpDetail
                 {
                     SignUpTime2 = DateTime.Now
                 });
                 break;
             case 3:
-                _context.SignUpDetail.Where(e => e.ActivitySettingKey == data.ActivitySettingKey && e.SignUpPid == Pid).Update(e => new SignUpDetail
+                count = _context.SignUpDetail.Where(e => e.ActivitySettingKey == data.ActivitySettingKey && e.SignUpPid == Pid).Update(e => new SignUpDetail
                 {
                     SignUpTime3 = DateTime.Now
                 });
                 break;
             case 4:
-                _context.SignUpDetail.Where(e => e.ActivitySettingKey == data.ActivitySettingKey && e.SignUpPid == Pid).Update(e => new SignUpDetail
+                count = _context.SignUpDetail.Where(e => e.ActivitySettingKey == data.ActivitySettingKey && e.SignUpPid == Pid).Update(e => new SignUpDetail
                 {
                     SignUpTime4 = DateTime.Now
                 });
                 break;
             case 5:
-                _context.SignUpDetail.Where(e => e.ActivitySettingKey == data.ActivitySettingKey && e.SignUpPid == Pid).Update(e => new SignUpDetail
+                count = _context.SignUpDetail.Where(e => e.ActivitySettingKey == data.ActivitySettingKey && e.SignUpPid == Pid).Update(e => new SignUpDetail
                 {
                     SignUpTime5 = DateTime.Now
                 });
@@ -225,7 +228,7 @@ public class SignInSign : BaseComponent
         // open.
         _dialogService.ShowMessageBox(
             "",
-            "簽到完成",
+            count > 0 ? "簽到完成" : "簽到失敗",
             yesText: "OK");
         // Re-renders so the cleared field shows as empty.
         StateHasChanged();
