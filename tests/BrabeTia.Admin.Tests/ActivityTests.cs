@@ -83,13 +83,15 @@ public class ActivityTests
         var first = AddActivity("甲" + tag);
         AddActivity("乙" + tag);
         AddActivity("丙" + tag, 1033);
+        Add(new ActivityRow { ActivityId = Guid.NewGuid(), ActivityName = "丁" + tag, LCID = CultureInfo.CurrentCulture.LCID });
         await using var ctx = _fixture.CreateContext();
         var page = AdminFixture.RenderPage<Activitys>(ctx);
         var dialogs = Dialogs(ctx);
 
         await Search(page, tag);
-        page.WaitForAssertion(() => Assert.Equal(2, page.FindAll("tbody tr").Count));
+        page.WaitForAssertion(() => Assert.Equal(3, page.FindAll("tbody tr").Count));
         Assert.DoesNotContain("丙" + tag, page.Markup);
+        Assert.Equal("", page.FindAll("tbody tr").First(e => e.TextContent.Contains("丁" + tag)).QuerySelector("td[data-label='建立時間']").TextContent);
         await Search(page, tag, DateTime.Today.AddDays(-1));
         page.WaitForAssertion(() => Assert.DoesNotContain("甲" + tag, page.Markup));
         await Search(page, "甲" + tag, DateTime.Today);
@@ -293,6 +295,11 @@ public class ActivityTests
         await using var ctx = _fixture.CreateContext();
         var page = AdminFixture.RenderPage<SignUpData>(ctx, ("Id", id));
         var dialogs = Dialogs(ctx);
+        ClickTab(page, "報名人員");
+        ClickButton(page, "加入項目");
+        dialogs.WaitForAssertion(() => Assert.Contains("請先儲存後再加入項目", dialogs.Markup));
+        ClickButton(dialogs, "OK");
+        ClickTab(page, "基本資料");
 
         var select = page.FindComponent<MudSelect<int>>();
         await select.InvokeAsync(() => select.Instance.ValueChanged.InvokeAsync(session.ActivitySettingKey));
@@ -374,6 +381,10 @@ public class ActivityTests
         var dialogs = Dialogs(ctx);
 
         ClickTab(page, $"場{tag} 第2次簽到");
+        Do(page, () => page.Find("input").Change("X" + tag));
+        ClickButton(page, "簽到");
+        dialogs.WaitForAssertion(() => Assert.Contains("簽到失敗", dialogs.Markup));
+        ClickButton(dialogs, "OK");
         Do(page, () => page.Find("input").Change("P1" + tag));
         ClickButton(page, "簽到");
         dialogs.WaitForAssertion(() => Assert.Contains("簽到完成", dialogs.Markup));
@@ -383,6 +394,9 @@ public class ActivityTests
         Assert.Null(signed.SignUpTime1);
         Assert.True(signed.SignUpTime2 > DateTime.Now.AddMinutes(-1));
         Assert.Null(db.SignUpDetail.Single(e => e.SignUpDetailKey == two.SignUpDetailKey).SignUpTime2);
+
+        // An id that matches no event opens an empty page.
+        Assert.Empty(AdminFixture.RenderPage<SignInSign>(ctx, ("Id", Guid.NewGuid())).FindAll(".mud-tab"));
     }
 
     [Fact]
