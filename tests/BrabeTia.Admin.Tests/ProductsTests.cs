@@ -310,6 +310,16 @@ public class ProductsTests
             host.WaitForAssertion(() => Assert.Empty(host.FindAll(".mud-dialog")));
         }
         Assert.False(_fixture.NewDb().Product.Any(e => e.ProductId == id));
+
+        // A saved product moved to another class, the change confirmed, keeps its spec values
+        // when its new number is refused.
+        var product = AddProduct(NewName("換"), classId: cls.ProductClassId);
+        Add(new ProducePriceSpecExt { ProductId = product.ProductId, ProducePriceSpecExtValue = "紅" });
+        Render<ProductData>(ctx, out host, DataRoute(product.ProductId));
+        ClickButton(await NewProduct(host, AddClass(Lcid).ProductClassId, taken, product.ProductName), "儲存");
+        Answer(host, "是");
+        host.WaitForAssertion(() => Assert.Contains("已有此筆產品編號", host.Find(".mud-dialog").TextContent));
+        Assert.True(_fixture.NewDb().ProducePriceSpecExt.Any(e => e.ProductId == product.ProductId));
     }
 
     [Fact]

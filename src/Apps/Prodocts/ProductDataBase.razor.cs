@@ -333,10 +333,10 @@ namespace BrabeTia.Admin.Apps.Prodocts
                                 return;
                             }
 
-                            // Changing the class removes all price-spec rows of the product at
-                            // once, because specs belong to a class. It runs only after the user
-                            // confirms, and it is not rolled back if the save later fails.
-                            context.ProducePriceSpecExt.Where(e => e.ProductId.Equals(Id)).Delete();
+                            // Changing the class removes all price-spec rows of the product,
+                            // because specs belong to a class. They are only marked here and go at
+                            // SaveChangesAsync below, so a save refused before it keeps them.
+                            context.ProducePriceSpecExt.RemoveRange(context.ProducePriceSpecExt.Where(e => e.ProductId.Equals(Id)));
                         }
                     }
 
@@ -573,7 +573,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
 
                 // At most 10 files are taken per selection. Each file uses its own context, so a
                 // failure in one file does not discard the others that were already saved.
-                foreach (var file in e.GetMultipleFiles(10))
+                foreach (var file in e.GetMultipleFiles(e.FileCount).Take(10))
                 {
                     using var context = new BrabeTiaContext(_dbOptions);
                     var fileName = Path.GetFileName(file.Name);
@@ -613,6 +613,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
                     catch (Exception exx)
                     {
                         Log.Error(exx, "");
+                        await stream.DisposeAsync();
                         await _dialogService.ShowMessageBox("", "失敗", "OK");
                         continue;
                     }
