@@ -239,11 +239,9 @@ namespace BrabeTia.Admin.Apps.Prodocts
         {
             // The router leaves ParaentId null on /productclass; that is the top level.
             ParaentId ??= Guid.Empty.ToString();
-            // Guid.Parse throws on a route value that is not a GUID. ServerReload uses TryParse
-            // for the same value.
-            if (!string.IsNullOrEmpty(ParaentId) && ParaentId != Guid.Empty.ToString())
+            // A route value that is not a GUID names no parent, as in ServerReload.
+            if (Guid.TryParse(ParaentId, out var pid) && pid != Guid.Empty)
             {
-                var pid = Guid.Parse(ParaentId);
                 // The name is null when no category has this id.
                 ParaentName = _context.ProductClass.AsNoTracking().Where(e => e.ProductClassId == pid).Select(e => e.ProductClassName).FirstOrDefault();
             }

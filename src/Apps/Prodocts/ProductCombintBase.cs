@@ -141,7 +141,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
                 {
                     // The Z.EntityFramework.Plus batch Update runs straight against the database
                     // and does not wait for SaveChanges.
-                    _context.ProductGroup.Where(e => e.ProductGroupKey == data.ProductGroupKey).Update(e => new ProductGroup
+                    context.ProductGroup.Where(e => e.ProductGroupKey == data.ProductGroupKey).Update(e => new ProductGroup
                     {
                         IsActive = !data.IsActive
                     });

@@ -379,9 +379,8 @@ namespace BrabeTia.Admin.Apps.Prodocts
             {
             try
             {
-                // GetMultipleFiles throws if more than 10 files were chosen. That exception is
-                // caught below and ends the whole batch before any file is written.
-                foreach (var file in e.GetMultipleFiles(10))
+                // At most 10 files are taken per selection.
+                foreach (var file in e.GetMultipleFiles(e.FileCount).Take(10))
                 {
                     // Checking the name before any stream is opened means a rejected file is never
                     // read. The loop moves on to the next file instead of aborting the batch.
