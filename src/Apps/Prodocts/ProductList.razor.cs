@@ -213,10 +213,10 @@ namespace BrabeTia.Admin.Apps.Prodocts
             {
                 using (var context = new BrabeTiaContext(_dbOptions))
                 {
-                    // This bulk Update runs against _context, not the local context, and writes at
-                    // once without SaveChanges. The value is the inverse of data.IsActive as read
-                    // when the switch was clicked.
-                    _context.Product.Where(e => e.ProductKey == data.ProductKey)
+                    // This bulk Update runs on the local context and writes at once without
+                    // SaveChanges. The value is the inverse of data.IsActive as read when the
+                    // switch was clicked.
+                    context.Product.Where(e => e.ProductKey == data.ProductKey)
                                           .Update(e => new Product()
                                           {
                                               IsActive = !data.IsActive
