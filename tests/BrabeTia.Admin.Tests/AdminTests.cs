@@ -135,6 +135,9 @@ public class AdminTests
         Assert.True(page.FindComponent<MudSwitch<bool>>().Instance.Value);
 
         inputs[0].Change("改名");
+        page.FindAll("input")[4].Change("123");
+        Button(page, "儲存").Click();
+        Assert.Contains("Passwords must", Answer(dialogs));
         page.FindAll("input")[4].Change("New#2026x");
         Button(page, "儲存").Click();
         Assert.Equal("已儲存!", Answer(dialogs));
@@ -144,6 +147,8 @@ public class AdminTests
         using var check = _fixture.NewDb();
         var saved = check.Users.AsNoTracking().Single(e => e.Id == staff.Id);
         Assert.Equal(("改名", staff.UserNo, staff.Email, true), (saved.EmpName, saved.UserNo, saved.Email, saved.CanLogin));
+        // A new security stamp ends the sessions signed in with the old password.
+        Assert.NotEqual(staff.SecurityStamp, saved.SecurityStamp);
         Assert.Equal(HttpStatusCode.Redirect, (await SignIn(staff.UserName, "New#2026x")).StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await SignIn(staff.UserName, Password)).StatusCode);
     }
@@ -243,6 +248,11 @@ public class AdminTests
         Button(page, "刪除照片").Click();
         Assert.Equal("已移除!", Answer(dialogs));
         page.WaitForAssertion(() => Assert.Empty(page.FindAll(".mud-avatar img")));
+        // The upload waits for its handler, which waits for the message box to be answered.
+        var input = page.FindComponent<InputFile>();
+        var upload = Task.Run(() => input.UploadFiles(InputFileContent.CreateFromBinary(new byte[BrabeTia.Common.Constants.MaxUploadSize + 1], "big.png")));
+        Assert.Equal("異動失敗", Answer(dialogs));
+        await upload;
 
         var email = "p" + Guid.NewGuid().ToString("N")[..10] + "@example.com";
         var fields = page.FindAll("input:not([type=file])");
@@ -261,23 +271,40 @@ public class AdminTests
     }
 
     [Fact]
-    public async Task Personal_password_change_needs_two_matching_entries()
+    public async Task Personal_password_change_needs_two_matching_entries_Identity_accepts()
     {
         var staff = await AddStaff();
         await using var ctx = _fixture.CreateContext(staff.UserName);
         var dialogs = ctx.Render<MudDialogProvider>();
         var page = AdminFixture.RenderPage<Personal>(ctx);
-        Tab(page, "修改密碼");
-        page.FindAll("input[type=password]")[0].Input("Pw#12345");
-        page.FindAll("input[type=password]")[1].Input("Pw#1234X");
-        Button(page, "修改密碼").Click();
+        void Enter(string first, string second)
+        {
+            Tab(page, "修改密碼");
+            page.FindAll("input[type=password]")[0].Input(first);
+            page.FindAll("input[type=password]")[1].Input(second);
+            Button(page, "修改密碼").Click();
+        }
+        Enter("Pw#12345", "Pw#1234X");
         Assert.Equal("密碼不相符!", Answer(dialogs));
-        page.FindAll("input[type=password]")[1].Input("Pw#12345");
-        Button(page, "修改密碼").Click();
+        Enter("abc", "abc");
+        Assert.Equal("修改失敗!", Answer(dialogs));
+        Enter("Pw#12345", "Pw#12345");
+        Assert.Equal("修改完成!", Answer(dialogs));
+        // A profile saved between two changes is kept by the second one.
+        Tab(page, "基本資料");
+        page.FindAll("input:not([type=file])")[0].Change("新名");
+        Button(page, "更新").Click();
+        Assert.Equal("已更新!", Answer(dialogs));
+        Enter("Pw#12346", "Pw#12346");
         Assert.Equal("修改完成!", Answer(dialogs));
 
-        Assert.Equal(HttpStatusCode.Redirect, (await SignIn(staff.UserName, "Pw#12345")).StatusCode);
+        Assert.Equal(HttpStatusCode.Redirect, (await SignIn(staff.UserName, "Pw#12346")).StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await SignIn(staff.UserName, Password)).StatusCode);
+        using var db = _fixture.NewDb();
+        var saved = db.Users.AsNoTracking().Single(e => e.Id == staff.Id);
+        Assert.Equal("新名", saved.EmpName);
+        // A new security stamp ends the sessions signed in with the old password.
+        Assert.NotEqual(staff.SecurityStamp, saved.SecurityStamp);
     }
 
     static QAndARecord Message(string title, int type, int reply) => new()

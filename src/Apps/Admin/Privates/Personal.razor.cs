@@ -272,8 +272,8 @@ namespace BrabeTia.Admin.Apps.Admin.Privates {
         }
         private async Task ChangePassword() {
             try {
-                // Only an empty string is rejected. A password of spaces passes and is hashed as
-                // typed.
+                // Only an empty string is rejected here; Identity's password rules check the rest
+                // when the password is reset below.
                 if (Password1.Length <= 0) {
                     await dialogService.ShowMessageBox("完成", "請輸入密碼!", "OK", null, null, new DialogOptions { NoHeader = true });
                     return;
@@ -286,13 +286,13 @@ namespace BrabeTia.Admin.Apps.Admin.Privates {
                         await dialogService.ShowMessageBox("完成", "失敗，查無資料!", "OK", null, null, new DialogOptions { NoHeader = true });
                         return;
                     }
-                    // The hash is produced directly and stored with UpdateAsync. Apart from the
-                    // empty check and the match check above, nothing in this method constrains the
-                    // new password.
-                    var newPassword = _userManager.PasswordHasher.HashPassword(user, Password1);
-
-                    user.PasswordHash = newPassword;
-                    if ((await _userManager.UpdateAsync(user)).Succeeded) {
+                    // The page's context may still track this account from an earlier change;
+                    // it is reloaded so the reset does not write back older profile fields.
+                    await _context.Entry(user).ReloadAsync();
+                    // Identity's reset runs the password validators and renews the security
+                    // stamp, so a refused password is not stored and older sign-ins lapse.
+                    var token = await _userManager.GeneratePasswordResetTokenAsync(user);
+                    if ((await _userManager.ResetPasswordAsync(user, token, Password1)).Succeeded) {
                         // The user is reloaded so later saves start from the stored state rather
                         // than the edited copy.
                         nowUser = await _userService.getCurrentUserAsync();
@@ -348,59 +348,64 @@ namespace BrabeTia.Admin.Apps.Admin.Privates {
             
         }
         private async Task UploadFiles(InputFileChangeEventArgs e) {
+            try {
+                // UserInfoId is both the file name stem and the UserData key. DeletePicture uses the
+                // same id through nowUser, so the two must stay the same value.
+                var Id=(await _userService.getCurrentUserAsync()).UserInfoId;
 
-            // UserInfoId is both the file name stem and the UserData key. DeletePicture uses the
-            // same id through nowUser, so the two must stay the same value.
-            var Id=(await _userService.getCurrentUserAsync()).UserInfoId;
-
-            // GetMultipleFiles throws if more than 10 files were selected. Every accepted file
-            // writes to the same id-based name and the same UserData row, so the last one
-            // processed wins.
-            foreach (var item in e.GetMultipleFiles(10)) {
+                // GetMultipleFiles throws if more than 10 files were selected. Every accepted file
+                // writes to the same id-based name and the same UserData row, so the last one
+                // processed wins.
+                foreach (var item in e.GetMultipleFiles(10)) {
 
 
-                string extension;
+                    string extension;
 
-                // OpenReadStream throws once the stream passes Constants.MaxUploadSize, so
-                // oversized files never reach disk.
-                using (var fileStream = item.OpenReadStream(Constants.MaxUploadSize))
-                using (var memoryStream = new MemoryStream()) {
-                    await fileStream.CopyToAsync(memoryStream);
-                    fileStream.Close();
-                    // The whole image is held in memory twice, once for decoding and once for
-                    // writing, so memory use per file is roughly twice its size.
-                    var bytes = memoryStream.ToArray();
-                    // The format comes from decoding the bytes, not from the browser's file name
-                    // or MIME type. A null codec means Skia does not recognise the data as an
-                    // image, so that file is skipped without any message.
-                    using (var codec = SKCodec.Create(new MemoryStream(bytes))) {
-                        if (codec == null) {
-                            continue;
+                    // OpenReadStream throws once the stream passes Constants.MaxUploadSize, so
+                    // oversized files never reach disk; the catch below tells the user.
+                    using (var fileStream = item.OpenReadStream(Constants.MaxUploadSize))
+                    using (var memoryStream = new MemoryStream()) {
+                        await fileStream.CopyToAsync(memoryStream);
+                        fileStream.Close();
+                        // The whole image is held in memory twice, once for decoding and once for
+                        // writing, so memory use per file is roughly twice its size.
+                        var bytes = memoryStream.ToArray();
+                        // The format comes from decoding the bytes, not from the browser's file name
+                        // or MIME type. A null codec means Skia does not recognise the data as an
+                        // image, so that file is skipped without any message.
+                        using (var codec = SKCodec.Create(new MemoryStream(bytes))) {
+                            if (codec == null) {
+                                continue;
+                            }
+                            extension = "." + codec.EncodedFormat.ToString().ToLowerInvariant();
                         }
-                        extension = "." + codec.EncodedFormat.ToString().ToLowerInvariant();
+                        // The file name is the account id plus the format Skia detected, so id 42 with
+                        // a PNG upload gives "42.png". A later upload in the same format overwrites
+                        // that file.
+                        File.WriteAllBytes(_webHostEnvironment.WebRootPath + "/uploads/users/" + Id + extension, bytes);
                     }
-                    // The file name is the account id plus the format Skia detected, so id 42 with
-                    // a PNG upload gives "42.png". A later upload in the same format overwrites
-                    // that file.
-                    File.WriteAllBytes(_webHostEnvironment.WebRootPath + "/uploads/users/" + Id + extension, bytes);
-                }
-                //查詢是否有資料，沒有的話新增一筆使用者設定檔
-                using (var context = _factory.CreateDbContext()) {
-                    var exist = context.UserData.Where(e => e.UserId == Id).FirstOrDefault();
-                    if (exist == null) {
-                        context.UserData.Add(new UserData {
-                            UserId = Id
-                        });
+                    //查詢是否有資料，沒有的話新增一筆使用者設定檔
+                    using (var context = _factory.CreateDbContext()) {
+                        var exist = context.UserData.Where(e => e.UserId == Id).FirstOrDefault();
+                        if (exist == null) {
+                            context.UserData.Add(new UserData {
+                                UserId = Id
+                            });
+                            context.SaveChanges();
+                        }
+                        //更新檔名
+                        context.UserData.Where(e => e.UserId == Id)
+                          .Update(e => new UserData {
+                              UserIconFileName = Id + extension,
+                          });
                         context.SaveChanges();
                     }
-                    //更新檔名
-                    context.UserData.Where(e => e.UserId == Id)
-                      .Update(e => new UserData {
-                          UserIconFileName = Id + extension,
-                      });
-                    context.SaveChanges();
+                    nowUser = _userService.getCurrentUser();
+                    StateHasChanged();
                 }
-                nowUser = _userService.getCurrentUser();
+            } catch (Exception ex) {
+                Log.Error(ex, "");
+                await dialogService.ShowMessageBox("失敗", "異動失敗", "OK", null, null, new DialogOptions { NoHeader = true });
                 StateHasChanged();
             }
 

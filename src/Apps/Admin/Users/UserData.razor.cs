@@ -249,21 +249,20 @@ public partial class UserData : ComponentBase
             {
                 if (!string.IsNullOrEmpty(this.Password))
                 {
-                    // The hash is computed through Identity's hasher and then written with a bulk
-                    // update, so the password changes without loading the tracked entity and
-                    // without the other checks UserManager would apply.
-                    var pwd = this._userManager.PasswordHasher.HashPassword(this.data, this.Password);
-                    using (var context = _factory.CreateDbContext())
+                    // Identity's reset runs the password validators and renews the security
+                    // stamp, so older sign-ins lapse; a refused password shows Identity's reasons
+                    // and nothing is saved.
+                    var account = await this._userManager.FindByIdAsync(this.data.Id.ToString());
+                    // The page's context may still track the account from an earlier save; it is
+                    // reloaded so the reset does not write back older fields.
+                    await _context.Entry(account).ReloadAsync();
+                    var token = await this._userManager.GeneratePasswordResetTokenAsync(account);
+                    var result = await this._userManager.ResetPasswordAsync(account, token, this.Password);
+                    if (!result.Succeeded)
                     {
-                        context.UserInfo.Where(e => e.UserInfoId == Id)
-                            .Update(e => new UserInfo()
-                            {
-                                PasswordHash = pwd,
-                                LastUpdateTime = DateTime.Now,
-                                LastUpdateBy = user.UserInfoId
-                            });
-
-                        context.SaveChanges();
+                        await dialogService.ShowMessageBox("錯誤", string.Join(" ", result.Errors.Select(e => e.Description)), "OK",
+                                    null, null, new DialogOptions { NoHeader = true });
+                        return;
                     }
                 }
             }
@@ -350,41 +349,52 @@ public partial class UserData : ComponentBase
     /// </summary>
     private async Task UploadFiles(InputFileChangeEventArgs e)
     {
-        // GetMultipleFiles throws if more than 10 files are picked.
-        foreach (var item in e.GetMultipleFiles(10))
+        try
         {
-            var fileInfo = new FileInfo(item.Name);
-            var trustedFileNameForFileStorage = Id.ToString() + fileInfo.Extension;
-            var path = Path.Combine(_webHostEnvironment.WebRootPath, "uploads/users", trustedFileNameForFileStorage);
-
-            using Stream fileStream = new FileStream(path, FileMode.Create);
-            // OpenReadStream throws once the file goes past MaxUploadSize, which can leave a
-            // partly written file behind.
-            await item.OpenReadStream(Common.Constants.MaxUploadSize).CopyToAsync(fileStream);
-
-            using (var context = _factory.CreateDbContext())
+            // GetMultipleFiles throws if more than 10 files are picked.
+            foreach (var item in e.GetMultipleFiles(10))
             {
-                if (context.UserData.Where(e => e.UserId == Id).FirstOrDefault() == null)
+                var fileInfo = new FileInfo(item.Name);
+                var trustedFileNameForFileStorage = Id.ToString() + fileInfo.Extension;
+                var path = Path.Combine(_webHostEnvironment.WebRootPath, "uploads/users", trustedFileNameForFileStorage);
+
+                // OpenReadStream throws for a file over MaxUploadSize; it is opened before the
+                // stored file, so a refused upload leaves that file as it was.
+                using var readStream = item.OpenReadStream(Common.Constants.MaxUploadSize);
+                using Stream fileStream = new FileStream(path, FileMode.Create);
+                await readStream.CopyToAsync(fileStream);
+
+                using (var context = _factory.CreateDbContext())
                 {
-                    context.UserData.Add(new UserDataModel { UserId = this.Id });
+                    if (context.UserData.Where(e => e.UserId == Id).FirstOrDefault() == null)
+                    {
+                        context.UserData.Add(new UserDataModel { UserId = this.Id });
+                        context.SaveChanges();
+                    }
+
+                    context.UserData.Where(e => e.UserId == Id)
+                    .Update(e => new UserDataModel()
+                    {
+                        UserIconFileName = trustedFileNameForFileStorage
+                    });
+
                     context.SaveChanges();
                 }
-
-                context.UserData.Where(e => e.UserId == Id)
-                .Update(e => new UserDataModel()
-                {
-                    UserIconFileName = trustedFileNameForFileStorage
-                });
-
-                context.SaveChanges();
             }
+        }
+        catch (Exception ex)
+        {
+            Log.Error(ex, "");
+
+            await dialogService.ShowMessageBox("失敗", "異動失敗", "OK",
+                            null, null, new DialogOptions { NoHeader = true });
         }
     }
 
     /// <summary>
     /// Pushes the typed message to the linked chat account with the configured channel token. The
-    /// tab that calls this is only shown when userLinkLine is not null, and any error is written to
-    /// the console only, so the user sees nothing.
+    /// tab that calls this is only shown when userLinkLine is not null; a failed push is logged
+    /// and reported to the user.
     /// </summary>
     protected async Task SendMessage()
     {
@@ -395,7 +405,9 @@ public partial class UserData : ComponentBase
         }
         catch (Exception ex)
         {
-            Console.Write(ex);
+            Log.Error(ex, "");
+            await dialogService.ShowMessageBox("失敗", "異動失敗", "OK",
+                            null, null, new DialogOptions { NoHeader = true });
         }
     }
 }
