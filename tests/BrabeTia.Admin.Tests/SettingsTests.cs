@@ -230,15 +230,19 @@ public class SettingsTests : IDisposable
         var id = Guid.NewGuid();
         await using var ctx = _fixture.CreateContext();
         var page = AdminFixture.RenderPage<HelpTextEdit>(ctx, ("Id", id));
-        Type(page, "名稱", "退貨說明");
-        Type(page, "排序", "4");
-        Type(page, "說明", "七日內可退貨");
-        Click(page, "儲存");
         ReportContentRow Row()
         {
             using var db = _fixture.NewDb();
             return db.ReportContent.AsNoTracking().SingleOrDefault(e => e.ReportContentId == id);
         }
+        // Empty required fields show their errors and store nothing.
+        Click(page, "儲存");
+        page.WaitForAssertion(() => Assert.Contains("請輸入名稱", page.Markup));
+        Assert.Null(Row());
+        Type(page, "名稱", "退貨說明");
+        Type(page, "排序", "4");
+        Type(page, "說明", "七日內可退貨");
+        Click(page, "儲存");
         page.WaitForAssertion(() => Assert.NotNull(Row()));
         var admin = _fixture.NewDb().Users.AsNoTracking().Single(e => e.UserName == "admin").UserInfoId;
         Assert.Equal(("退貨說明", 4, "七日內可退貨", admin), (Row().ReportContentName, Row().SortBy, Row().ReportContentData, Row().CreatedBy));

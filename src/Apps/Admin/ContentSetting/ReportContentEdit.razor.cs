@@ -191,6 +191,12 @@ namespace BrabeTia.Admin.Apps.Admin.ContentSetting
 
         private async Task Save()
         {
+            // The required fields are checked first; an empty one shows its error and stops the save.
+            await form.Validate();
+            if (!form.IsValid)
+            {
+                return;
+            }
             // A fresh context is created for each save and disposed when the method ends. It is
             // separate from the injected _context used for loading, so nothing tracked from
             // loading is saved here.
