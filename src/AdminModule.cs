@@ -1,8 +1,6 @@
 using Blazored.Toast;
-using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
-using Newtonsoft.Json;
 
 namespace BrabeTia.Admin
 {
