@@ -1,13 +1,8 @@
 using Microsoft.AspNetCore.Components;
 using BrabeTia.Context;
-using BrabeTia.Models.Core;
 using Microsoft.EntityFrameworkCore;
-using Microsoft.AspNetCore.Components.Forms;
-using Microsoft.AspNetCore.Components.Authorization;
-using System.Security.Claims;
 using MudBlazor;
 using Microsoft.JSInterop;
-using Microsoft.Extensions.Logging;
 using System.Net.Http;
 using BrabeTia.Service.Commons;
 using BrabeTia.Service.Commons.Interface;
@@ -16,9 +11,7 @@ using Microsoft.AspNetCore.Hosting;
 using Blazored.Toast.Services;
 using BrabeTia.Service.WebSites.InterFaces;
 using BootstrapBlazor.Components;
-using BrabeTia.Shares;
 using BrabeTia.Models.ViewModel;
-using BrabeTia.Service.WebSites;
 
 
 namespace BrabeTia.Admin.Apps;
