@@ -62,7 +62,7 @@ public class LineALController : Controller
                 if (this.User.Identity.IsAuthenticated)
                 {
                     var nonce = GenerateNonce();
-                    var userid = this.User.Claims.Where(x => x.Type == "http://schemas.xmlsoap.org/ws/2005/05/identity/claims/nameidentifier").Select(c => c.Value).FirstOrDefault();
+                    var userid = this.User.Claims.Where(x => x.Type == ClaimTypes.NameIdentifier).Select(c => c.Value).FirstOrDefault();
                     var user = await context.UserInfo.Where(e => e.Id == int.Parse(userid)).FirstOrDefaultAsync();
                     if (!context.UserLinkLine.Where(e => e.UserId == user.UserInfoId).Any())
                     {
