@@ -95,8 +95,8 @@ public class ApiLoginController : ControllerBase
         }
         else
         {
-            APIResult als = APIResultFactory.Build(false, 400, ErrorMessageEnum.UserOrPasswordFailed);
-            return BadRequest(als);
+            APIResult aPIResult = APIResultFactory.Build(false, 400, ErrorMessageEnum.UserOrPasswordFailed);
+            return BadRequest(aPIResult);
         }
     }
 
