@@ -22,7 +22,6 @@ public class SampleApiController : ControllerBase
     [Route("api/sample/test")]
     public string Test()
     {
-        var c = User.Identities.ToList();
         // Returns a fixed value whatever the caller's identities are.
         return "123";
     }
