@@ -30,7 +30,7 @@ public class LineBotApp : WebhookApplication
     protected override async Task OnAccountLinkAsync(AccountLinkEvent ev)
     {
        
-     if (ev.Link.Result == Line.Messaging.Webhooks.LinkResult.Ok)
+     if (ev.Link.Result == LinkResult.Ok)
         {
             using (var context = _dbContextFactory.CreateDbContext())
             {
@@ -51,8 +51,8 @@ public class LineBotApp : WebhookApplication
             {
                 case "Link":
                     {
-                        var info = context.UserLinkLine.Where(e => e.LineUserId == ev.Source.UserId).Any();
-                        if (info)
+                        var isLinked = context.UserLinkLine.Where(e => e.LineUserId == ev.Source.UserId).Any();
+                        if (isLinked)
                         {
                             await _messagingClient.ReplyMessageAsync(ev.ReplyToken, new List<string>() { "已綁定" });
                         }
@@ -66,8 +66,8 @@ public class LineBotApp : WebhookApplication
                     }
                 case "UnLink":
                     {
-                        var info = context.UserLinkLine.Where(e => e.LineUserId == ev.Source.UserId).Any();
-                        if (info)
+                        var isLinked = context.UserLinkLine.Where(e => e.LineUserId == ev.Source.UserId).Any();
+                        if (isLinked)
                         {
                             context.UserLinkLine.Where(e => e.LineUserId == ev.Source.UserId).Delete();
                             await context.SaveChangesAsync();
