@@ -38,7 +38,7 @@ namespace BrabeTia.Admin.Controllers
             {
                orgData = dbContext.ActivitySetting.Where(e => e.ActivitySettingId == ActivitySettingId).FirstOrDefault();
                if (orgData == null) return NotFound();
-               var list = dbContext.SignUpDetail.Where(e => e.ActivitySettingKey == orgData.ActivitySettingKey).ToList(); ;
+               var list = dbContext.SignUpDetail.Where(e => e.ActivitySettingKey == orgData.ActivitySettingKey).ToList();
 
                byte[] data = new byte[10];
                using ExcelPackage excelPackage = new ExcelPackage();
@@ -76,12 +76,12 @@ namespace BrabeTia.Admin.Controllers
                     }
                 }
 
-                string strX = orgData.ActivitySettingName + "簽到紀錄";
+                string fileName = orgData.ActivitySettingName + "簽到紀錄";
                 using MemoryStream memStream = new MemoryStream();
                 excelPackage.SaveAs(memStream);//在memStream中存入excelPackage
                 data = memStream.ToArray();
                 //這裏就比較有趣，他會真的下載資料來
-                return File(data, "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet", strX + ".xlsx");
+                return File(data, "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet", fileName + ".xlsx");
             }
             
         }
