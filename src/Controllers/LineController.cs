@@ -43,9 +43,9 @@ public class LineController : ControllerBase
         _logger = logger;
         _dbContextFactory = dbContextFactory;
         _settingService = serviceProvider.GetService<SettingService>();
-        var s = _settingService.GetLineSetting();
-        channelSecret = s.Secret;
-        accessToken = s.Token;
+        var lineSetting = _settingService.GetLineSetting();
+        channelSecret = lineSetting.Secret;
+        accessToken = lineSetting.Token;
     }
 
     [Route("api/LineBotWebHook")]
