@@ -15,7 +15,7 @@ using System.Web;
 namespace BrabeTia.Admin.Controllers;
 
 [Obsolete]
-public class LineWebHookControllerBaseExt : isRock.LineBot.LineWebHookControllerBase
+public class LineWebHookControllerBaseExt : LineWebHookControllerBase
 {
     
     public LineWebHookControllerBaseExt()
