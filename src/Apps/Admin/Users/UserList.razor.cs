@@ -71,9 +71,8 @@ public partial class UserList : BaseComponent
     public async Task swChange(UserInfo data)
     {
         try {
-            var optionsBuilder = _dbOptions;
             // A fresh context per toggle, disposed afterwards, rather than the page's shared one.
-            using (var context = new BrabeTiaContext(optionsBuilder))
+            using (var context = new BrabeTiaContext(_dbOptions))
             {
                 // Writes straight to the database without loading the row; the new value is the
                 // opposite of the CanLogin the row was showing.
