@@ -156,11 +156,11 @@ namespace BrabeTia.Admin.Apps.Admin
                 return;
 
             // Only programs with a nonzero PProgramId are offered as link targets.
-            var tmp = _menuService.GetPrograms().Where(e => e.PProgramId != 0).ToList();
+            var childPrograms = _menuService.GetPrograms().Where(e => e.PProgramId != 0).ToList();
             //該user有的權限
 
 
-            programs = tmp.Join(_context.UserRight, a => a.ProgramId, b => b.ItemId,
+            programs = childPrograms.Join(_context.UserRight, a => a.ProgramId, b => b.ItemId,
                             (a, b) => new { a, b }).Where(a => a.b.UserId == user.UserInfoId && a.b.IsEnter == true)
                         .Select(a => a.a).ToList();
 
@@ -225,21 +225,21 @@ namespace BrabeTia.Admin.Apps.Admin
             {
                 // Each write uses its own short-lived context built from _dbOptions and disposed
                 // right after SaveChanges, separate from the injected _context used for reads.
-                using (var _AppContext = new BrabeTiaContext(_dbOptions))
+                using (var db = new BrabeTiaContext(_dbOptions))
                 {
 
                     
                     // ProgramId stays at its default until the user picks a page in the editing
                     // row and commits. A new row therefore has no matching program and shows an
                     // empty name.
-                    var _quickLink = new QuickLink()
+                    var quickLink = new QuickLink()
                     {
                         QuickLinkId = Guid.NewGuid(),
                         SortBy = newSortBy,
                         UserInfoId = user.UserInfoId
                     };
-                    _AppContext.QuickLink.Add(_quickLink);
-                    _AppContext.SaveChanges();
+                    db.QuickLink.Add(quickLink);
+                    db.SaveChanges();
                 }
 
                 await _dialogService.ShowMessageBox("", "新增成功", yesText: "OK");
@@ -260,12 +260,12 @@ namespace BrabeTia.Admin.Apps.Admin
         {
             try
             {
-                using (var _AppContext = new BrabeTiaContext(_dbOptions))
+                using (var db = new BrabeTiaContext(_dbOptions))
                 {
                     // The Z.EntityFramework.Plus Update runs as a direct database statement when
                     // called, not through the change tracker. Only SortBy and ProgramId are
                     // written, and other columns keep their stored values.
-                    _AppContext.QuickLink.Where(e => e.QuickLinkId == this.selectedData.QuickLinkId)
+                    db.QuickLink.Where(e => e.QuickLinkId == this.selectedData.QuickLinkId)
                         .Update(e => new QuickLink()
                             {
                                 SortBy = selectedData.SortBy,
@@ -274,7 +274,7 @@ namespace BrabeTia.Admin.Apps.Admin
 
 
                             });
-                    _AppContext.SaveChanges();
+                    db.SaveChanges();
                 }
                 await _dialogService.ShowMessageBox("", "修改成功", yesText: "OK");
 
@@ -296,13 +296,13 @@ namespace BrabeTia.Admin.Apps.Admin
         {
             try
             {
-                using (var _AppContext = new BrabeTiaContext(_dbOptions))
+                using (var db = new BrabeTiaContext(_dbOptions))
                 {
                     // Remove on a fresh context attaches the row by its key and marks it deleted.
                     // The row object came from an AsNoTracking query, so no other context is
                     // tracking it.
-                    _AppContext.QuickLink.Remove(data);
-                    _AppContext.SaveChanges();
+                    db.QuickLink.Remove(data);
+                    db.SaveChanges();
                 }
                 await _dialogService.ShowMessageBox("", "刪除成功", yesText: "OK");
             }
