@@ -200,7 +200,7 @@ namespace BrabeTia.Admin.Apps.Admin.ContentSetting
             // A fresh context is created for each save and disposed when the method ends. It is
             // separate from the injected _context used for loading, so nothing tracked from
             // loading is saved here.
-            using var _db = new BrabeTiaContext(_dbOptions);
+            using var db = new BrabeTiaContext(_dbOptions);
             try
             {
                 var user = _userService.getCurrentUser();
@@ -209,24 +209,24 @@ namespace BrabeTia.Admin.Apps.Admin.ContentSetting
                 // already exist, so without the insert a new entry would never be stored. The
                 // insert sets only the key, name and creation fields; sort order and description
                 // come from the update that follows.
-                if (_db.ReportContent.AsNoTracking().Where(e => e.ReportContentId == Id).FirstOrDefault() is null)
+                if (db.ReportContent.AsNoTracking().Where(e => e.ReportContentId == Id).FirstOrDefault() is null)
                 {
-                    var s = new BrabeTia.Models.Core.ReportContent
+                    var entry = new BrabeTia.Models.Core.ReportContent
                     {
                         ReportContentId = Id,
                         ReportContentName = data.ReportContentName,
                         CreatedTime=DateTime.Now,
                         CreatedBy=user.UserInfoId                    
                     };
-                    _db.ReportContent.Add(s);
-                    _db.SaveChanges();
+                    db.ReportContent.Add(entry);
+                    db.SaveChanges();
                 }
 
                 // The batch Update from Z.EntityFramework.Plus runs straight away as one UPDATE
                 // statement and does not go through the change tracker. It rewrites name, sort
                 // order, description and the last-update fields on every save, including the first
                 // one.
-                _db.ReportContent.Where(e => e.ReportContentId == Id).Update(e => new BrabeTia.Models.Core.ReportContent
+                db.ReportContent.Where(e => e.ReportContentId == Id).Update(e => new BrabeTia.Models.Core.ReportContent
                 {
                     ReportContentId = Id,
                     ReportContentName = data.ReportContentName,
@@ -235,7 +235,7 @@ namespace BrabeTia.Admin.Apps.Admin.ContentSetting
                     LastUpdateTime = DateTime.Now,
                     ReportContentData=data.ReportContentData
                 });
-                await _db.SaveChangesAsync();
+                await db.SaveChangesAsync();
 
                 // The success dialog is shown only after both the insert and the update finish
                 // without throwing.
