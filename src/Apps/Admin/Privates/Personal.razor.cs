@@ -2,6 +2,8 @@ using BrabeTia.Common;
 using BrabeTia.Context;
 using BrabeTia.Models.Core;
 using BrabeTia.Service.Core;
+using BrabeTia.Shares.Shared;
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;
@@ -20,9 +22,9 @@ namespace BrabeTia.Admin.Apps.Admin.Privates {
     /// Only accounts in the Admin role reach this page, and it always edits the signed-in account
     /// itself, never one chosen by URL.
     /// </summary>
-    [Microsoft.AspNetCore.Authorization.Authorize(Roles = "Admin")]
+    [Authorize(Roles = "Admin")]
     [Route("/personal/data")]
-    [Layout(typeof(BrabeTia.Shares.Shared.MainLayout))]
+    [Layout(typeof(MainLayout))]
     public class Personal : ComponentBase{
         [Inject]
         UserManager<UserInfo> _userManager { get; set; }
@@ -64,7 +66,7 @@ namespace BrabeTia.Admin.Apps.Admin.Privates {
         /// diffs on these numbers, and computing them at run time would break that.
         /// </summary>
         protected override void BuildRenderTree(RenderTreeBuilder builder) {
-            builder.OpenComponent<BrabeTia.Shares.Shared.PageHeader>(0);
+            builder.OpenComponent<PageHeader>(0);
             builder.AddAttribute(1, "items", items);
             builder.CloseComponent();
             builder.OpenComponent<MudContainer>(2);
@@ -321,13 +323,13 @@ namespace BrabeTia.Admin.Apps.Admin.Privates {
             try {
                 // A short-lived context from the factory is used for each operation because a
                 // long-lived Blazor component can run handlers concurrently, and a DbContext must
-                // not be shared across them. This local name hides the injected _context.
-                using (var _context = _factory.CreateDbContext()) {
+                // not be shared across them.
+                using (var context = _factory.CreateDbContext()) {
                     // This is a direct SQL update of exactly these columns; the normalized e-mail,
                     // which Identity looks accounts up by, goes with the e-mail. Any other field
                     // edited on nowUser is not written, and the tracked UserManager copy is not
                     // refreshed.
-                    _context.Users.Where(e => e.Id == nowUser.Id)
+                    context.Users.Where(e => e.Id == nowUser.Id)
                       .Update(e => new UserInfo {
                           EmpName = nowUser.EmpName,
                           Email = nowUser.Email,
@@ -335,7 +337,7 @@ namespace BrabeTia.Admin.Apps.Admin.Privates {
                           JobTitle = nowUser.JobTitle,
                           PhoneNumber = nowUser.PhoneNumber,
                       });
-                    _context.SaveChanges();
+                    context.SaveChanges();
                 }
                 await dialogService.ShowMessageBox("完成", "已更新!", "OK", null, null, new DialogOptions { NoHeader = true });
                 nowUser = await _userService.getCurrentUserAsync();
@@ -351,7 +353,7 @@ namespace BrabeTia.Admin.Apps.Admin.Privates {
             try {
                 // UserInfoId is both the file name stem and the UserData key. DeletePicture uses the
                 // same id through nowUser, so the two must stay the same value.
-                var Id=(await _userService.getCurrentUserAsync()).UserInfoId;
+                var userId=(await _userService.getCurrentUserAsync()).UserInfoId;
 
                 // GetMultipleFiles throws if more than 10 files were selected. Every accepted file
                 // writes to the same id-based name and the same UserData row, so the last one
@@ -382,21 +384,21 @@ namespace BrabeTia.Admin.Apps.Admin.Privates {
                         // The file name is the account id plus the format Skia detected, so id 42 with
                         // a PNG upload gives "42.png". A later upload in the same format overwrites
                         // that file.
-                        File.WriteAllBytes(_webHostEnvironment.WebRootPath + "/uploads/users/" + Id + extension, bytes);
+                        File.WriteAllBytes(_webHostEnvironment.WebRootPath + "/uploads/users/" + userId + extension, bytes);
                     }
                     //查詢是否有資料，沒有的話新增一筆使用者設定檔
                     using (var context = _factory.CreateDbContext()) {
-                        var exist = context.UserData.Where(e => e.UserId == Id).FirstOrDefault();
+                        var exist = context.UserData.Where(e => e.UserId == userId).FirstOrDefault();
                         if (exist == null) {
                             context.UserData.Add(new UserData {
-                                UserId = Id
+                                UserId = userId
                             });
                             context.SaveChanges();
                         }
                         //更新檔名
-                        context.UserData.Where(e => e.UserId == Id)
+                        context.UserData.Where(e => e.UserId == userId)
                           .Update(e => new UserData {
-                              UserIconFileName = Id + extension,
+                              UserIconFileName = userId + extension,
                           });
                         context.SaveChanges();
                     }
