@@ -66,8 +66,8 @@ public partial class UserData : ComponentBase
     private string Password { get; set; } = "";
 
     private List<Program> programs { get; set; } = new();
-    private List<UserRight> pdata { get; set; } = new();
-    private List<UserRight> subdata { get; set; } = new();
+    private List<UserRight> topRights { get; set; } = new();
+    private List<UserRight> subRights { get; set; } = new();
 
     private IList<IBrowserFile> files = new List<IBrowserFile>();
 
@@ -89,7 +89,7 @@ public partial class UserData : ComponentBase
             userLinkLine = context.UserLinkLine.AsNoTracking().FirstOrDefault(e => e.UserId == Id && e.LineUserId != null && e.LineUserId != "");
             programs = context.Program.AsNoTracking().OrderBy(e => e.SortBy).ToList();
         }
-        pdata = GetRights(0);
+        topRights = GetRights(0);
     }
 
     /// <summary>
@@ -113,7 +113,7 @@ public partial class UserData : ComponentBase
     /// <summary>Lists the sub-programs of the clicked top-level program.</summary>
     private void ProgramClick(int itemId)
     {
-        subdata = GetRights(itemId);
+        subRights = GetRights(itemId);
     }
 
     /// <summary>
@@ -208,26 +208,26 @@ public partial class UserData : ComponentBase
                     return;
                 }
 
-                UserInfo user1 = new UserInfo();
-                user1.Email = data.Email;
-                user1.EmailConfirmed = true;
-                user1.UserName = data.UserName;
-                user1.LockoutEnabled = false;
+                UserInfo newUser = new UserInfo();
+                newUser.Email = data.Email;
+                newUser.EmailConfirmed = true;
+                newUser.UserName = data.UserName;
+                newUser.LockoutEnabled = false;
 
-                user1.EmpName = this.data.EmpName;
+                newUser.EmpName = this.data.EmpName;
                 // The new account takes the route Id as its key, so later updates on this page and
                 // the contact data stored under UserId = Id point at the same account.
-                user1.UserInfoId = this.Id;
-                user1.CanLogin = true;
-                user1.UserType = 0;
-                user1.CreatedBy = user.UserInfoId;
-                user1.CreatedTime = DateTime.Now;
-                user1.LastUpdateTime = DateTime.Now;
-                user1.LastUpdateBy = user.UserInfoId;
+                newUser.UserInfoId = this.Id;
+                newUser.CanLogin = true;
+                newUser.UserType = 0;
+                newUser.CreatedBy = user.UserInfoId;
+                newUser.CreatedTime = DateTime.Now;
+                newUser.LastUpdateTime = DateTime.Now;
+                newUser.LastUpdateBy = user.UserInfoId;
 
                 // If creation is rejected, for example by password rules, Identity's reasons are
                 // shown and nothing is saved.
-                var result = await this._userManager.CreateAsync(user1, this.Password);
+                var result = await this._userManager.CreateAsync(newUser, this.Password);
                 if (!result.Succeeded)
                 {
                     await dialogService.ShowMessageBox("錯誤", string.Join(" ", result.Errors.Select(e => e.Description)), "OK",
@@ -236,14 +236,14 @@ public partial class UserData : ComponentBase
                 }
                 // The account and e-mail fields lock once the account exists. They read the loaded
                 // row rather than the page's context, which UserManager may be using meanwhile.
-                data.Id = user1.Id;
+                data.Id = newUser.Id;
 
            
                 // The role is given to the row reloaded by username, because Identity needs a
                 // tracked user that it has saved.
-                var db = _context.UserInfo.Where(e => e.UserName == data.UserName).FirstOrDefault();
-                if (db != null)
-                     await _userManager.AddToRoleAsync(db, "Admin");
+                var savedUser = _context.UserInfo.Where(e => e.UserName == data.UserName).FirstOrDefault();
+                if (savedUser != null)
+                     await _userManager.AddToRoleAsync(savedUser, "Admin");
             }
             else
             {
@@ -304,7 +304,7 @@ public partial class UserData : ComponentBase
     /// Saves the contact tab. The UserData row is created on first use; after that only Phone and
     /// Address are overwritten, which leaves the icon file name as it was.
     /// </summary>
-    private async Task Save2()
+    private async Task SaveContact()
     {
         try
         {
@@ -360,7 +360,7 @@ public partial class UserData : ComponentBase
 
                 // OpenReadStream throws for a file over MaxUploadSize; it is opened before the
                 // stored file, so a refused upload leaves that file as it was.
-                using var readStream = item.OpenReadStream(Common.Constants.MaxUploadSize);
+                using var readStream = item.OpenReadStream(Constants.MaxUploadSize);
                 using Stream fileStream = new FileStream(path, FileMode.Create);
                 await readStream.CopyToAsync(fileStream);
 
