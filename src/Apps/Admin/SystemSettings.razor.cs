@@ -49,7 +49,7 @@ namespace BrabeTia.Admin.Apps.Admin
             builder.CloseComponent();
 
             builder.OpenComponent<MudContainer>(2);
-            builder.AddAttribute(3, "MaxWidth", MudBlazor.MaxWidth.False);
+            builder.AddAttribute(3, "MaxWidth", MaxWidth.False);
             builder.AddAttribute(4, "Class", "mt-4");
             // Sequence numbers start from zero inside each RenderFragment lambda's own builder,
             // yet here they keep counting across nested fragments. Each number must stay fixed for
@@ -140,8 +140,8 @@ namespace BrabeTia.Admin.Apps.Admin
                 container.AddAttribute(44, "ChildContent", (RenderFragment)(paper =>
                 {
                     paper.OpenComponent<MudButton>(45);
-                    paper.AddAttribute(46, "Variant", MudBlazor.Variant.Filled);
-                    paper.AddAttribute(47, "Color", MudBlazor.Color.Primary);
+                    paper.AddAttribute(46, "Variant", Variant.Filled);
+                    paper.AddAttribute(47, "Color", Color.Primary);
                     paper.AddAttribute(48, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, OnSend));
                     paper.AddAttribute(49, "ChildContent", (RenderFragment)(button =>
                     {
