@@ -75,14 +75,14 @@ namespace BrabeTia.Admin.Apps.CopyWrite
         {
             builder.OpenComponent<MudIconButton>(0);
             builder.AddAttribute(1, "Icon", Icons.Material.Outlined.Add);
-            builder.AddAttribute(2, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, new Func<Task>(Add)));
+            builder.AddAttribute(2, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Add));
             builder.CloseComponent();
 
             builder.OpenComponent<MudSpacer>(3);
             builder.CloseComponent();
 
             builder.OpenComponent<MudTextField<string>>(4);
-            builder.AddAttribute(5, "ValueChanged", EventCallback.Factory.Create<string>(this, new Action<string>(s => { OnSearch(s); })));
+            builder.AddAttribute(5, "ValueChanged", EventCallback.Factory.Create<string>(this, s => OnSearch(s)));
             builder.AddAttribute(6, "Placeholder", "Search");
             builder.AddAttribute(7, "Adornment", Adornment.Start);
             builder.AddAttribute(8, "AdornmentIcon", Icons.Material.Filled.Search);
@@ -136,7 +136,7 @@ namespace BrabeTia.Admin.Apps.CopyWrite
                 b.OpenComponent<MudButton>(0);
                 // Current page, sort direction and sort label are passed along so the detail page
                 // can navigate back to this exact state.
-                b.AddAttribute(1, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, new Action(() => _navigation.NavigateTo($"/copywrite/data/{context.CopyWritingId}/{CurrentPage}/{SoryType}/{SortLabel}", false, false))));
+                b.AddAttribute(1, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => _navigation.NavigateTo($"/copywrite/data/{context.CopyWritingId}/{CurrentPage}/{SoryType}/{SortLabel}", false, false)));
                 b.AddAttribute(2, "ChildContent", (RenderFragment)(text => text.AddContent(0, "檢視")));
                 b.CloseComponent();
 
@@ -146,7 +146,7 @@ namespace BrabeTia.Admin.Apps.CopyWrite
                 {
                     tip.OpenComponent<MudIconButton>(0);
                     tip.AddAttribute(1, "Icon", Icons.Material.Filled.Delete);
-                    tip.AddAttribute(2, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, new Func<Task>(() => Delete(context))));
+                    tip.AddAttribute(2, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => Delete(context)));
                     tip.CloseComponent();
                 }));
                 b.CloseComponent();
