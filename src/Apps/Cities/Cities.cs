@@ -64,7 +64,7 @@ namespace BrabeTia.Admin.Apps.Cities
                     toolBuilder.CloseComponent();
                     toolBuilder.AddMarkupContent(18, "\n            ");
                     toolBuilder.OpenComponent<MudTextField<string>>(19);
-                    toolBuilder.AddAttribute(20, "ValueChanged", EventCallback.Factory.Create<string>(this, (Action<string>)(s => OnSearch(s))));
+                    toolBuilder.AddAttribute(20, "ValueChanged", EventCallback.Factory.Create<string>(this, s => OnSearch(s)));
                     toolBuilder.AddAttribute(21, "Placeholder", "Search");
                     toolBuilder.AddAttribute(22, "Adornment", Adornment.Start);
                     toolBuilder.AddAttribute(23, "AdornmentIcon", Icons.Material.Filled.Search);
