@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using BrabeTia.Context;
@@ -189,12 +190,12 @@ namespace BrabeTia.Admin.Apps.CopyWrite
                 // A new entry goes ten after the highest SortBy among entries in the current
                 // culture's LCID. For example, a highest value of 30 gives 40. With no entries in
                 // that culture, FirstOrDefault yields 0, so the first entry gets 10.
-                var sort = _context.CopyWriting.OrderByDescending(e => e.SortBy).Where(e => e.LCID == System.Globalization.CultureInfo.CurrentCulture.LCID).Select(e => e.SortBy).FirstOrDefault();
-                data = new BrabeTia.Models.Core.CopyWriting
+                var sort = _context.CopyWriting.OrderByDescending(e => e.SortBy).Where(e => e.LCID == CultureInfo.CurrentCulture.LCID).Select(e => e.SortBy).FirstOrDefault();
+                data = new CopyWriting
                 {
                     CopyWritingId = Id,
                     SortBy = sort + 10,
-                    LCID = System.Globalization.CultureInfo.CurrentCulture.LCID,
+                    LCID = CultureInfo.CurrentCulture.LCID,
                 };
             }
 
@@ -209,20 +210,20 @@ namespace BrabeTia.Admin.Apps.CopyWrite
             {
                 // The save uses its own context built from _dbOptions and disposed at the end,
                 // separate from the injected _context that GetData reads from.
-                using var _context = new BrabeTiaContext(_dbOptions);
+                using var context = new BrabeTiaContext(_dbOptions);
 
                 var user = _userService.getCurrentUser();
 
                 // The row must exist before the batch Update below, because that Update only
                 // touches rows already in the database. So a missing row is inserted and saved
                 // first, carrying the creator, creation time and current LCID.
-                var e = _context.CopyWriting.Where(e => e.CopyWritingId == this.Id).FirstOrDefault();
-                if (e == null)
+                var existing = context.CopyWriting.Where(e => e.CopyWritingId == this.Id).FirstOrDefault();
+                if (existing == null)
                 {
-                    _context.CopyWriting.Add(new BrabeTia.Models.Core.CopyWriting { CopyWritingId = this.Id, CreatedBy = user.UserInfoId, CreatedTime = DateTime.Now, LCID = System.Globalization.CultureInfo.CurrentCulture.LCID });
+                    context.CopyWriting.Add(new CopyWriting { CopyWritingId = this.Id, CreatedBy = user.UserInfoId, CreatedTime = DateTime.Now, LCID = CultureInfo.CurrentCulture.LCID });
                 }
 
-                _context.SaveChanges();
+                context.SaveChanges();
 
                 // The content is pulled from the TinyMCE editor through JS rather than taken from
                 // the textarea binding. The editor replaces the textarea, so its onchange may not
@@ -231,7 +232,7 @@ namespace BrabeTia.Admin.Apps.CopyWrite
 
                 // This Z.EntityFramework.Plus Update runs as one SQL UPDATE against matching rows.
                 // It does not go through change tracking, so only the listed columns are written.
-                _context.CopyWriting.Where(e => e.CopyWritingId == this.Id).Update(e => new BrabeTia.Models.Core.CopyWriting
+                context.CopyWriting.Where(e => e.CopyWritingId == this.Id).Update(e => new CopyWriting
                 {
                     SortBy = data.SortBy,
                     CopyWritingName = data.CopyWritingName,
@@ -240,7 +241,7 @@ namespace BrabeTia.Admin.Apps.CopyWrite
                     CopyWritingContent = data.CopyWritingContent,
                 });
 
-                await _context.SaveChangesAsync();
+                await context.SaveChangesAsync();
 
                 await _dialogService.ShowMessageBox(
                     "",
