@@ -76,13 +76,12 @@ namespace BrabeTia.Admin.Apps.Options
         /// </summary>
         private async Task Create()
         {
-            int index = 0;
             // Takes the highest Sort currently in the list, or 0 when empty, so the new row gets
             // max + 1; with Sort values 3 and 7 the new row gets 8. A null Sort stays null after
             // adding 1.
             int? sort = data.OrderByDescending(e => e.Sort).Select(e => e.Sort).DefaultIfEmpty(0).First();
             // The new row has key 0, which SaveOne, Save and Delete treat as not yet stored.
-            data.Insert(index, new Models.CMS.EventCatalog() { Sort = sort + 1 });
+            data.Insert(0, new Models.CMS.EventCatalog() { Sort = sort + 1 });
             await Task.Run(() => { });
         }
         /// <summary>

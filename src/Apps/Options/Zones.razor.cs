@@ -24,7 +24,7 @@ namespace BrabeTia.Admin.Apps.Options
     /// </summary>
     [Authorize(Roles = "Admin")]
     [Layout(typeof(MainLayout))]
-    [Microsoft.AspNetCore.Components.Route("/options/zones")]
+    [Route("/options/zones")]
     public class Zones : OptionsBase
     {
         private string CusStatus { get; set; } = "";
