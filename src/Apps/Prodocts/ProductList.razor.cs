@@ -25,11 +25,11 @@ namespace BrabeTia.Admin.Apps.Prodocts
     public partial class ProductList : BaseComponent
     {
         
-        [ParameterAttribute] public int CurrentPage { get; set; } = 1;
-        [ParameterAttribute] public int SoryType { get; set; }
-        [ParameterAttribute] public string SortLabel { get; set; } = "";
-        [ParameterAttribute] public string searchString { get; set; }
-        [ParameterAttribute] public string ClassId { get; set; } = Guid.Empty.ToString();
+        [Parameter] public int CurrentPage { get; set; } = 1;
+        [Parameter] public int SoryType { get; set; }
+        [Parameter] public string SortLabel { get; set; } = "";
+        [Parameter] public string searchString { get; set; }
+        [Parameter] public string ClassId { get; set; } = Guid.Empty.ToString();
         protected int RowsPerPage = 10;
         protected List<int> selectedItems = new List<int>();
         protected List<BreadcrumbItem> items = new List<BreadcrumbItem>();
