@@ -114,13 +114,13 @@ namespace BrabeTia.Admin.Apps.Prodocts
                 // A new product is placed 10 after the largest existing SortBy, for example 130
                 // becomes 140, which leaves gaps for manual reordering. With no products,
                 // FirstOrDefault yields 0 and the first product gets 10.
-                var ProductKey = _context.Product.OrderByDescending(e => e.SortBy).Select(e => e.SortBy).FirstOrDefault();
-                ProductKey += 10;
+                var sortBy = _context.Product.OrderByDescending(e => e.SortBy).Select(e => e.SortBy).FirstOrDefault();
+                sortBy += 10;
                 data = new Product
                 {
                     ProductId = Id,
                     EnableSpec = true,
-                    SortBy = ProductKey,
+                    SortBy = sortBy,
                     LCID = CultureInfo.CurrentCulture.LCID
                 };
             }
