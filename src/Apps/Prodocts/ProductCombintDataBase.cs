@@ -477,7 +477,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
 
                         // ProductGroupKey is read from the saved bundle row. If the bundle has not
                         // been saved, this falls back to the default key.
-                        var etm = _context.ProductGroup.Where(e => e.ProductGroupId == this.Id)
+                        var productGroupKey = _context.ProductGroup.Where(e => e.ProductGroupId == this.Id)
                                 .Select(e => e.ProductGroupKey).FirstOrDefault();
 
                         context.ProductGroupImage.Add(
@@ -486,7 +486,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
                           ResourceImagesFilesId = data.ResourceImagesFilesId,
                           ProductGroupId = this.Id,
                           ProductGroupImageId = Guid.NewGuid(),
-                          ProductGroupKey = etm,
+                          ProductGroupKey = productGroupKey,
                           ImageType = ImageType,
                           SortBy = SortBy,
                       }
@@ -585,7 +585,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
                 .Select(e => e.SortBy)
                 .FirstOrDefaultAsync() + 10;
 
-                var etm = await _context.ProductGroup.Where(e => e.ProductGroupId == this.Id)
+                var productGroupKey = await _context.ProductGroup.Where(e => e.ProductGroupId == this.Id)
                         .Select(e => e.ProductGroupKey).FirstOrDefaultAsync();
 
                 context.ProductGroupImage.Add(
@@ -594,7 +594,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
                   ResourceImagesFilesId = item.FolderId,
                   ProductGroupId = this.Id,
                   ProductGroupImageId = System.Guid.NewGuid(),
-                  ProductGroupKey = etm,
+                  ProductGroupKey = productGroupKey,
                   ImageType = ImageType,
                   SortBy = SortBy,
               }
