@@ -2,6 +2,7 @@ using BrabeTia.Admin.Apps.Prodocts.Data;
 using BrabeTia.Admin.Services;
 using BrabeTia.Models;
 using BrabeTia.Models.Products;
+using BrabeTia.Shares.Shared;
 using BootstrapBlazor.Components;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
@@ -12,7 +13,7 @@ using Z.EntityFramework.Plus;
 
 namespace BrabeTia.Admin.Apps.Prodocts
 {
-    [Microsoft.AspNetCore.Components.Layout(typeof(BrabeTia.Shares.Shared.MainLayout))]
+    [Layout(typeof(MainLayout))]
     [Route("/products/data/{Id:guid}")]
     [Route("/products/data/{Id:guid}/{CurrentPage:int}")]
 
