@@ -3,13 +3,13 @@ using BootstrapBlazor.Components;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using MudBlazor;
-using static MudBlazor.CategoryTypes;
-using static MudBlazor.Icons;
-using static MudBlazor.Icons.Material;
-using static MudBlazor.Icons.Material.Filled;
-using System.ComponentModel.DataAnnotations;
 
 namespace BrabeTia.Admin.Apps.Prodocts;
+/// <summary>
+/// The routes carry the list page's paging, sort, search and class filter only so the 返回
+/// buttons can rebuild the list URL; each shorter route lets the page open without the later
+/// segments. Page state and handlers come from ProductCombintDataBase.
+/// </summary>
 [Authorize(Roles = "Admin")]
 [Layout(typeof(Shares.Shared.MainLayout))]
 [Route("/productcombint/data/{Id:guid}")]
@@ -19,11 +19,4 @@ namespace BrabeTia.Admin.Apps.Prodocts;
 [Route("/productcombint/data/{Id:guid}/{CurrentPage:int}/{SoryType:int}/{SortLabel}/{searchString}")]
 [Route("/productcombint/data/{Id:guid}/{CurrentPage:int}/{SoryType:int}/{SortLabel}/{searchString}/{ClassId}")]
 public partial class ProductCombintData : ProductCombintDataBase {
-    /// <summary>
-    /// The routes carry the list page's paging, sort, search and class filter only so the 返回
-    /// buttons can rebuild the list URL; each shorter route lets the page open without the later
-    /// segments. Page state and handlers come from ProductCombintDataBase.
-    /// </summary>
-    public ProductCombintData() {
-    }
 }
