@@ -33,8 +33,6 @@ public partial class ProductFileUpload
         var dialogParameters = new DialogParameters();
         //透過參數控制如何選擇檔案
         dialogParameters["FileType"] = "file";
-        // FromType is passed to FileDialog alongside FileType; "file" sets how a file is chosen,
-        // per the existing comment.
         dialogParameters["FromType"] = 1;
         
         var dialog = await _dialogService.Show<FileDialog>("選擇檔案", dialogParameters, new DialogOptions()
