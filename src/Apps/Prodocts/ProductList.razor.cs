@@ -6,6 +6,7 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.EntityFrameworkCore;
 using MudBlazor;
+using System.Globalization;
 using System.Security.Claims;
 using Microsoft.AspNetCore.Identity;
 using System.Web;
@@ -33,7 +34,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
         protected int RowsPerPage = 10;
         protected List<int> selectedItems = new List<int>();
         protected List<BreadcrumbItem> items = new List<BreadcrumbItem>();
-        protected List<BrabeTia.Models.Products.Product> Products = new List<BrabeTia.Models.Products.Product>();
+        protected List<Product> Products = new List<Product>();
         protected bool IsAddNextLevel { get; set; }
         protected bool IsActive { get; set; }
         protected MudText MudText;
@@ -42,7 +43,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
         protected bool visible;
 
         protected Guid selectedClassId = Guid.Empty;
-        protected System.Globalization.CultureInfo selectedCultureInfo = System.Globalization.CultureInfo.CurrentCulture;
+        protected CultureInfo selectedCultureInfo = CultureInfo.CurrentCulture;
         protected List<BrabeTia.Models.Products.ProductClass> productClassList = new List<BrabeTia.Models.Products.ProductClass>();
 
         protected async Task<TableData<Product>> ServerReload(TableState state, CancellationToken token)
@@ -52,7 +53,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
             {
                 // Only products whose LCID matches the current UI culture are listed. Products of
                 // other languages stay hidden until the culture is switched.
-                IQProducts = _context.Product.AsNoTracking().Where(e => e.LCID == System.Globalization.CultureInfo.CurrentCulture.LCID);
+                IQProducts = _context.Product.AsNoTracking().Where(e => e.LCID == CultureInfo.CurrentCulture.LCID);
                 if (!string.IsNullOrEmpty(searchString))
                 {
                     // Both sides are lowered so the search ignores case whatever the database
@@ -69,7 +70,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
                     // with it true only rows whose IsExtClass is true match. The box picks one
                     // kind of link; it does not widen the set. Guid.Parse throws if ClassId is not
                     // empty and not a Guid.
-                    var productToClasses = _context.ProductToClass.Where(e => e.ProductClassId == System.Guid.Parse(ClassId) && e.IsExtClass == IsAddNextLevel);
+                    var productToClasses = _context.ProductToClass.Where(e => e.ProductClassId == Guid.Parse(ClassId) && e.IsExtClass == IsAddNextLevel);
                     IQProducts = IQProducts.Where(e => productToClasses.Select(e => e.ProductId).Contains(e.ProductId));
                 }
                 // This filter is always applied, so the list shows either active or inactive
@@ -173,7 +174,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
         {
             items = _commonService.GetBreadcrumbItem(56);
             user = _userService.getCurrentUser();
-            Items = _optionsService.GetProductClassOptions(false, true, System.Globalization.CultureInfo.CurrentCulture.LCID);
+            Items = _optionsService.GetProductClassOptions(false, true, CultureInfo.CurrentCulture.LCID);
             // "@" stands for an empty segment, so later route values can still be given. It is
             // turned back into "" here.
             if (!string.IsNullOrEmpty(searchString) && searchString == "@")
@@ -186,7 +187,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
             }
             using (var _context = _dbContextFactory.CreateDbContext())
             {
-                productClassList = _context.ProductClass.Where(e => e.LCID == System.Globalization.CultureInfo.CurrentCulture.LCID).OrderBy(e => e.SortBy).ToList();
+                productClassList = _context.ProductClass.Where(e => e.LCID == CultureInfo.CurrentCulture.LCID).OrderBy(e => e.SortBy).ToList();
                 base.OnInitialized();
             }
         }
@@ -207,7 +208,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
             table.ReloadServerData();
         }
 
-        protected async Task swChange(BrabeTia.Models.Products.Product data)
+        protected async Task swChange(Product data)
         {
             try
             {
@@ -234,7 +235,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
             selectedItems.Clear();
         }
 
-        protected async Task CopyProduct(BrabeTia.Models.Products.Product data)
+        protected async Task CopyProduct(Product data)
         {
             try
             {
@@ -249,7 +250,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
                     // This is loaded with AsNoTracking, so once the key is reset to 0, Add inserts
                     // it as a new row. FirstOrDefault gives null if the product is gone, and the
                     // next line then throws into the catch.
-                    BrabeTia.Models.Products.Product newProduct = _newcontext.Product.AsNoTracking().Where(e => e.ProductId == data.ProductId).FirstOrDefault();
+                    Product newProduct = _newcontext.Product.AsNoTracking().Where(e => e.ProductId == data.ProductId).FirstOrDefault();
                     newProduct.ProductKey = 0;
                     newProduct.ProductId = newProductId;
                     newProduct.ProductName = "複製" + newProduct.ProductName;
@@ -267,7 +268,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
                         .Where(e => e.ProductId == data.ProductId).ToList();
                     // Link rows are matched by ProductId but the other child rows by ProductKey.
                     // Each copy gets key 0 so it is inserted, not updated.
-                    foreach (BrabeTia.Models.Products.ProductToClass newProductToClass in newProductToClasses)
+                    foreach (ProductToClass newProductToClass in newProductToClasses)
                     {
                         newProductToClass.ProductId = newProductId;
                         newProductToClass.ProductToClassKey = 0;
@@ -275,7 +276,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
                     _newcontext.AddRange(newProductToClasses);
                     var newProductDescs = _newcontext.ProductDesc.AsNoTracking()
                         .Where(e => e.ProductKey == data.ProductKey).ToList();
-                    foreach (BrabeTia.Models.Products.ProductDesc newProductDesc in newProductDescs)
+                    foreach (ProductDesc newProductDesc in newProductDescs)
                     {
                         newProductDesc.ProductDescKey = 0;
                         newProductDesc.ProductDescId = Guid.NewGuid();
@@ -289,7 +290,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
                     _newcontext.ProductDesc.AddRange(newProductDescs);
                     var newProductDetails = _newcontext.ProductDetail.AsNoTracking()
                         .Where(e => e.ProductKey == data.ProductKey).ToList();
-                    foreach (BrabeTia.Models.Products.ProductDetail newProductDetail in newProductDetails)
+                    foreach (ProductDetail newProductDetail in newProductDetails)
                     {
                         newProductDetail.ProductDetailKey = 0;
                         newProductDetail.ProductDetailId = Guid.NewGuid();
@@ -303,7 +304,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
                     _newcontext.ProductDetail.AddRange(newProductDetails);
                     var newProductImages = _newcontext.ProductImage.AsNoTracking()
                         .Where(e => e.ProductKey == data.ProductKey).ToList();
-                    foreach (BrabeTia.Models.Products.ProductImage newProductImage in newProductImages)
+                    foreach (ProductImage newProductImage in newProductImages)
                     {
                         newProductImage.ProductImageKey = 0;
                         newProductImage.ProductImageId = Guid.NewGuid();
@@ -344,7 +345,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
             selectedItems.Clear();
             table.ReloadServerData();
         }
-        protected async Task Delete(BrabeTia.Models.Products.Product data)
+        protected async Task Delete(Product data)
         {
             // The confirm dialog returns a result only when closed. Cancel leaves both the data
             // and the selection as they were.
@@ -438,7 +439,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
             await table.ReloadServerData();
         }
 
-        protected void ChangeCultureInfo(System.Globalization.CultureInfo cultureInfo)
+        protected void ChangeCultureInfo(CultureInfo cultureInfo)
         {
             selectedClassId = Guid.Empty;
             selectedCultureInfo = cultureInfo;
