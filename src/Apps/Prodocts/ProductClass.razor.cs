@@ -201,7 +201,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
             builder.AddAttribute(27, "ChildContent", (RenderFragment)(content =>
             {
                 // No delete button is rendered for the default category. Delete also checks this.
-                if (context.ProductClassId != BrabeTia.Common.Constants.預設產品分類)
+                if (context.ProductClassId != Constants.預設產品分類)
                 {
                     content.OpenComponent<MudTooltip>(28);
                     content.AddAttribute(29, "Text", "Delete");
@@ -315,7 +315,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
         {
             // The default category is never deleted, even if a Delete call reaches here. The row
             // also hides its delete button for it, and this is a second guard.
-            if (data.ProductClassId != BrabeTia.Common.Constants.預設產品分類)
+            if (data.ProductClassId != Constants.預設產品分類)
             {
                 // A category that still has children cannot be removed. Deleting it would leave
                 // those rows pointing at a ParaentId that no longer exists.

@@ -409,7 +409,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
                     var fileInfo = new FileInfo(file.Name);
                     // OpenReadStream throws once a file exceeds MaxUploadSize. That also lands in
                     // the catch and stops the remaining files.
-                    using (var trustedFileStream = file.OpenReadStream(BrabeTia.Common.Constants.MaxUploadSize))
+                    using (var trustedFileStream = file.OpenReadStream(Constants.MaxUploadSize))
                     {
                         var memoryStream = new MemoryStream();
                         await trustedFileStream.CopyToAsync(memoryStream);
@@ -424,17 +424,17 @@ namespace BrabeTia.Admin.Apps.Prodocts
                     var sfile = data.FileName.Split('.');
                     var PureName = sfile[0];
                     data.PureFileName = PureName;
-                    data.PureLoadPath = data.RealyPath + BrabeTia.Common.Constants.OtherPath +
+                    data.PureLoadPath = data.RealyPath + Constants.OtherPath +
                             "images/products/";
-                    if (!Directory.Exists(_webHostEnvironment.WebRootPath + data.RealyPath + BrabeTia.Common.Constants.OtherPath +
+                    if (!Directory.Exists(_webHostEnvironment.WebRootPath + data.RealyPath + Constants.OtherPath +
                         "images/products/"))
                     {
-                        Directory.CreateDirectory(_webHostEnvironment.WebRootPath + data.RealyPath + BrabeTia.Common.Constants.OtherPath +
+                        Directory.CreateDirectory(_webHostEnvironment.WebRootPath + data.RealyPath + Constants.OtherPath +
                             "images/products/");
                     }
-                    var savepath = _webHostEnvironment.WebRootPath + data.RealyPath + BrabeTia.Common.Constants.OtherPath +
+                    var savepath = _webHostEnvironment.WebRootPath + data.RealyPath + Constants.OtherPath +
                         "images/products/" + data.FileName;
-                    var saveDir = Path.GetFullPath(_webHostEnvironment.WebRootPath + data.RealyPath + BrabeTia.Common.Constants.OtherPath +
+                    var saveDir = Path.GetFullPath(_webHostEnvironment.WebRootPath + data.RealyPath + Constants.OtherPath +
                         "images/products/");
                     // The resolved path must stay inside the resolved images folder. Comparing
                     // against the folder plus a trailing separator keeps a sibling folder whose
@@ -445,7 +445,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
                         await _dialogService.ShowMessageBox("", $"{file.Name}檔案名稱不正確", "OK");
                         continue;
                     }
-                    data.LoadPath = data.RealyPath + BrabeTia.Common.Constants.OtherPath +
+                    data.LoadPath = data.RealyPath + Constants.OtherPath +
                             "images/products/" + data.FileName;
                     // The bytes must be on disk before decoding, because both SkiaSharp and the
                     // thumbnail helper read from the saved path rather than from memory.
@@ -456,8 +456,8 @@ namespace BrabeTia.Admin.Apps.Prodocts
                         data.Height = bitmap.Height;
                         // Writes a half-scale copy next to the original, named with a "_1" suffix.
                         // For a 1000x600 "shoe.png", this gives a 500x300 "shoe_1.png".
-                        _imageService.MakeThumbnail(_webHostEnvironment.WebRootPath + data.RealyPath + BrabeTia.Common.Constants.OtherPath +
-                         "images/products/", data.FileName, 0.5F, _webHostEnvironment.WebRootPath + data.RealyPath + BrabeTia.Common.Constants.OtherPath +
+                        _imageService.MakeThumbnail(_webHostEnvironment.WebRootPath + data.RealyPath + Constants.OtherPath +
+                         "images/products/", data.FileName, 0.5F, _webHostEnvironment.WebRootPath + data.RealyPath + Constants.OtherPath +
                             "images/products/", PureName + "_1." + data.Extenstion);
                         data.SavePath = savepath;
                         // The file row is saved before the link row, so the ResourceImagesFilesId
