@@ -9,13 +9,14 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.EntityFrameworkCore;
 using MudBlazor;
 using MudBlazor.Extensions;
+using System.Globalization;
 using Z.EntityFramework.Plus;
 using Color = MudBlazor.Color;
 
 namespace BrabeTia.Admin.Apps.Prodocts
 {
     [Authorize(Roles = "Admin")]
-    [Layout(typeof(BrabeTia.Shares.Shared.MainLayout))]
+    [Layout(typeof(MainLayout))]
     [Route("/productclass")]
     [Route("/productclass/{ParaentId}")]
     public class ProductClass : BaseComponent
@@ -337,7 +338,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
 
                 // The confirmation is shown only after both checks pass, so the user is never
                 // asked to confirm a delete that would be refused.
-                var dialog = _dialogService.Show<BrabeTia.Shares.Shared.DeleteConfirmDialog>(); //開啟提示是否刪除
+                var dialog = _dialogService.Show<DeleteConfirmDialog>(); //開啟提示是否刪除
                 var result = await dialog.Result;
                 if (result.Canceled)
                     return;
@@ -363,13 +364,13 @@ namespace BrabeTia.Admin.Apps.Prodocts
         /// </summary>
         protected async Task CopyCulture()
         {
-            var dialog = _dialogService.Show<BrabeTia.Shares.Shared.CopyCultureDialog>();
+            var dialog = _dialogService.Show<CopyCultureDialog>();
             var result = await dialog.Result;
             if (!result.Canceled)
             {
                 // The cast gives null if the dialog returns something other than a CultureInfo,
                 // and the service then receives null.
-                System.Globalization.CultureInfo? targetCulture = result.Data as System.Globalization.CultureInfo;
+                CultureInfo? targetCulture = result.Data as CultureInfo;
                 var success = _copyCultureService.CopyProductClass(targetCulture, selectedItems1);
                 await _dialogService.ShowMessageBox(
                     success.Header,
