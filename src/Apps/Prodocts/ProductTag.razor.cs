@@ -1,3 +1,4 @@
+using BrabeTia.Context;
 using BrabeTia.Models.Products;
 using BrabeTia.Shares.Shared;
 
@@ -7,6 +8,8 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.EntityFrameworkCore;
 
 using MudBlazor;
+using Serilog;
+using System.Globalization;
 
 using Z.EntityFramework.Plus;
 
@@ -38,19 +41,19 @@ namespace BrabeTia.Admin.Apps.Prodocts
             // cannot be undone in memory.
             getInitData();
             if (string.IsNullOrEmpty(text)) { return; }
-            data = data.Where(e => e.ProductTagName.Contains(searchString) && e.LCID == System.Globalization.CultureInfo.CurrentCulture.LCID).ToList();
+            data = data.Where(e => e.ProductTagName.Contains(searchString) && e.LCID == CultureInfo.CurrentCulture.LCID).ToList();
         }
         //新增
         private async Task Create()
         {
             // The new row has key 0 and an empty name; it exists only in memory until a save or
             // until it is deleted.
-            await Task.Run(() => data.Insert(0, new BrabeTia.Models.Products.ProductTag() { ProductTagName = "", LCID = System.Globalization.CultureInfo.CurrentCulture.LCID }));
+            await Task.Run(() => data.Insert(0, new BrabeTia.Models.Products.ProductTag() { ProductTagName = "", LCID = CultureInfo.CurrentCulture.LCID }));
         }
         //儲存單筆資料
         private async Task SaveOne(MouseEventArgs mouseEventArgs)
         {
-            using var context = new BrabeTia.Context.BrabeTiaContext(_dbOptions);
+            using var context = new BrabeTiaContext(_dbOptions);
 
             // A key of 0 marks a row added with Create and not yet stored, so it is inserted; any
             // other key is an existing row and only its name is changed.
@@ -77,7 +80,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
         //儲存
         private async Task Save()
         {
-            using var context = new BrabeTia.Context.BrabeTiaContext(_dbOptions);
+            using var context = new BrabeTiaContext(_dbOptions);
             // The transaction also covers the batch updates, which run immediately, so a failure
             // part-way rolls back updates and inserts together.
             using var trans = context.Database.BeginTransaction();
@@ -108,7 +111,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
             catch (Exception ex)
             {
                 trans.Rollback();
-                Serilog.Log.Error(ex.StackTrace);
+                Log.Error(ex.StackTrace);
 
                 await _dialogService.ShowMessageBox(
             "",
@@ -150,7 +153,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
         {
             // Only tags for the current culture are loaded, newest key first so newly saved tags
             // appear at the top.
-            data = _context.ProductTag.AsNoTracking().Where(e => e.LCID == System.Globalization.CultureInfo.CurrentCulture.LCID).OrderByDescending(e => e.ProductTagKey).ToList();
+            data = _context.ProductTag.AsNoTracking().Where(e => e.LCID == CultureInfo.CurrentCulture.LCID).OrderByDescending(e => e.ProductTagKey).ToList();
         }
     }
 }
