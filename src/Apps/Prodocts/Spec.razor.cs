@@ -20,7 +20,7 @@ using Z.EntityFramework.Plus;
 namespace BrabeTia.Admin.Apps.Prodocts
 {
     [Authorize(Roles = "Admin")]
-    [Layout(typeof(BrabeTia.Shares.Shared.MainLayout))]
+    [Layout(typeof(MainLayout))]
     [Route("/spec/{productclasskey:int}")]
 
     public class Spec : BaseComponent
@@ -32,7 +32,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
-            builder.OpenComponent<BrabeTia.Shares.Shared.PageHeader>(0);
+            builder.OpenComponent<PageHeader>(0);
             builder.AddAttribute(1, "items", items);
             builder.CloseComponent();
             builder.OpenComponent<MudContainer>(2);
@@ -54,9 +54,9 @@ namespace BrabeTia.Admin.Apps.Prodocts
             builder.AddAttribute(7, "Height", "400px");
             // Saving on commit relies on selectedData being the row under edit, which
             // SelectedItemChanged keeps up to date.
-            builder.AddAttribute(8, "OnCommitEditClick", EventCallback.Factory.Create<MouseEventArgs>(this, new Func<MouseEventArgs, Task>(SaveOne)));
+            builder.AddAttribute(8, "OnCommitEditClick", EventCallback.Factory.Create<MouseEventArgs>(this, SaveOne));
             builder.AddAttribute(9, "SelectedItem", selectedData);
-            builder.AddAttribute(10, "SelectedItemChanged", EventCallback.Factory.Create<Models.Products.Spec>(this, new Action<Models.Products.Spec>(value => selectedData = value)));
+            builder.AddAttribute(10, "SelectedItemChanged", EventCallback.Factory.Create<Models.Products.Spec>(this, value => selectedData = value));
             builder.AddAttribute(11, "ToolBarContent", (RenderFragment)BuildToolBar);
             builder.AddAttribute(12, "HeaderContent", (RenderFragment)BuildHeader);
             builder.AddAttribute(13, "RowTemplate", (RenderFragment<Models.Products.Spec>)BuildRow);
@@ -79,14 +79,14 @@ namespace BrabeTia.Admin.Apps.Prodocts
             {
                 content.OpenComponent<MudIconButton>(0);
                 content.AddAttribute(1, "Icon", Icons.Material.Outlined.Add);
-                content.AddAttribute(2, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, new Func<Task>(Create)));
+                content.AddAttribute(2, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Create));
                 content.CloseComponent();
             }));
             builder.CloseComponent();
             builder.OpenComponent<MudSpacer>(3);
             builder.CloseComponent();
             builder.OpenComponent<MudTextField<string>>(4);
-            builder.AddAttribute(5, "ValueChanged", EventCallback.Factory.Create<string>(this, new Action<string>(s => OnSearch(s))));
+            builder.AddAttribute(5, "ValueChanged", EventCallback.Factory.Create<string>(this, s => OnSearch(s)));
             builder.AddAttribute(6, "Placeholder", "Search");
             builder.AddAttribute(7, "Adornment", Adornment.Start);
             builder.AddAttribute(8, "AdornmentIcon", Icons.Material.Filled.Search);
@@ -132,7 +132,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
                 {
                     tip.OpenComponent<MudIconButton>(0);
                     tip.AddAttribute(1, "Icon", Icons.Material.Filled.Delete);
-                    tip.AddAttribute(2, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, new Func<Task>(() => Delete(item))));
+                    tip.AddAttribute(2, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => Delete(item)));
                     tip.CloseComponent();
                 }));
                 cell.CloseComponent();
@@ -151,7 +151,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
                 cell.AddAttribute(1, "Variant", Variant.Text);
                 cell.AddAttribute(2, "Style", "text-align:center");
                 cell.AddAttribute(3, "Value", item.SpecName);
-                cell.AddAttribute(4, "ValueChanged", EventCallback.Factory.Create<string>(this, new Action<string>(value => item.SpecName = value)));
+                cell.AddAttribute(4, "ValueChanged", EventCallback.Factory.Create<string>(this, value => item.SpecName = value));
                 cell.CloseComponent();
             }));
             builder.CloseComponent();
