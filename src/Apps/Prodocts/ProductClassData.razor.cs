@@ -127,9 +127,9 @@ namespace BrabeTia.Admin.Apps.Prodocts
             fields.AddMarkupContent(39, "\n                <br>\n                ");
             fields.OpenComponent<Cascader<string>>(40);
             fields.AddAttribute(41, "PlaceHolder", "上層分類");
-            fields.AddAttribute(42, "Items", (IEnumerable<CascaderItem>)productClassOptions);
+            fields.AddAttribute(42, "Items", productClassOptions);
             fields.AddAttribute(43, "DisplayText", "上層分類");
-            fields.AddAttribute(44, "ShowLabel", (bool?)true);
+            fields.AddAttribute(44, "ShowLabel", true);
             fields.AddAttribute(45, "Value", ParaentId);
             fields.AddAttribute(46, "ValueChanged", EventCallback.Factory.Create<string>(this, value => ParaentId = value));
             fields.AddAttribute(47, "ValueExpression", (Expression<Func<string>>)(() => ParaentId));
