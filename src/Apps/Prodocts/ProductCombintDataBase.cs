@@ -481,7 +481,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
                                 .Select(e => e.ProductGroupKey).FirstOrDefault();
 
                         context.ProductGroupImage.Add(
-                      new BrabeTia.Models.Products.ProductGroupImage
+                      new ProductGroupImage
                       {
                           ResourceImagesFilesId = data.ResourceImagesFilesId,
                           ProductGroupId = this.Id,
@@ -593,7 +593,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
               {
                   ResourceImagesFilesId = item.FolderId,
                   ProductGroupId = this.Id,
-                  ProductGroupImageId = System.Guid.NewGuid(),
+                  ProductGroupImageId = Guid.NewGuid(),
                   ProductGroupKey = productGroupKey,
                   ImageType = ImageType,
                   SortBy = SortBy,
