@@ -9,13 +9,14 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.EntityFrameworkCore;
 using MudBlazor;
 using MudBlazor.Extensions;
+using System.Globalization;
 using Z.EntityFramework.Plus;
 using Color = MudBlazor.Color;
 
 namespace BrabeTia.Admin.Apps.Prodocts
 {
     [Authorize(Roles = "Admin")]
-    [Layout(typeof(BrabeTia.Shares.Shared.MainLayout))]
+    [Layout(typeof(MainLayout))]
     [Route("/productclass")]
     [Route("/productclass/{ParaentId}")]
     public class ProductClass : BaseComponent
@@ -201,7 +202,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
             builder.AddAttribute(27, "ChildContent", (RenderFragment)(content =>
             {
                 // No delete button is rendered for the default category. Delete also checks this.
-                if (context.ProductClassId != BrabeTia.Common.Constants.預設產品分類)
+                if (context.ProductClassId != Constants.預設產品分類)
                 {
                     content.OpenComponent<MudTooltip>(28);
                     content.AddAttribute(29, "Text", "Delete");
@@ -315,7 +316,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
         {
             // The default category is never deleted, even if a Delete call reaches here. The row
             // also hides its delete button for it, and this is a second guard.
-            if (data.ProductClassId != BrabeTia.Common.Constants.預設產品分類)
+            if (data.ProductClassId != Constants.預設產品分類)
             {
                 // A category that still has children cannot be removed. Deleting it would leave
                 // those rows pointing at a ParaentId that no longer exists.
@@ -337,7 +338,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
 
                 // The confirmation is shown only after both checks pass, so the user is never
                 // asked to confirm a delete that would be refused.
-                var dialog = _dialogService.Show<BrabeTia.Shares.Shared.DeleteConfirmDialog>(); //開啟提示是否刪除
+                var dialog = _dialogService.Show<DeleteConfirmDialog>(); //開啟提示是否刪除
                 var result = await dialog.Result;
                 if (result.Canceled)
                     return;
@@ -363,13 +364,13 @@ namespace BrabeTia.Admin.Apps.Prodocts
         /// </summary>
         protected async Task CopyCulture()
         {
-            var dialog = _dialogService.Show<BrabeTia.Shares.Shared.CopyCultureDialog>();
+            var dialog = _dialogService.Show<CopyCultureDialog>();
             var result = await dialog.Result;
             if (!result.Canceled)
             {
                 // The cast gives null if the dialog returns something other than a CultureInfo,
                 // and the service then receives null.
-                System.Globalization.CultureInfo? targetCulture = result.Data as System.Globalization.CultureInfo;
+                CultureInfo? targetCulture = result.Data as CultureInfo;
                 var success = _copyCultureService.CopyProductClass(targetCulture, selectedItems1);
                 await _dialogService.ShowMessageBox(
                     success.Header,
