@@ -11,6 +11,7 @@ using BrabeTia.Models.WebSites;
 using BrabeTia.Context;
 using BrabeTia.Exts;
 using Serilog;
+using System.Globalization;
 
 namespace BrabeTia.Admin.Apps.Activity
 {
@@ -44,12 +45,12 @@ namespace BrabeTia.Admin.Apps.Activity
                     // An empty int column makes FirstOrDefault return 0, so the first record for a
                     // language gets 10. If the highest existing SortBy is 30, the new record gets
                     // 40. The numbering is kept separately for each current-culture LCID.
-                    int sortnumber = context.Activity.Where(a => a.LCID == System.Globalization.CultureInfo.CurrentCulture.LCID).OrderByDescending(a => a.SortBy).Select(a => a.SortBy).FirstOrDefault() + 10;
+                    int sortnumber = context.Activity.Where(a => a.LCID == CultureInfo.CurrentCulture.LCID).OrderByDescending(a => a.SortBy).Select(a => a.SortBy).FirstOrDefault() + 10;
 
                     // A new record is only built in memory at this point, with the id from the
                     // route, the current LCID and the next sort number. Nothing is stored until a
                     // save runs.
-                    data = new Models.SignUp.Activity { ActivityId = Id, LCID = System.Globalization.CultureInfo.CurrentCulture.LCID, SortBy = sortnumber };
+                    data = new Models.SignUp.Activity { ActivityId = Id, LCID = CultureInfo.CurrentCulture.LCID, SortBy = sortnumber };
                 }
                 base.OnInitialized();
             }
@@ -71,8 +72,8 @@ namespace BrabeTia.Admin.Apps.Activity
                     {
                         ActivityId = Id,
                         CreatedBy = user.UserInfoId,
-                        CreatedTime = System.DateTime.Now,
-                        LCID = System.Globalization.CultureInfo.CurrentCulture.LCID
+                        CreatedTime = DateTime.Now,
+                        LCID = CultureInfo.CurrentCulture.LCID
                     });
                     context.SaveChanges();
                 }
@@ -88,7 +89,7 @@ namespace BrabeTia.Admin.Apps.Activity
                 {
                     ActivityDescription = html,
                     LastUpdateBy = user.UserInfoId,
-                    LastUpdateTime = System.DateTime.Now,
+                    LastUpdateTime = DateTime.Now,
                     SortBy = data.SortBy
                 });
                 await context.SaveChangesAsync();
@@ -114,8 +115,8 @@ namespace BrabeTia.Admin.Apps.Activity
                     {
                         ActivityId = Id,
                         CreatedBy = user.UserInfoId,
-                        CreatedTime = System.DateTime.Now,
-                        LCID = System.Globalization.CultureInfo.CurrentCulture.LCID
+                        CreatedTime = DateTime.Now,
+                        LCID = CultureInfo.CurrentCulture.LCID
                     });
                     context.SaveChanges();
                 }
@@ -132,7 +133,7 @@ namespace BrabeTia.Admin.Apps.Activity
                     ActivityLocationDescription = data.ActivityLocationDescription,
                     ActivityNo = data.ActivityNo,
                     LastUpdateBy = user.UserInfoId,
-                    LastUpdateTime = System.DateTime.Now,
+                    LastUpdateTime = DateTime.Now,
                     ProductionAreaKey = data.ProductionAreaKey
                 });
                 await context.SaveChangesAsync();
@@ -208,7 +209,7 @@ namespace BrabeTia.Admin.Apps.Activity
 
         protected void Delete(ActivityCharge data)
         {
-            using (var context = new BrabeTia.Context.BrabeTiaContext(_dbOptions))
+            using (var context = new BrabeTiaContext(_dbOptions))
             {
                 // This batch delete runs at once. The SaveChanges after it has no tracked changes
                 // from it.
@@ -232,7 +233,7 @@ namespace BrabeTia.Admin.Apps.Activity
                     ActivityChargeName = selectedData.ActivityChargeName,
                     ActivityChargeAmount = selectedData.ActivityChargeAmount,
                     LastUpdateBy = user.UserInfoId,
-                    LastUpdateTime = System.DateTime.Now
+                    LastUpdateTime = DateTime.Now
                 });
                 await context.SaveChangesAsync();
             }
@@ -324,7 +325,7 @@ namespace BrabeTia.Admin.Apps.Activity
             parameters["FileType"] = "image";
             parameters["FromType"] = 7;
             parameters["IsMultiSelect"] = false;
-            var dialog = await _dialogService.Show<BrabeTia.Shares.Shared.FileDialog>($"選擇圖片", parameters
+            var dialog = await _dialogService.Show<FileDialog>($"選擇圖片", parameters
                 , new DialogOptions() { CloseButton = true }).Result;
             if (!dialog.Canceled)
             {

@@ -36,7 +36,7 @@ namespace BrabeTia.Admin.Apps.Activity
         public string? eDate { get; set; }
 
         private List<BreadcrumbItem> items = new List<BreadcrumbItem>();
-        private MudTable<BrabeTia.Models.SignUp.ActivitySetting> table;
+        private MudTable<ActivitySetting> table;
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
@@ -193,7 +193,7 @@ namespace BrabeTia.Admin.Apps.Activity
             builder.CloseComponent();
         }
 
-        private async Task<TableData<BrabeTia.Models.SignUp.ActivitySetting>> ServerReload(TableState state, CancellationToken token)
+        private async Task<TableData<ActivitySetting>> ServerReload(TableState state, CancellationToken token)
         {
             var data = _context.ActivitySetting
                     .Select(a => a)

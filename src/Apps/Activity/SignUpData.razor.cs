@@ -134,10 +134,10 @@ namespace BrabeTia.Admin.Apps.Activity
         {
         }
 
-        protected MudTable<BrabeTia.Models.SignUp.SignUpDetail> table;
-        protected BrabeTia.Models.SignUp.SignUpDetail selectedData;
+        protected MudTable<SignUpDetail> table;
+        protected SignUpDetail selectedData;
 
-        protected void Delete(BrabeTia.Models.SignUp.SignUpDetail data)
+        protected void Delete(SignUpDetail data)
         {
             using var context = new BrabeTiaContext(_dbOptions);
             // The Z.EntityFramework.Plus Delete runs the SQL DELETE straight away, without loading
@@ -198,7 +198,7 @@ namespace BrabeTia.Admin.Apps.Activity
             // charges, the key falls back to 0.
             var charge = context.ActivityCharge.Where(e => e.ActivityKey == data.ActivityKey).OrderBy(e => e.SortBy).FirstOrDefault();
 
-            BrabeTia.Models.SignUp.SignUpDetail d = new BrabeTia.Models.SignUp.SignUpDetail
+            SignUpDetail d = new SignUpDetail
             {
                 CreatedBy = user.UserInfoId,
                 CreatedTime = DateTime.Now,
@@ -229,7 +229,7 @@ namespace BrabeTia.Admin.Apps.Activity
         }
 
         /// <summary>The participants of this sign-up, each with its charge type's name.</summary>
-        protected async Task<TableData<BrabeTia.Models.SignUp.SignUpDetail>> ServerReload(TableState state, CancellationToken token)
+        protected async Task<TableData<SignUpDetail>> ServerReload(TableState state, CancellationToken token)
         {
             var result = await _context.SignUpDetail.AsNoTracking().Where(e => e.SignUpId == Id).OrderBy(e => e.SignUpDetailKey).ToMudTableDataAsync(state);
             var charges = _optionsService.GetCharges(data.ActivityKey).ToList();

@@ -40,15 +40,15 @@ namespace BrabeTia.Admin.Apps.Activity.Data
             builder.AddAttribute(3, "class", "col-12");
 
             builder.OpenComponent<MudButton>(4);
-            builder.AddAttribute(5, "Variant", MudBlazor.Variant.Filled);
-            builder.AddAttribute(6, "Color", MudBlazor.Color.Primary);
+            builder.AddAttribute(5, "Variant", Variant.Filled);
+            builder.AddAttribute(6, "Color", Color.Primary);
             builder.AddAttribute(7, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, AddItem2));
             builder.AddAttribute(8, "ChildContent", (RenderFragment)(b => b.AddContent(9, "加入項目")));
             builder.CloseComponent();
             builder.AddMarkupContent(10, "<br>");
 
             builder.OpenComponent<MudTable<ActivitySetting>>(11);
-            builder.AddAttribute(12, "ServerData", new Func<MudBlazor.TableState, CancellationToken, Task<TableData<ActivitySetting>>>(ServerReload2));
+            builder.AddAttribute(12, "ServerData", new Func<TableState, CancellationToken, Task<TableData<ActivitySetting>>>(ServerReload2));
             builder.AddAttribute(13, "ReadOnly", false);
             builder.AddAttribute(14, "FixedHeader", true);
             builder.AddAttribute(15, "Height", "400px");
@@ -114,11 +114,11 @@ namespace BrabeTia.Admin.Apps.Activity.Data
             builder.AddAttribute(26, "RowEditingTemplate", (RenderFragment<ActivitySetting>)(item => b =>
             {
                 AddCell(b, "狀態", CenterStyle, c => c.AddContent(0, item.StatusCodeName));
-                AddCell(b, "編號", CenterStyle, c => AddTextField(c, MudBlazor.InputType.Text, item.ActivitySettingNo, value => item.ActivitySettingNo = value));
-                AddCell(b, "名稱", CenterStyle, c => AddTextField(c, MudBlazor.InputType.Text, item.ActivitySettingName, value => item.ActivitySettingName = value));
+                AddCell(b, "編號", CenterStyle, c => AddTextField(c, InputType.Text, item.ActivitySettingNo, value => item.ActivitySettingNo = value));
+                AddCell(b, "名稱", CenterStyle, c => AddTextField(c, InputType.Text, item.ActivitySettingName, value => item.ActivitySettingName = value));
                 // The number input writes the parsed value straight back into LimitCount on the
                 // row.
-                AddCell(b, "人數上限", CenterStyle, c => AddTextField(c, MudBlazor.InputType.Number, item.LimitCount, value => item.LimitCount = value));
+                AddCell(b, "人數上限", CenterStyle, c => AddTextField(c, InputType.Number, item.LimitCount, value => item.LimitCount = value));
                 AddCell(b, "活動日期", CenterStyle, c =>
                 {
                     AddDatePicker(c, item.ActivitySDate, value => item.ActivitySDate = value);
@@ -190,7 +190,7 @@ namespace BrabeTia.Admin.Apps.Activity.Data
             builder.CloseComponent();
         }
 
-        private void AddTextField<T>(RenderTreeBuilder builder, MudBlazor.InputType inputType, T value, Action<T> setValue)
+        private void AddTextField<T>(RenderTreeBuilder builder, InputType inputType, T value, Action<T> setValue)
         {
             builder.OpenComponent<MudTextField<T>>(0);
             builder.AddAttribute(1, "InputType", inputType);
@@ -213,7 +213,7 @@ namespace BrabeTia.Admin.Apps.Activity.Data
         }
 
         protected async Task<TableData<ActivitySetting>> ServerReload2(
-            MudBlazor.TableState state, CancellationToken token)
+            TableState state, CancellationToken token)
         {
             int key = _context.Activity.Where(e => e.ActivityId == Id).Select(e => e.ActivityKey).FirstOrDefault();
             return await _context.ActivitySetting.AsNoTracking().Where(e => e.ActivityKey == key).OrderBy(e => e.ActivitySettingKey).ToMudTableDataAsync(state);
@@ -409,7 +409,7 @@ namespace BrabeTia.Admin.Apps.Activity.Data
             {
                 // Any failure while copying is logged and reported in a dialog. The table is not
                 // reloaded in that case.
-                Serilog.Log.Error(ex, "");
+                Log.Error(ex, "");
                 await _dialogService.ShowMessageBox("失敗", "異動失敗");
                 StateHasChanged();
 
