@@ -325,7 +325,7 @@ namespace BrabeTia.Admin.Apps.Activity
             parameters["FileType"] = "image";
             parameters["FromType"] = 7;
             parameters["IsMultiSelect"] = false;
-            var dialog = await _dialogService.Show<FileDialog>($"選擇圖片", parameters
+            var dialog = await _dialogService.Show<FileDialog>("選擇圖片", parameters
                 , new DialogOptions() { CloseButton = true }).Result;
             if (!dialog.Canceled)
             {

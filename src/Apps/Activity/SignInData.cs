@@ -14,7 +14,6 @@ using Microsoft.EntityFrameworkCore;
 using MudBlazor;
 using System;
 using System.Collections.Generic;
-using System.Formats.Asn1;
 using System.Linq;
 using System.Threading.Tasks;
 
@@ -78,7 +77,7 @@ namespace BrabeTia.Admin.Apps.Activity
                 containerBuilder.CloseComponent();
 
                 containerBuilder.OpenComponent<MudTabs>(13);
-                containerBuilder.AddAttribute(14, "ActivePanelIndexChanged", EventCallback.Factory.Create<int>(this, new Func<int, Task>(TabChange)));
+                containerBuilder.AddAttribute(14, "ActivePanelIndexChanged", EventCallback.Factory.Create<int>(this, TabChange));
                 containerBuilder.AddAttribute(15, "ChildContent", (RenderFragment)(tabsBuilder =>
                 {
                     tabsBuilder.OpenComponent<MudTabPanel>(16);
@@ -101,11 +100,11 @@ namespace BrabeTia.Admin.Apps.Activity
                                 contentBuilder.AddAttribute(29, "Dense", false);
                                 contentBuilder.AddAttribute(30, "FixedHeader", true);
                                 contentBuilder.AddAttribute(31, "Height", "400px");
-                                contentBuilder.AddAttribute(32, "OnCommitEditClick", EventCallback.Factory.Create<MouseEventArgs>(this, new Func<MouseEventArgs, Task>(SaveOne)));
+                                contentBuilder.AddAttribute(32, "OnCommitEditClick", EventCallback.Factory.Create<MouseEventArgs>(this, SaveOne));
                                 contentBuilder.AddAttribute(33, "SelectedItem", selectedData);
                                 // This keeps selectedData in step with the row the table is
                                 // editing. SaveOne reads the values to store from it.
-                                contentBuilder.AddAttribute(34, "SelectedItemChanged", EventCallback.Factory.Create<SignUpDetail>(this, new Action<SignUpDetail>(value => selectedData = value)));
+                                contentBuilder.AddAttribute(34, "SelectedItemChanged", EventCallback.Factory.Create<SignUpDetail>(this, value => selectedData = value));
                                 contentBuilder.AddAttribute(35, "ColGroup", (RenderFragment)(colBuilder =>
                                 {
                                     // The name, phone and ID columns take 20% each. The round
@@ -193,14 +192,14 @@ namespace BrabeTia.Admin.Apps.Activity
                                 contentBuilder.OpenComponent<MudButton>(83);
                                 contentBuilder.AddAttribute(84, "Variant", Variant.Filled);
                                 contentBuilder.AddAttribute(85, "Color", Color.Secondary);
-                                contentBuilder.AddAttribute(86, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, new Action(() =>
+                                contentBuilder.AddAttribute(86, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () =>
                                 {
                                     // Go back to the event list with the page, sort type and sort
                                     // label this page was opened with, so the list reopens where
                                     // staff left it. When the shorter routes matched, these are 0,
                                     // 0 and "".
                                     _navigation.NavigateTo($"/signin/{CurrentPage}/{SoryType}/{SortLabel}", false, false);
-                                })));
+                                }));
                                 contentBuilder.AddAttribute(87, "Class", "mx-2");
                                 contentBuilder.AddAttribute(88, "ChildContent", (RenderFragment)(buttonBuilder => buttonBuilder.AddMarkupContent(89, "返回")));
                                 contentBuilder.CloseComponent();
