@@ -292,9 +292,9 @@ namespace BrabeTia.Admin.Apps.Activity
 
         protected async Task Delete(Models.SignUp.Activity data)
         {
-            var DialogResult = _dialogService.Show<DeleteConfirmDialog>();
+            var dialog = _dialogService.Show<DeleteConfirmDialog>();
 
-            var result = await DialogResult.Result;
+            var result = await dialog.Result;
             // Cancelling the confirmation dialog leaves the data untouched and skips the reload.
             if (result!.Canceled)
             {

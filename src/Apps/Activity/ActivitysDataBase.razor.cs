@@ -253,7 +253,7 @@ namespace BrabeTia.Admin.Apps.Activity
                 // This numbering is separate for each activity and works like the one for the
                 // record itself. With no charges yet the new one gets 10, and after 10 and 20 it
                 // gets 30.
-                var soryBy = context.ActivityCharge.Where(e => e.ActivityKey == orgData.ActivityKey).OrderByDescending(e => e.SortBy).Select(e => e.SortBy).FirstOrDefault() + 10;
+                var sortBy = context.ActivityCharge.Where(e => e.ActivityKey == orgData.ActivityKey).OrderByDescending(e => e.SortBy).Select(e => e.SortBy).FirstOrDefault() + 10;
                 UserInfo user = _userService.getCurrentUser();
                 context.ActivityCharge.Add(new ActivityCharge
                 {
@@ -263,7 +263,7 @@ namespace BrabeTia.Admin.Apps.Activity
                     CreatedTime = DateTime.Now,
                     LastUpdateBy = user.UserInfoId,
                     LastUpdateTime = DateTime.Now,
-                    SortBy = soryBy
+                    SortBy = sortBy
                 });
                 context.SaveChanges();
                 await table.ReloadServerData();
@@ -329,7 +329,7 @@ namespace BrabeTia.Admin.Apps.Activity
                 , new DialogOptions() { CloseButton = true }).Result;
             if (!dialog.Canceled)
             {
-                Folders? FoldersList = dialog.Data as Folders;
+                Folders? folder = dialog.Data as Folders;
 
                 using (var context = new BrabeTiaContext(_dbOptions))
                 {
@@ -350,7 +350,7 @@ namespace BrabeTia.Admin.Apps.Activity
                     }
                     context.ActivityImage.Add(new ActivityImage
                     {
-                        ResourceImagesFilesId = FoldersList.FolderId,
+                        ResourceImagesFilesId = folder.FolderId,
                         ActivityId = Id,
                         ActivityImageId = Guid.NewGuid(),
                         ActivityKey = key,

@@ -144,11 +144,11 @@ public class SignInSign : BaseComponent
 
     protected override void OnInitialized()
     {
-        using BrabeTiaContext _context = _dbContextFactory.CreateDbContext();
+        using BrabeTiaContext context = _dbContextFactory.CreateDbContext();
         items = _commonService.GetBreadcrumbItem(0);
         // Loads the event named in the route. Its key scopes every check-in update in OnSend. An
         // id that matches no event gives an empty one, which has no rounds.
-        data = _context.ActivitySetting.Where(e => e.ActivitySettingId == Id).FirstOrDefault() ?? new ActivitySetting();
+        data = context.ActivitySetting.Where(e => e.ActivitySettingId == Id).FirstOrDefault() ?? new ActivitySetting();
         // SignTimes sets the number of rounds. For example, SignTimes 3 gives tabs for rounds 1, 2
         // and 3.
         for (int i = 1; i <= data.SignTimes; i++)
@@ -170,47 +170,47 @@ public class SignInSign : BaseComponent
     }
     #region  OnSend
     /// <summary>
-    /// Records the current time as the check-in for round times of the attendee with the typed ID
+    /// Records the current time as the check-in for this round of the attendee with the typed ID
     /// number. Rounds 1 to 5 each map to their own SignUpTime column. Any other value falls to
     /// default and writes nothing; when no row was updated the failure message shows instead of
     /// the completion message.
     /// </summary>
-    protected void OnSend(int times)
+    protected void OnSend(int round)
     {
-        using BrabeTiaContext _context = _dbContextFactory.CreateDbContext();
+        using BrabeTiaContext context = _dbContextFactory.CreateDbContext();
         int count = 0;
 
-        switch (times)
+        switch (round)
         {
             case 1:
                 // Batch update that runs directly in the database without loading entities. Every
                 // row with this event key and ID number gets the time; the count of rows updated
                 // decides the message below.
-                count = _context.SignUpDetail.Where(e => e.ActivitySettingKey == data.ActivitySettingKey && e.SignUpPid == Pid).Update(e => new SignUpDetail
+                count = context.SignUpDetail.Where(e => e.ActivitySettingKey == data.ActivitySettingKey && e.SignUpPid == Pid).Update(e => new SignUpDetail
                 {
                     SignUpTime1 = DateTime.Now
                 });
                 break;
             case 2:
-                count = _context.SignUpDetail.Where(e => e.ActivitySettingKey == data.ActivitySettingKey && e.SignUpPid == Pid).Update(e => new SignUpDetail
+                count = context.SignUpDetail.Where(e => e.ActivitySettingKey == data.ActivitySettingKey && e.SignUpPid == Pid).Update(e => new SignUpDetail
                 {
                     SignUpTime2 = DateTime.Now
                 });
                 break;
             case 3:
-                count = _context.SignUpDetail.Where(e => e.ActivitySettingKey == data.ActivitySettingKey && e.SignUpPid == Pid).Update(e => new SignUpDetail
+                count = context.SignUpDetail.Where(e => e.ActivitySettingKey == data.ActivitySettingKey && e.SignUpPid == Pid).Update(e => new SignUpDetail
                 {
                     SignUpTime3 = DateTime.Now
                 });
                 break;
             case 4:
-                count = _context.SignUpDetail.Where(e => e.ActivitySettingKey == data.ActivitySettingKey && e.SignUpPid == Pid).Update(e => new SignUpDetail
+                count = context.SignUpDetail.Where(e => e.ActivitySettingKey == data.ActivitySettingKey && e.SignUpPid == Pid).Update(e => new SignUpDetail
                 {
                     SignUpTime4 = DateTime.Now
                 });
                 break;
             case 5:
-                count = _context.SignUpDetail.Where(e => e.ActivitySettingKey == data.ActivitySettingKey && e.SignUpPid == Pid).Update(e => new SignUpDetail
+                count = context.SignUpDetail.Where(e => e.ActivitySettingKey == data.ActivitySettingKey && e.SignUpPid == Pid).Update(e => new SignUpDetail
                 {
                     SignUpTime5 = DateTime.Now
                 });
@@ -221,7 +221,7 @@ public class SignInSign : BaseComponent
 
         }
 
-        _context.SaveChanges();
+        context.SaveChanges();
         // Clears the ID number so the next attendee starts from an empty field.
         Pid = "";
         // The returned task is not awaited, so the method goes on and re-renders while the box is

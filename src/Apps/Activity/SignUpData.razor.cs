@@ -83,12 +83,12 @@ namespace BrabeTia.Admin.Apps.Activity
                     context.SaveChanges();
                 }
 
-                int tempactivekey = 0;
+                int activityKey = 0;
                 // Key 0 is the "請選擇" placeholder in the select. In that case ActivityKey is
                 // written as 0. A key with no matching setting also yields 0 through
                 // FirstOrDefault.
                 if (data.ActivitySettingKey != 0)
-                    tempactivekey = context.ActivitySetting.Where(e => e.ActivitySettingKey == data.ActivitySettingKey).Select(e => e.ActivityKey).FirstOrDefault();
+                    activityKey = context.ActivitySetting.Where(e => e.ActivitySettingKey == data.ActivitySettingKey).Select(e => e.ActivityKey).FirstOrDefault();
 
                 // Z.EntityFramework.Plus Update runs one SQL UPDATE against the database and does
                 // not go through the change tracker. It needs the row inserted above to exist
@@ -105,7 +105,7 @@ namespace BrabeTia.Admin.Apps.Activity
                     EMail = data.EMail,
                     Address = data.Address,
                     ActivitySettingKey = data.ActivitySettingKey,
-                    ActivityKey = tempactivekey,
+                    ActivityKey = activityKey,
                 });
 
                 context.SaveChanges();
