@@ -142,8 +142,7 @@ namespace BrabeTia.Admin.Apps.Activity
             using var context = new BrabeTiaContext(_dbOptions);
             // The Z.EntityFramework.Plus Delete runs the SQL DELETE straight away, without loading
             // the entity.
-            var d = context.SignUpDetail.Where(e => e.SignUpDetailKey == data.SignUpDetailKey);
-            d.Delete();
+            context.SignUpDetail.Where(e => e.SignUpDetailKey == data.SignUpDetailKey).Delete();
             context.SaveChanges();
 
             // Refreshes the rows through the table's ServerData callback so the removed entry
