@@ -1,3 +1,4 @@
+using BrabeTia.Shares.Shared;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 
@@ -5,7 +6,7 @@ using Microsoft.AspNetCore.Components;
 namespace BrabeTia.Admin.Apps.Activity
 {
     [Authorize(Roles = "Admin")]
-    [Layout(typeof(BrabeTia.Shares.Shared.MainLayout))]
+    [Layout(typeof(MainLayout))]
     [Route("/activitysetting/data/{Id:guid}")]
     [Route("/activitysetting/data/{Id:guid}/{CurrentPage:int}")]
     [Route("/activitysetting/data/{Id:guid}/{CurrentPage:int}/{SoryType:int}")]
