@@ -83,12 +83,12 @@ namespace BrabeTia.Admin.Apps.Activity
                     context.SaveChanges();
                 }
 
-                int tempactivekey = 0;
+                int activityKey = 0;
                 // Key 0 is the "請選擇" placeholder in the select. In that case ActivityKey is
                 // written as 0. A key with no matching setting also yields 0 through
                 // FirstOrDefault.
                 if (data.ActivitySettingKey != 0)
-                    tempactivekey = context.ActivitySetting.Where(e => e.ActivitySettingKey == data.ActivitySettingKey).Select(e => e.ActivityKey).FirstOrDefault();
+                    activityKey = context.ActivitySetting.Where(e => e.ActivitySettingKey == data.ActivitySettingKey).Select(e => e.ActivityKey).FirstOrDefault();
 
                 // Z.EntityFramework.Plus Update runs one SQL UPDATE against the database and does
                 // not go through the change tracker. It needs the row inserted above to exist
@@ -105,7 +105,7 @@ namespace BrabeTia.Admin.Apps.Activity
                     EMail = data.EMail,
                     Address = data.Address,
                     ActivitySettingKey = data.ActivitySettingKey,
-                    ActivityKey = tempactivekey,
+                    ActivityKey = activityKey,
                 });
 
                 context.SaveChanges();
@@ -134,16 +134,15 @@ namespace BrabeTia.Admin.Apps.Activity
         {
         }
 
-        protected MudTable<BrabeTia.Models.SignUp.SignUpDetail> table;
-        protected BrabeTia.Models.SignUp.SignUpDetail selectedData;
+        protected MudTable<SignUpDetail> table;
+        protected SignUpDetail selectedData;
 
-        protected void Delete(BrabeTia.Models.SignUp.SignUpDetail data)
+        protected void Delete(SignUpDetail data)
         {
             using var context = new BrabeTiaContext(_dbOptions);
             // The Z.EntityFramework.Plus Delete runs the SQL DELETE straight away, without loading
             // the entity.
-            var d = context.SignUpDetail.Where(e => e.SignUpDetailKey == data.SignUpDetailKey);
-            d.Delete();
+            context.SignUpDetail.Where(e => e.SignUpDetailKey == data.SignUpDetailKey).Delete();
             context.SaveChanges();
 
             // Refreshes the rows through the table's ServerData callback so the removed entry
@@ -198,7 +197,7 @@ namespace BrabeTia.Admin.Apps.Activity
             // charges, the key falls back to 0.
             var charge = context.ActivityCharge.Where(e => e.ActivityKey == data.ActivityKey).OrderBy(e => e.SortBy).FirstOrDefault();
 
-            BrabeTia.Models.SignUp.SignUpDetail d = new BrabeTia.Models.SignUp.SignUpDetail
+            SignUpDetail d = new SignUpDetail
             {
                 CreatedBy = user.UserInfoId,
                 CreatedTime = DateTime.Now,
@@ -229,7 +228,7 @@ namespace BrabeTia.Admin.Apps.Activity
         }
 
         /// <summary>The participants of this sign-up, each with its charge type's name.</summary>
-        protected async Task<TableData<BrabeTia.Models.SignUp.SignUpDetail>> ServerReload(TableState state, CancellationToken token)
+        protected async Task<TableData<SignUpDetail>> ServerReload(TableState state, CancellationToken token)
         {
             var result = await _context.SignUpDetail.AsNoTracking().Where(e => e.SignUpId == Id).OrderBy(e => e.SignUpDetailKey).ToMudTableDataAsync(state);
             var charges = _optionsService.GetCharges(data.ActivityKey).ToList();
