@@ -103,8 +103,8 @@ namespace BrabeTia.Admin.Apps.Prodocts
             // is sent back to the basic tab.
             if (!tabs.ActivePanel.Equals(BasicPanel))
             {
-                var fd = context.ProductGroup.Where(e => e.ProductGroupId == Id).Any();
-                if (!fd)
+                var isSaved = context.ProductGroup.Where(e => e.ProductGroupId == Id).Any();
+                if (!isSaved)
                 {
                     await _dialogService.ShowMessageBox(
                         "",
@@ -147,11 +147,11 @@ namespace BrabeTia.Admin.Apps.Prodocts
                 // Product numbers share one namespace with stock rows. A number is treated as
                 // taken if any ProductStock row carries it, whether it belongs to a single product
                 // or to a bundle.
-                var fd = context.ProductStock.AsNoTracking().Where(e => e.ProductNo == data.ProductGroupNo).Any();
-                var da = context.ProductGroup.AsNoTracking().Where(e => e.ProductGroupId == Id).FirstOrDefault();
-                if (da == null)
+                var numberTaken = context.ProductStock.AsNoTracking().Where(e => e.ProductNo == data.ProductGroupNo).Any();
+                var stored = context.ProductGroup.AsNoTracking().Where(e => e.ProductGroupId == Id).FirstOrDefault();
+                if (stored == null)
                 {
-                    if (fd)
+                    if (numberTaken)
                     {
                         await _dialogService.ShowMessageBox(
             "失敗",
@@ -203,9 +203,9 @@ namespace BrabeTia.Admin.Apps.Prodocts
                     // A changed product number gets a fresh stock row under the new number, but
                     // only if no stock row already uses that number. The stock row under the old
                     // number is kept.
-                    if (da.ProductGroupNo != data.ProductGroupNo)
+                    if (stored.ProductGroupNo != data.ProductGroupNo)
                     {
-                        if (fd)
+                        if (numberTaken)
                         {
                             await _dialogService.ShowMessageBox(
               "失敗",
@@ -632,20 +632,20 @@ namespace BrabeTia.Admin.Apps.Prodocts
                     });
                 // The stock row is looked up by the product number currently in the form. If no
                 // row exists yet, one is created here.
-                var fd = context.ProductStock.Where(e => e.ProductNo == data.ProductGroupNo)
+                var stock = context.ProductStock.Where(e => e.ProductNo == data.ProductGroupNo)
                     .FirstOrDefault();
-                if (fd == null)
+                if (stock == null)
                 {
-                    fd = new ProductStock();
-                    fd.ProductNo = data.ProductGroupNo;
-                    fd.CostQty = data.CostQty;
-                    fd.CreatedTime = DateTime.Now;
-                    fd.CreatedBy = user.UserInfoId;
-                    context.ProductStock.Add(fd);
+                    stock = new ProductStock();
+                    stock.ProductNo = data.ProductGroupNo;
+                    stock.CostQty = data.CostQty;
+                    stock.CreatedTime = DateTime.Now;
+                    stock.CreatedBy = user.UserInfoId;
+                    context.ProductStock.Add(stock);
                 }
                 else
                 {
-                    fd.CostQty = data.CostQty;
+                    stock.CostQty = data.CostQty;
                 }
                 await context.SaveChangesAsync();
                 await _dialogService.ShowMessageBox(
@@ -776,13 +776,13 @@ namespace BrabeTia.Admin.Apps.Prodocts
             try
             {
                 var user = _userService.getCurrentUser();
-                var da = context.ProductGroupDesc.AsNoTracking().Where(e =>e.ProductGroupId==Id && e.DescType==DescType)
+                var desc = context.ProductGroupDesc.AsNoTracking().Where(e =>e.ProductGroupId==Id && e.DescType==DescType)
                     .FirstOrDefault();
                 var result = await _jSRuntime.InvokeAsync<string>("TinyMceGetValue", "NowDesc");
                 // A missing description row is created empty first and then filled by the shared
                 // update below. Both the new and the existing case go through the same update
                 // path.
-                if(da==null)
+                if(desc==null)
                 {
                     // First() throws when the bundle is not yet saved. The catch below reports
                     // that as a failed change.
@@ -866,10 +866,10 @@ namespace BrabeTia.Admin.Apps.Prodocts
             try
             {
                 var user = _userService.getCurrentUser();
-                var s = context.ProductGroupSeo.AsNoTracking().Where(e => e.ProductGroupId == Id).FirstOrDefault();
+                var seo = context.ProductGroupSeo.AsNoTracking().Where(e => e.ProductGroupId == Id).FirstOrDefault();
                 // A missing SEO row is first inserted empty and then filled by the batch update,
                 // so new and existing rows share one update path.
-                if (s == null)
+                if (seo == null)
                 {
                     // First() throws if the bundle row is missing, and the method then returns
                     // false.

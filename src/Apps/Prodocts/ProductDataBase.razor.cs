@@ -622,8 +622,8 @@ namespace BrabeTia.Admin.Apps.Prodocts
                     resourceimagefiles.ContentType = MimeUtility.GetMimeMapping(resourceimagefiles.FileName);
                     // The pure name is the text before the first dot, so "a.b.png" gives "a". The
                     // thumbnail is named from it, for example "a_1.png".
-                    var se = fileName.Split('.');
-                    resourceimagefiles.PureFileName = se[0];
+                    var nameParts = fileName.Split('.');
+                    resourceimagefiles.PureFileName = nameParts[0];
 
                     resourceimagefiles.PureLoadPath = resourceimagefiles.RealyPath + Constants.OtherPath + @"images/products/";
                     if (!Directory.Exists(_webHostEnvironment.WebRootPath + resourceimagefiles.RealyPath + Constants.OtherPath + @"images/products/"))
@@ -652,16 +652,16 @@ namespace BrabeTia.Admin.Apps.Prodocts
                     File.WriteAllBytes(path, resourceimagefiles.FileContent);
                     // Decode returns null for data it cannot read as an image. Reading Width then
                     // throws, and the file is skipped by the catch.
-                    var ss = SKBitmap.Decode(new SKFileStream(path));
+                    var bitmap = SKBitmap.Decode(new SKFileStream(path));
                     try
                     {
-                        resourceimagefiles.Width = ss.Width;
-                        resourceimagefiles.Height = ss.Height;
+                        resourceimagefiles.Width = bitmap.Width;
+                        resourceimagefiles.Height = bitmap.Height;
                         // The thumbnail is written to the same folder at a scale factor of 0.5,
                         // under the "_1" suffixed name.
                         _imageService.MakeThumbnail(_webHostEnvironment.WebRootPath + resourceimagefiles.RealyPath + Constants.OtherPath + @"images/products/", resourceimagefiles.FileName, 0.5F,
                             _webHostEnvironment.WebRootPath + resourceimagefiles.RealyPath + Constants.OtherPath + @"images/products/",
-                            se[0] + "_1." + resourceimagefiles.Extenstion);
+                            nameParts[0] + "_1." + resourceimagefiles.Extenstion);
 
                         resourceimagefiles.SavePath = path;
 
@@ -694,7 +694,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
                     }
                     finally
                     {
-                        ss?.Dispose();
+                        bitmap?.Dispose();
                     }
                 }
             }
