@@ -56,7 +56,7 @@ namespace BrabeTia.Admin.Apps.Activity
             }
         }
 
-        protected async Task OnSave1()
+        protected async Task SaveDesc()
         {
             using var context = new BrabeTiaContext(_dbOptions);
             try
@@ -122,7 +122,7 @@ namespace BrabeTia.Admin.Apps.Activity
                 }
 
                 // This saves only the basic-detail fields. The description is saved separately by
-                // OnSave1, so neither save overwrites the other's fields.
+                // SaveDesc, so neither save overwrites the other's fields.
                 context.Activity.Where(e => e.ActivityId == Id).Update(e => new Models.SignUp.Activity
                 {
                     ActivityId = Id,

@@ -36,7 +36,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
         /// These are the rows ticked in the table. The toolbar shows the copy button only while
         /// this set is non-empty, and CopyCulture passes the set to the copy service.
         /// </summary>
-        HashSet<BrabeTia.Models.Products.ProductClass> selectedItems1 = new HashSet<BrabeTia.Models.Products.ProductClass>();
+        HashSet<BrabeTia.Models.Products.ProductClass> selectedItems = new HashSet<BrabeTia.Models.Products.ProductClass>();
 
         MudTable<BrabeTia.Models.Products.ProductClass> table;
         //------------------
@@ -65,10 +65,10 @@ namespace BrabeTia.Admin.Apps.Prodocts
                 // table only displays the page it receives.
                 tableBuilder.AddAttribute(14, "ServerData", new Func<TableState, CancellationToken, Task<TableData<BrabeTia.Models.Products.ProductClass>>>(ServerReload));
                 tableBuilder.AddAttribute(15, "RowsPerPage", _settingService.GetSetting().RowsPerPage);
-                tableBuilder.AddAttribute(16, "SelectedItems", selectedItems1);
+                tableBuilder.AddAttribute(16, "SelectedItems", selectedItems);
                 // The callback replaces the whole set with the table's selection, so any change
                 // made to the old instance is lost.
-                tableBuilder.AddAttribute(17, "SelectedItemsChanged", EventCallback.Factory.Create<HashSet<BrabeTia.Models.Products.ProductClass>>(this, value => selectedItems1 = value));
+                tableBuilder.AddAttribute(17, "SelectedItemsChanged", EventCallback.Factory.Create<HashSet<BrabeTia.Models.Products.ProductClass>>(this, value => selectedItems = value));
                 tableBuilder.AddAttribute(18, "ToolBarContent", (RenderFragment)BuildToolBar);
                 tableBuilder.AddAttribute(19, "HeaderContent", (RenderFragment)BuildHeader);
                 tableBuilder.AddAttribute(20, "RowTemplate", (RenderFragment<BrabeTia.Models.Products.ProductClass>)(row => rowBuilder => BuildRow(rowBuilder, row)));
@@ -84,7 +84,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
         private void BuildToolBar(RenderTreeBuilder builder)
         {
             // The copy button needs at least one selected row.
-            if (selectedItems1.Any())
+            if (selectedItems.Any())
             {
                 builder.OpenComponent<MudButton>(0);
                 builder.AddAttribute(1, "Variant", Variant.Filled);
@@ -371,7 +371,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
                 // The cast gives null if the dialog returns something other than a CultureInfo,
                 // and the service then receives null.
                 CultureInfo? targetCulture = result.Data as CultureInfo;
-                var success = _copyCultureService.CopyProductClass(targetCulture, selectedItems1);
+                var success = _copyCultureService.CopyProductClass(targetCulture, selectedItems);
                 await _dialogService.ShowMessageBox(
                     success.Header,
                     success.DefaultMessage,

@@ -80,8 +80,8 @@ namespace BrabeTia.Admin.Apps.Prodocts
 
         #region image
         protected List<ProductImage> productImages { get; set; } = new List<ProductImage>();
-        protected MudTable<ProductImage> table2;
-        protected ProductImage selectedData2;
+        protected MudTable<ProductImage> imgtable;
+        protected ProductImage selectedImgData;
 
         protected int ImageType { get; set; }
 
@@ -89,7 +89,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
         //-------------------------------------------------
 
         #region relateds
-        protected MudTable<ProductsRelated> table3;
+        protected MudTable<ProductsRelated> relatedTable;
         #endregion relateds
         //----------------------------------------
         #region base intialize
@@ -478,7 +478,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
         {
             ImageType = data;
             SetImages();
-            table2.ReloadServerData();
+            imgtable.ReloadServerData();
         }
 
         protected void SelectedValuesChanged(IEnumerable<int> data)
@@ -487,7 +487,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
                 ImageType = data.First();
 
             SetImages();
-            table2.ReloadServerData();
+            imgtable.ReloadServerData();
         }
 
         protected async Task<TableData<ProductImage>> ServerReload(TableState state, CancellationToken token)
@@ -524,7 +524,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
             return await result.ToMudTableDataAsync(state);
         }
 
-        protected void Delete2(ProductImage data)
+        protected void DeleteImage(ProductImage data)
         {
             try
             {
@@ -539,30 +539,30 @@ namespace BrabeTia.Admin.Apps.Prodocts
             finally
             {
                 SetImages();
-                table2.ReloadServerData();
+                imgtable.ReloadServerData();
             }
         }
 
-        protected async Task SaveOne2(MouseEventArgs mouseEventArgs)
+        protected async Task SaveImage(MouseEventArgs mouseEventArgs)
         {
             using var context = new BrabeTiaContext(_dbOptions);
 
             var user = _userService.getCurrentUser();
-            context.ProductImage.Where(e => e.ProductImageKey == selectedData2.ProductImageKey).Update(e => new ProductImage
+            context.ProductImage.Where(e => e.ProductImageKey == selectedImgData.ProductImageKey).Update(e => new ProductImage
             {
-                IsMain = selectedData2.IsMain,
-                SortBy = selectedData2.SortBy
+                IsMain = selectedImgData.IsMain,
+                SortBy = selectedImgData.SortBy
             });
 
-            context.ResourceImagesFiles.Where(e => e.ResourceImagesFilesId == selectedData2.ResourceImagesFilesId).Update(e => new ResourceImagesFiles
+            context.ResourceImagesFiles.Where(e => e.ResourceImagesFilesId == selectedImgData.ResourceImagesFilesId).Update(e => new ResourceImagesFiles
             {
-                Title = selectedData2.Title,
-                Alt = selectedData2.Alt
+                Title = selectedImgData.Title,
+                Alt = selectedImgData.Alt
             });
 
             await context.SaveChangesAsync();
             SetImages();
-            await table2.ReloadServerData();
+            await imgtable.ReloadServerData();
         }
 
         protected async Task ProductUploadFiles(InputFileChangeEventArgs e)
@@ -706,7 +706,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
             finally
             {
                 SetImages();
-                await table2.ReloadServerData();
+                await imgtable.ReloadServerData();
             }
         }
 
@@ -750,7 +750,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
             }
 
             SetImages();
-            await table2.ReloadServerData();
+            await imgtable.ReloadServerData();
         }
 
         protected void ImportByClass()
@@ -769,7 +769,7 @@ namespace BrabeTia.Admin.Apps.Prodocts
                 }
             }
 
-            table3.ReloadServerData();
+            relatedTable.ReloadServerData();
         }
 
         protected void ImportByTag()
@@ -786,10 +786,10 @@ namespace BrabeTia.Admin.Apps.Prodocts
                 }
             }
 
-            table3.ReloadServerData();
+            relatedTable.ReloadServerData();
         }
 
-        protected async Task<TableData<ProductsRelated>> ServerReload2(TableState state, CancellationToken token)
+        protected async Task<TableData<ProductsRelated>> RelatedServerReload(TableState state, CancellationToken token)
         {
             var data = _context.Product.Where(e => e.ProductId == Id).FirstOrDefault();
             if (data == null)
@@ -801,12 +801,12 @@ namespace BrabeTia.Admin.Apps.Prodocts
             return await query.ToMudTableDataAsync(state);
         }
 
-        protected void Delete3(ProductsRelated data)
+        protected void DeleteRelated(ProductsRelated data)
         {
             using var context = new BrabeTiaContext(_dbOptions);
             context.ProductsRelated.Where(e => e.ProductsRelatedKey == data.ProductsRelatedKey).Delete();
             context.SaveChanges();
-            table3.ReloadServerData();
+            relatedTable.ReloadServerData();
         }
 
         #region desc

@@ -22,9 +22,9 @@ namespace BrabeTia.Admin.Apps.Activity.Data
         /// </summary>
         private static readonly string[] Headers = { "狀態", "編號", "名稱", "人數上限", "活動日期", "報名起訖", "簽到次數", "操作" };
 
-        protected MudTable<ActivitySetting> table2;
+        protected MudTable<ActivitySetting> table;
 
-        protected ActivitySetting selectedData2;
+        protected ActivitySetting selectedData;
 
         [Parameter]
         public Guid Id { get; set; }
@@ -42,21 +42,21 @@ namespace BrabeTia.Admin.Apps.Activity.Data
             builder.OpenComponent<MudButton>(4);
             builder.AddAttribute(5, "Variant", Variant.Filled);
             builder.AddAttribute(6, "Color", Color.Primary);
-            builder.AddAttribute(7, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, AddItem2));
+            builder.AddAttribute(7, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, AddItem));
             builder.AddAttribute(8, "ChildContent", (RenderFragment)(b => b.AddContent(9, "加入項目")));
             builder.CloseComponent();
             builder.AddMarkupContent(10, "<br>");
 
             builder.OpenComponent<MudTable<ActivitySetting>>(11);
-            builder.AddAttribute(12, "ServerData", new Func<TableState, CancellationToken, Task<TableData<ActivitySetting>>>(ServerReload2));
+            builder.AddAttribute(12, "ServerData", new Func<TableState, CancellationToken, Task<TableData<ActivitySetting>>>(ServerReload));
             builder.AddAttribute(13, "ReadOnly", false);
             builder.AddAttribute(14, "FixedHeader", true);
             builder.AddAttribute(15, "Height", "400px");
-            builder.AddAttribute(16, "OnCommitEditClick", EventCallback.Factory.Create<MouseEventArgs>(this, SaveOne2));
-            // The selected row is the one being edited inline. SaveOne2 writes back whatever this
+            builder.AddAttribute(16, "OnCommitEditClick", EventCallback.Factory.Create<MouseEventArgs>(this, SaveOne));
+            // The selected row is the one being edited inline. SaveOne writes back whatever this
             // holds when the commit button is clicked.
-            builder.AddAttribute(17, "SelectedItem", selectedData2);
-            builder.AddAttribute(18, "SelectedItemChanged", EventCallback.Factory.Create<ActivitySetting>(this, value => selectedData2 = value));
+            builder.AddAttribute(17, "SelectedItem", selectedData);
+            builder.AddAttribute(18, "SelectedItemChanged", EventCallback.Factory.Create<ActivitySetting>(this, value => selectedData = value));
             // Seven columns get 10% each, and the last, the action column, takes the rest.
             builder.AddAttribute(19, "ColGroup", (RenderFragment)(b => b.AddMarkupContent(20,
                 "<col style=\"width: 10%\"><col style=\"width: 10%\"><col style=\"width: 10%\"><col style=\"width: 10%\">" +
@@ -105,7 +105,7 @@ namespace BrabeTia.Admin.Apps.Activity.Data
                     {
                         t.OpenComponent<MudIconButton>(13);
                         t.AddAttribute(14, "Icon", Icons.Material.Filled.Delete);
-                        t.AddAttribute(15, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => Delete2(item)));
+                        t.AddAttribute(15, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => Delete(item)));
                         t.CloseComponent();
                     }));
                     c.CloseComponent();
@@ -135,7 +135,7 @@ namespace BrabeTia.Admin.Apps.Activity.Data
                 {
                     c.OpenComponent<MudNumericField<int>>(0);
                     c.AddAttribute(1, "Style", CenterStyle);
-                    // The sign-in count is capped at 5 in the editor only. SaveOne2 stores
+                    // The sign-in count is capped at 5 in the editor only. SaveOne stores
                     // whatever value the row holds.
                     c.AddAttribute(2, "Max", 5);
                     c.AddAttribute(3, "Value", item.SignTimes);
@@ -149,9 +149,9 @@ namespace BrabeTia.Admin.Apps.Activity.Data
                 b.AddAttribute(29, "PageSizeOptions", _optionsService.GetPageCount());
                 b.CloseComponent();
             }));
-            // table2 is the handle that every action uses to reload the grid. It stays null until
+            // table is the handle that every action uses to reload the grid. It stays null until
             // the table has rendered once.
-            builder.AddComponentReferenceCapture(30, reference => table2 = (MudTable<ActivitySetting>)reference);
+            builder.AddComponentReferenceCapture(30, reference => table = (MudTable<ActivitySetting>)reference);
             builder.CloseComponent();
 
             builder.CloseElement();
@@ -212,7 +212,7 @@ namespace BrabeTia.Admin.Apps.Activity.Data
             builder.CloseComponent();
         }
 
-        protected async Task<TableData<ActivitySetting>> ServerReload2(
+        protected async Task<TableData<ActivitySetting>> ServerReload(
             TableState state, CancellationToken token)
         {
             int key = _context.Activity.Where(e => e.ActivityId == Id).Select(e => e.ActivityKey).FirstOrDefault();
@@ -225,7 +225,7 @@ namespace BrabeTia.Admin.Apps.Activity.Data
         /// The session is matched by its key and removed directly in the database. Its
         /// ActivityLinkTo rows are not touched here.
         /// </summary>
-        protected void Delete2(ActivitySetting selectItem)
+        protected void Delete(ActivitySetting selectItem)
         {
             using (var context = new BrabeTiaContext(_dbOptions))
             {
@@ -237,10 +237,10 @@ namespace BrabeTia.Admin.Apps.Activity.Data
                 context.SaveChanges();
             }
 
-            table2.ReloadServerData();
+            table.ReloadServerData();
         }
 
-        protected async Task SaveOne2(MouseEventArgs mouseEventArgs)
+        protected async Task SaveOne(MouseEventArgs mouseEventArgs)
         {
             using (var context = new BrabeTiaContext(_dbOptions))
             {
@@ -250,21 +250,21 @@ namespace BrabeTia.Admin.Apps.Activity.Data
                 // column is overwritten from the edited row, including fields the editor does not
                 // show.
                 context.ActivitySetting
-                    .Where(e => e.ActivitySettingKey == selectedData2.ActivitySettingKey)
+                    .Where(e => e.ActivitySettingKey == selectedData.ActivitySettingKey)
                     .Update(e => new ActivitySetting
                     {
-                        StatusCode = selectedData2.StatusCode,
-                        ActivitySettingNo = selectedData2.ActivitySettingNo,
-                        ActivitySettingName = selectedData2.ActivitySettingName,
-                        ActivitySDate = selectedData2.ActivitySDate,
-                        ActivityEDate = selectedData2.ActivityEDate,
-                        LimitCount = selectedData2.LimitCount,
-                        StartTime = selectedData2.StartTime,
-                        EndTime = selectedData2.EndTime,
-                        ProductionAreaKey = selectedData2.ProductionAreaKey,
-                        RegStart = selectedData2.RegStart,
-                        RegEnd = selectedData2.RegEnd,
-                        SignTimes = selectedData2.SignTimes,
+                        StatusCode = selectedData.StatusCode,
+                        ActivitySettingNo = selectedData.ActivitySettingNo,
+                        ActivitySettingName = selectedData.ActivitySettingName,
+                        ActivitySDate = selectedData.ActivitySDate,
+                        ActivityEDate = selectedData.ActivityEDate,
+                        LimitCount = selectedData.LimitCount,
+                        StartTime = selectedData.StartTime,
+                        EndTime = selectedData.EndTime,
+                        ProductionAreaKey = selectedData.ProductionAreaKey,
+                        RegStart = selectedData.RegStart,
+                        RegEnd = selectedData.RegEnd,
+                        SignTimes = selectedData.SignTimes,
                         LastUpdateBy = user.UserInfoId,
                         LastUpdateTime = DateTime.Now
                     });
@@ -272,26 +272,26 @@ namespace BrabeTia.Admin.Apps.Activity.Data
                 // A nonzero ProductionAreaKey means the session belongs to that area and must have
                 // a type-0 link. Zero means no area, and every type-0 link of the session is
                 // removed.
-                if (selectedData2.ProductionAreaKey != 0)
+                if (selectedData.ProductionAreaKey != 0)
                 {
                     // A type-0 link is added only when this session has none to the chosen area,
                     // so saving the same row again never duplicates it.
-                    if (context.ActivityLinkTo.AsNoTracking().Where(e => e.ActivitySettingKey == selectedData2.ActivitySettingKey && e.ToKey == selectedData2.ProductionAreaKey && e.LinkType == 0).Count() <= 0)
+                    if (context.ActivityLinkTo.AsNoTracking().Where(e => e.ActivitySettingKey == selectedData.ActivitySettingKey && e.ToKey == selectedData.ProductionAreaKey && e.LinkType == 0).Count() <= 0)
                     {
                         // The new link's SortBy is the largest SortBy already linked to this area
                         // plus 10, so it sorts last. For example, existing values 10 and 20 give
                         // 30. With no links yet, FirstOrDefault yields 0, so the first link gets
                         // 10.
-                        int sortby = context.ActivityLinkTo.AsNoTracking().Where(e => e.ToKey == selectedData2.ProductionAreaKey).OrderByDescending(e => e.SortBy)
+                        int sortby = context.ActivityLinkTo.AsNoTracking().Where(e => e.ToKey == selectedData.ProductionAreaKey).OrderByDescending(e => e.SortBy)
                                            .Select(e => e.SortBy).FirstOrDefault() + 10;
 
                         context.ActivityLinkTo.Add(new ActivityLinkTo()
                         {
                             SortBy = sortby,
-                            ActivitySettingKey = selectedData2.ActivitySettingKey,
-                            ActivityKey = selectedData2.ActivityKey,
+                            ActivitySettingKey = selectedData.ActivitySettingKey,
+                            ActivityKey = selectedData.ActivityKey,
                             LinkType = 0,
-                            ToKey = selectedData2.ProductionAreaKey
+                            ToKey = selectedData.ProductionAreaKey
                         });
                     }
 
@@ -299,18 +299,18 @@ namespace BrabeTia.Admin.Apps.Activity.Data
                 else
                 {
                     // The batch Delete also runs immediately and needs no SaveChanges.
-                    context.ActivityLinkTo.Where(e => e.ActivitySettingKey == selectedData2.ActivitySettingKey && e.LinkType == 0).Delete();
+                    context.ActivityLinkTo.Where(e => e.ActivitySettingKey == selectedData.ActivitySettingKey && e.LinkType == 0).Delete();
                 }
 
                 // This only persists the ActivityLinkTo row added above, if any. The session
                 // update and link delete have already run.
                 await context.SaveChangesAsync();
             }
-            await table2.ReloadServerData();
+            await table.ReloadServerData();
         }
 
 
-        public async Task AddItem2()
+        public async Task AddItem()
         {
 
             using (var context = _dbContextFactory.CreateDbContext())
@@ -341,9 +341,9 @@ namespace BrabeTia.Admin.Apps.Activity.Data
                     ActivityEDate = DateTime.Now.Date
                 });
                 context.SaveChanges();
-                // The table reloads so the new row appears. This needs table2, which is captured
-                // on first render.
-                await table2.ReloadServerData();
+                // The table reloads so the new row appears. This needs the table reference, which is
+                // captured on first render.
+                await table.ReloadServerData();
             }
           
         }
@@ -368,7 +368,7 @@ namespace BrabeTia.Admin.Apps.Activity.Data
                             });
 
                 context.SaveChanges();
-                await table2.ReloadServerData();
+                await table.ReloadServerData();
             }
         }
         protected async Task Copy(ActivitySetting cloneItem)
@@ -399,7 +399,7 @@ namespace BrabeTia.Admin.Apps.Activity.Data
                     data.StatusCode = 0;
                     context.ActivitySetting.Add(data);
                     await context.SaveChangesAsync();
-                    await table2.ReloadServerData();
+                    await table.ReloadServerData();
                     return;
                 }
 

@@ -23,8 +23,8 @@ public partial class ProductFileUpload
     [Inject] private IOptionService _optionsService { get; set; } = null!;
     [Parameter] public Guid Id { get; set; } = Guid.Empty;
 
-    protected MudTable<ProductFile> table4 = null!;
-    protected ProductFile selectedData4 = null!;
+    protected MudTable<ProductFile> table = null!;
+    protected ProductFile selectedData = null!;
 
     protected int FileType;
 
@@ -59,9 +59,9 @@ public partial class ProductFileUpload
             });
             await context.SaveChangesAsync();
         }
-        await table4.ReloadServerData();
+        await table.ReloadServerData();
     }
-    protected async Task<TableData<ProductFile>> ServerReload4(TableState state, CancellationToken token)
+    protected async Task<TableData<ProductFile>> ServerReload(TableState state, CancellationToken token)
     {
         // Title and Alt are read from the joined ResourceFiles row, not from ProductFile, so the
         // grid shows and edits the shared media-library text.
@@ -94,22 +94,22 @@ public partial class ProductFileUpload
     /// Each Update call runs its own SQL statement as soon as it is invoked, without the change
     /// tracker, so SaveChangesAsync has nothing tracked to write here.
     /// </summary>
-    protected async Task SaveOne4(MouseEventArgs mouseEventArgs)
+    protected async Task SaveOne(MouseEventArgs mouseEventArgs)
     {
         using BrabeTiaContext context = new BrabeTiaContext(_dbOptions);
         var user = _userService.getCurrentUser();
         //update productFile
-        context.ProductFile.Where(e => e.ProductFileKey == selectedData4.ProductFileKey)
-            .Update(e => new ProductFile { IsMain = selectedData4.IsMain, SortBy = selectedData4.SortBy });
+        context.ProductFile.Where(e => e.ProductFileKey == selectedData.ProductFileKey)
+            .Update(e => new ProductFile { IsMain = selectedData.IsMain, SortBy = selectedData.SortBy });
 
         //update resourceFiles
-        context.ResourceFiles.Where(e => e.ResourceFilesId == selectedData4.ResourceFilesId)
-            .Update(e => new ResourceFiles { Title = selectedData4.Title, Alt = selectedData4.Alt });
+        context.ResourceFiles.Where(e => e.ResourceFilesId == selectedData.ResourceFilesId)
+            .Update(e => new ResourceFiles { Title = selectedData.Title, Alt = selectedData.Alt });
         await context.SaveChangesAsync();
 
-        await table4.ReloadServerData();
+        await table.ReloadServerData();
     }
-    protected void Delete4(ProductFile data)
+    protected void Delete(ProductFile data)
     {
         try
         {
@@ -127,13 +127,13 @@ public partial class ProductFileUpload
         {
             // The reload runs in finally, so the grid refreshes even when the delete throws; its
             // task is not awaited.
-            table4.ReloadServerData();
+            table.ReloadServerData();
         }
     }
     protected void FileTypeChanged(int data)
     {
         FileType = data;
-        // ServerReload4 filters on FileType, so the field must be set before the reload.
-        table4.ReloadServerData();
+        // ServerReload filters on FileType, so the field must be set before the reload.
+        table.ReloadServerData();
     }
 }
